@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class ArcaneAltarTrigger : GameTrigger {
+    public string skillId;
+
+    public ArcaneAltar altar;
+}

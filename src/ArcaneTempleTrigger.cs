@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public class ArcaneTempleTrigger : GameTrigger {
+    public string skillId;
+}

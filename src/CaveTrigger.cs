@@ -1,0 +1,3 @@
+public class CaveTrigger : GameTrigger {
+    public string caveId;
+}

@@ -1,0 +1,55 @@
+using UnityEngine;
+using UniRx;
+
+public class DustParticles : MonoBehaviour {
+
+	ParticleSystem system;
+
+	void Awake() {
+		system = GetComponent<ParticleSystem>();
+	}
+
+	void Start() {
+		Game.gameStream.EventsOfType<SystemEvent>()
+			.Where(e => e.type == SystemEvent.EventType.SCENE_ACTIVATED)
+			.Take(1)
+			.Subscribe(e => {
+				var main = system.main;
+				main.prewarm = true;
+				system.Play();
+			})
+			.AddTo(this);
+
+		Game.gameStream.EventsOfType<SceneEvent>()
+			.Where(e => e.type == SceneEvent.EventType.Entered)
+			.Subscribe(e => {
+			system.Stop();
+			switch(Game.instance.sceneManager.currentScene.type) {
+			case SceneType.Cave:
+			case SceneType.Dungeon:
+			case SceneType.IceCave:
+				if (!system.isPlaying)
+					system.Play();
+				break;
+				default:
+				break;
+			}
+			}).AddTo(this);
+
+		Game.gameStream.EventsOfType<SceneEvent>()
+			.Where(e => e.type == SceneEvent.EventType.Exited)
+			.Subscribe(e => {
+			system.Stop();
+			// wait for player to move before starting to play again
+			// to prevent particles from pushing on the player as it goes to the new scene
+			Game.gameStream.EventsOfType<PlayerEvent>()
+				.Where(e2 => e2.type == PlayerEvent.EventType.TELEPORTED)
+				.Take(1)
+				.Subscribe(e2 => {
+					if (!system.isPlaying)
+					system.Play();
+				});
+			})
+			.AddTo(this);
+	}
+}

@@ -1,0 +1,21 @@
+using UnityEngine;
+
+public class FloatStat : Stat<float>
+{
+    protected override float GetModifiedStatValue()
+    {
+        var modifiedbaseValue = baseValue;
+
+        for (int i = 0; i < modifiers.Count; i++)
+        {
+            modifiedbaseValue += modifiers[i].GetModifierValue(baseValue);
+        }
+
+        var Value = Mathf.Clamp(modifiedbaseValue, _minValue, _maxValue);
+        return Value;
+    }
+
+    public FloatStat(float baseValue, float minValue = float.MinValue, float maxValue = float.MaxValue) : base(baseValue, minValue, maxValue)
+    {
+    }
+}

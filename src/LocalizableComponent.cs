@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class LocalizableComponent : MonoBehaviour
+{       
+    public virtual void OnLanguageChanged()
+    {
+        
+    }
+}

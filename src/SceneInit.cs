@@ -1,0 +1,9 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public class SceneInit : MonoBehaviour {
+    private void Awake()
+	{
+		
+	}
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+using UnityEngine.UI;
+using Rewired;
+public class ShopManager : MonoBehaviour {
+
+	void Start () {
+	}
+	void Update()
+	{
+		
+	}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class WorldMapObject : MonoBehaviour
+{
+    public StaticPlaceData place; 
+}
