@@ -10,7 +10,7 @@ using UniRx.Triggers;
 public class AnimatedButton : MonoBehaviour {
     [SerializeField]
     private string action;
-    private Player player;
+    private Rewired.Player player;
 
     private Vector3 cachedScale;
     private Button button;

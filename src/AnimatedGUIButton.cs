@@ -9,7 +9,7 @@ using UniRx.Triggers;
 public class AnimatedGUIButton : MonoBehaviour {
 	[SerializeField] private string action;
 
-    private Player player;
+    private Rewired.Player player;
 	private Button button;
 	private Vector3 cachedScale;
 

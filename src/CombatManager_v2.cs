@@ -36,7 +36,7 @@ public class CombatManager_v2 : MonoBehaviour
             .Where(e => e.type == CombatEvent.EventType.ATTACK)
             .Subscribe(e =>
             {
-                var mask = e.attack.mask == PlayerAttack.Mask.ENEMY ? enemyHitBoxMask : playerHitBoxMask;
+                var mask = e.attack.mask == Attack.Mask.Enemy ? enemyHitBoxMask : playerHitBoxMask;
                 var count = Physics2D.OverlapCircleNonAlloc(e.attack.transform.position, e.attack.collider.radius, attackTargets, mask);
 
                 if (count > 0)

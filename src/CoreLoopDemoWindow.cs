@@ -32,8 +32,8 @@ public class CoreLoopDemoWindow : CatQuest.UI.Window
 
     private CharController[] m_CharControllers = new CharController[2] { null, null };
 
-    private EnemyData m_CurrEnemyData;
-    private EnemyData m_PrevEnemyData;
+    private Persistent.EnemyData m_CurrEnemyData;
+    private Persistent.EnemyData m_PrevEnemyData;
     private CatEntity m_CatEntity;
     private EnemyEntity m_EnemyEntity;
     private int m_Wave = 1;
@@ -157,7 +157,7 @@ public class CoreLoopDemoWindow : CatQuest.UI.Window
         }
     }
 
-    private void GetNextEnemyData(ref EnemyData data)
+    private void GetNextEnemyData(ref Persistent.EnemyData data)
     {
         data = m_PrevEnemyData;
 
@@ -237,7 +237,7 @@ public class CoreLoopDemoWindow : CatQuest.UI.Window
 
         m_Exiting = false;
         m_BattleCoroutine = null;
-        m_CurrEnemyData = m_PrevEnemyData = default(EnemyData);
+        m_CurrEnemyData = m_PrevEnemyData = default(Persistent.EnemyData);
     }
 
     private IEnumerator StartBattleCoroutine()

@@ -7,7 +7,7 @@ using UniRx;
 public class InputHandler : MonoBehaviour
 {
     public Vibration[] vibrations;
-    private Player player;
+    private Rewired.Player player;
     [SerializeField]
     private HardwareJoystickTemplateMap dualAnalogGamepadMap;
     private InputState previousState;

@@ -382,7 +382,7 @@ public class InventoryWindow : MonoBehaviour {
         for (var i = 0; i < m_Data.items.Count; i++) {
             var item = m_Data.items[i];
 
-            if (item.category == InventoryItemData.Category.Equip) {
+            if (item.category == InventoryItemData.Category.Equipment) {
                 tuples.Add(new Tuple() { data = item, equipment = Game.instance.equipmentManager.GetEquipment(item.typeId) });
             }
         }

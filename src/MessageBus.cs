@@ -19,12 +19,12 @@ public class GameStream
         subjects = new Dictionary<Type, Subject<IGameStreamEvent>>();
     }
 
-    public UniRx.IObservable<IGameStreamEvent> AllEvents()
+    public System.IObservable<IGameStreamEvent> AllEvents()
     {
         return subject.AsObservable();
     }
 
-    public UniRx.IObservable<T> EventsOfType<T>()
+    public System.IObservable<T> EventsOfType<T>()
     {
         Subject<IGameStreamEvent> subject;
         if (!subjects.TryGetValue(typeof(T), out subject)) {

@@ -2,7 +2,6 @@ using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
 using static IGameStreamEvent;
-using StringKey = LocalizationStringKey;
 using TMPro;
 
 

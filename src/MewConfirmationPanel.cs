@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using StringKey = LocalizationStringKey;
 using TMPro;
 
 public class MewConfirmationPanel : ConfirmationPanel

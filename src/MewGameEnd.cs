@@ -41,7 +41,7 @@ public class MewGameEnd : MonoBehaviour {
 				Game.instance.sceneManager.ChangeScene( "Title", null, f => {
 					// Trigger late reset before done function is called by loading scene manager.
 					if ( f >= 0.9f ) {
-						Game.instance.LateReset( hardReset: true );
+						Game.instance.LateReset( ignoreAudioReset: false );
 					}
 				} );
 				Game.instance.audioManager.PlayEffect( SoundEffect.Teleport );

@@ -1,6 +1,6 @@
 using System;
 
-public static class Persistent
+namespace Persistent
 {
     [Serializable]
     public struct CatData

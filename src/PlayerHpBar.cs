@@ -23,13 +23,13 @@ public class PlayerHpBar : MonoBehaviour
                 icon.sprite = SpriteLoader.Get("Sprites/ui_undithered", "UI_iconHealth");
         });
 
-        Observable.Merge(new[]{ combat.currentDefence, combat.defence })
+        Observable.Merge(new System.IObservable<int>[]{ combat.currentDefence, combat.defence })
         .Subscribe(def =>
         {
             UpdateDefBar(combat.currentDefence.Value, combat.defence.Value);
         });
 
-        Observable.Merge(new[] { combat.currentHealth, combat.hp })
+        Observable.Merge(new System.IObservable<int>[] { combat.currentHealth, combat.hp })
         .Subscribe(hp =>
         {
             UpdateHpBar(combat.currentHealth.Value, combat.hp.Value);

@@ -69,6 +69,7 @@ public class Quest : DatabaseEntry
         }
     }
 
+    [XmlIgnore]
     public bool isComplete { get; private set; }
 
     public override string id { get { return questId; } }

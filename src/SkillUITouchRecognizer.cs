@@ -5,7 +5,7 @@ using UnityEngine;
 using Prime31.TouchKit;
 
 
-public class SkillUITouchRecognizer : TKAbstractGestureRecognizer
+public class SkillUITouchRecognizer : SkillUIGestureRecognizer
 {
 
 	// 작동에 필요한 요소들 설정

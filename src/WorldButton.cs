@@ -35,7 +35,7 @@ public class WorldButton : MonoBehaviour {
     private CanvasGroup cg;
 
     private bool canClick;
-    private Player player;
+    private Rewired.Player player;
     
     void Awake() {
         rectTransform = button.transform as RectTransform; 

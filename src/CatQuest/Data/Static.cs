@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace CatQuest.Data
 {
-    public static class Static
+    namespace Static
     {
         public class CatLevelData
         {

@@ -527,7 +527,7 @@ namespace CatQuest.UI {
 			Vector3 targetPos;
 			switch(e.objectiveType) {
 				case ObjectiveType.SPAWNER:{
-					EnemyGroup spawner = Game.instance.enemyManager.GetSpawner(e.spawnerId);
+					EnemySpawner spawner = Game.instance.enemyManager.GetSpawner(e.spawnerId);
 					targetPos = spawner.transform.position;
 					hideInView = true;
 					break;
@@ -553,7 +553,7 @@ namespace CatQuest.UI {
 			trackerRect.DOScale(1.3f, 0.5f).SetLoops(-1, LoopType.Yoyo);
 			Plane plane = new Plane(Vector3.right, Vector3.up, Vector3.zero);
 
-			UniRx.IObservable<QuestEvent> questEnd = Game.gameStream
+			System.IObservable<QuestEvent> questEnd = Game.gameStream
 				.EventsOfType<QuestEvent>()
 				.Where(evt =>
 					evt.type == QuestEvent.EventType.OBJECTIVE_END

@@ -1,0 +1,5 @@
+public interface DataInterface
+{
+    void SaveData(string fileName = "");
+    T LoadData<T>(string fileName = "");
+}

@@ -1,0 +1,4 @@
+namespace Gameflow
+{
+    public enum SubsceneType { Trigger, Teleport }
+}

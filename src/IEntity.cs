@@ -1,0 +1,5 @@
+public interface IEntity
+{
+    bool IsAlive();
+    void TakeDamage(int amount);
+}

@@ -1,0 +1,120 @@
+// Stand-in for Unity (UnityEngine): Input (pressed by the host), Screen, SystemInfo, Cursor, QualitySettings, LayerMask.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum KeyCode
+    {
+        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
+        F1 = 282, F2 = 283, F3 = 284, F4 = 285, F5 = 286, F6 = 287, F7 = 288, F8 = 289, F9 = 290, F10 = 291, F11 = 292, F12 = 293,
+    }
+
+    public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }
+
+    public static partial class Input
+    {
+        static readonly Dictionary<KeyCode, int> s_Keys = new Dictionary<KeyCode, int>();
+        static readonly Dictionary<int, int> s_Buttons = new Dictionary<int, int>();
+
+        public static Vector3 mousePosition { get; set; }
+
+        // Host: the key is down during the next frame and up in the frame after.
+        public static void PressKey(KeyCode key) => s_Keys[key] = Time.frameCount + 1;
+        public static void PressMouseButton(int button) => s_Buttons[button] = Time.frameCount + 1;
+
+        static bool At<T>(Dictionary<T, int> d, T k, int offset) => d.TryGetValue(k, out int f) && f + offset == Time.frameCount;
+
+        public static bool GetKey(KeyCode key) => At(s_Keys, key, 0);
+        public static bool GetKeyDown(KeyCode key) => At(s_Keys, key, 0);
+        public static bool GetKeyUp(KeyCode key) => At(s_Keys, key, 1);
+        public static bool GetMouseButton(int button) => At(s_Buttons, button, 0);
+        public static bool GetMouseButtonDown(int button) => At(s_Buttons, button, 0);
+        public static bool GetMouseButtonUp(int button) => At(s_Buttons, button, 1);
+    }
+
+    public partial struct Resolution
+    {
+        public int width { get; set; }
+        public int height { get; set; }
+        public int refreshRate { get; set; }
+        public override string ToString() => width + " x " + height + " @ " + refreshRate + "Hz";
+    }
+
+    public static partial class Screen
+    {
+        public static int width { get; private set; } = 1920;
+        public static int height { get; private set; } = 1080;
+        public static float dpi => 96f;
+        public static bool fullScreen { get; set; } = true;
+        public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
+        public static Resolution[] resolutions => new[]
+        {
+            new Resolution { width = 1280, height = 720, refreshRate = 60 },
+            new Resolution { width = 1920, height = 1080, refreshRate = 60 },
+        };
+        public static Rect safeArea => new Rect(0f, 0f, width, height);
+
+        public static void SetResolution(int width, int height, bool fullscreen)
+        {
+            Screen.width = width;
+            Screen.height = height;
+            fullScreen = fullscreen;
+        }
+    }
+
+    public enum DeviceType { Unknown = 0, Handheld = 1, Console = 2, Desktop = 3 }
+
+    public static partial class SystemInfo
+    {
+        public static string deviceModel => "PC";
+        public static string deviceName => "catquest";
+        public static DeviceType deviceType => DeviceType.Desktop;
+        public static string deviceUniqueIdentifier => "00000000000000000000000000000000";
+        public static string operatingSystem => "Linux";
+    }
+
+    public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
+
+    public static partial class Cursor
+    {
+        public static bool visible { get; set; } = true;
+        public static CursorLockMode lockState { get; set; }
+    }
+
+    public static partial class QualitySettings
+    {
+        public static int vSyncCount { get; set; } = 1;
+    }
+
+    public partial struct LayerMask
+    {
+        int m_Mask;
+
+        // Unity's built-in layers and every layer name the game uses.
+        static readonly string[] s_Names =
+        {
+            "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null,
+            "GameTrigger", "PlayerMover", "PlayerMoverFlying", "PlayerHitBox", "EnemyHitBox", "Clickable", "Collectible", "LandBoundary",
+            "ObjectiveTrigger", "Terrain",
+        };
+
+        public int value { get => m_Mask; set => m_Mask = value; }
+
+        public static implicit operator int(LayerMask mask) => mask.m_Mask;
+        public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
+
+        public static int NameToLayer(string layerName) => string.IsNullOrEmpty(layerName) ? -1 : System.Array.IndexOf(s_Names, layerName);
+        public static string LayerToName(int layer) => layer >= 0 && layer < s_Names.Length ? s_Names[layer] ?? "" : "";
+
+        public static int GetMask(params string[] layerNames)
+        {
+            int mask = 0;
+            foreach (var n in layerNames)
+            {
+                int l = NameToLayer(n);
+                if (l >= 0) mask |= 1 << l;
+            }
+            return mask;
+        }
+    }
+}
