@@ -10,7 +10,7 @@ public enum StatType
 
 public enum SkillTargetType { Self, Enemy }
 
-public enum SkillEffectType { }
+public enum SkillEffectType { None }
 
 public enum ObjectiveType { NONE, GOTO, SPAWNER, CAVE, ENTER, EVENT }
 

@@ -8,9 +8,6 @@ namespace UnityEngine
         public bool isTrigger;
         public Vector2 offset;
 
-        private int id;
-        internal int Id => id != 0 ? id : (id = ++Physics2D.lastId);
-
         public Rigidbody2D attachedRigidbody => GetComponentInParent<Rigidbody2D>();
 
         public Bounds bounds
@@ -75,7 +72,7 @@ namespace UnityEngine
 
     public partial class PolygonCollider2D : Collider2D
     {
-        public Vector2[] points = new Vector2[0];
+        public Vector2[] points = { new Vector2(-0.5f, -0.5f), new Vector2(0.5f, -0.5f), new Vector2(0.5f, 0.5f), new Vector2(-0.5f, 0.5f) };
 
         internal override Physics2D.Shape GetShape() => Path(points, true);
     }

@@ -12,7 +12,6 @@ namespace UnityEngine
 
         internal static readonly List<Collider2D> colliders = new List<Collider2D>();
         internal static readonly List<Rigidbody2D> bodies = new List<Rigidbody2D>();
-        internal static int lastId;
         private static readonly int[] ignoredLayers = new int[32];
         private static Dictionary<long, Pair> pairs = new Dictionary<long, Pair>();
         private static readonly List<Entry> live = new List<Entry>();
@@ -133,8 +132,8 @@ namespace UnityEngine
                     if (a.s.min.y > b.s.max.y || b.s.min.y > a.s.max.y) continue;
                     if (a.rb == null && b.rb == null || ReferenceEquals(a.rb, b.rb)) continue;
                     if (GetIgnoreLayerCollision(a.c.gameObject.layer, b.c.gameObject.layer) || !Overlap(a.s, b.s)) continue;
-                    if (a.c.Id > b.c.Id) (a, b) = (b, a);
-                    now[((long)a.c.Id << 32) | (uint)b.c.Id] = new Pair { a = a.c, b = b.c, ra = a.rb, rb = b.rb, trigger = a.c.isTrigger || b.c.isTrigger };
+                    if (a.c.GetInstanceID() > b.c.GetInstanceID()) (a, b) = (b, a);
+                    now[((long)a.c.GetInstanceID() << 32) | (uint)b.c.GetInstanceID()] = new Pair { a = a.c, b = b.c, ra = a.rb, rb = b.rb, trigger = a.c.isTrigger || b.c.isTrigger };
                 }
 
             var old = pairs;
