@@ -54,6 +54,6 @@ public class ModifierScrollListItem : MonoBehaviour
 
     public Vector2 GetSizeDelta()
     {
-        return ((RectTransform)transform).sizeDelta;
+        return GetComponent<RectTransform>().sizeDelta;
     }
 }
