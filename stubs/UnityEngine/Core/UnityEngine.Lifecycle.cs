@@ -15,6 +15,7 @@ namespace UnityEngine
         internal static readonly List<Component> s_All = new List<Component>();
         static readonly List<Component> s_PendingStart = new List<Component>();
         static readonly List<Object> s_PendingDestroy = new List<Object>();
+        static readonly HashSet<Component> s_Awaking = new HashSet<Component>();
         static readonly Dictionary<Type, Messages> s_Messages = new Dictionary<Type, Messages>();
         static readonly Dictionary<(Type, string), MethodInfo[]> s_Methods = new Dictionary<(Type, string), MethodInfo[]>();
         const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
@@ -71,13 +72,15 @@ namespace UnityEngine
         // Sends Awake, OnEnable or OnDisable as the component's state now asks.
         internal static void Refresh(Component c)
         {
-            if (c.m_Destroyed || c is Transform || c.m_GameObject == null) return;
+            if (c.m_Destroyed || c is Transform || c.m_GameObject == null || s_Awaking.Contains(c)) return;
             var go = c.m_GameObject;
             bool active = go.activeInHierarchy;
             if (active && !c.m_Awoken)
             {
                 c.m_Awoken = true;
+                s_Awaking.Add(c);
                 Invoke(c, c.m_Messages.Awake);
+                s_Awaking.Remove(c);
                 if (c.m_Destroyed) return;
                 active = go.activeInHierarchy;
             }
