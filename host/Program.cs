@@ -1,8 +1,84 @@
 // The start: does Unity's part for the game's scripts (see README.md).
+using System;
+using System.Globalization;
+using System.IO;
+using Rewired;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+
 public static class Program
 {
     public static int Main(string[] args)
     {
+        TextReader input = Console.In;
+        foreach (var arg in args)
+        {
+            if (arg == "--development") Debug.isDebugBuild = true;
+            else input = new StreamReader(arg);
+        }
+        Boot.Start();
+        string line;
+        while (!Application.quitRequested && (line = input.ReadLine()) != null)
+        {
+            line = line.Trim();
+            if (line.Length == 0 || line.StartsWith("#")) continue;
+            Console.WriteLine("> " + line);
+            if (!Run(line)) break;
+            if (!Application.quitRequested) EngineLoop.RunFrame();
+        }
+        Application.Quit();
         return 0;
+    }
+
+    static bool Run(string line)
+    {
+        var parts = line.Split(' ', 2);
+        string arg = parts.Length > 1 ? parts[1].Trim() : "";
+        var a = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        try
+        {
+            switch (parts[0])
+            {
+                case "press": ReInput.Press(Action(arg)); break;
+                case "hold":
+                    ReInput.Hold(Action(a[0]), true);
+                    EngineLoop.Run(Number(a[1]));
+                    ReInput.Hold(Action(a[0]), false);
+                    break;
+                case "move":
+                    ReInput.SetAxis(0, Number(a[0]));
+                    ReInput.SetAxis(1, Number(a[1]));
+                    EngineLoop.Run(Number(a[2]));
+                    ReInput.SetAxis(0, 0f);
+                    ReInput.SetAxis(1, 0f);
+                    break;
+                case "click":
+                    var target = Look.Find(arg);
+                    if (target == null || !EventSystem.Click(target)) Console.WriteLine("click: nothing to click named " + arg);
+                    break;
+                case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg, true)); break;
+                case "scene": SceneManager.LoadScene(arg); break;
+                case "wait": EngineLoop.Run(Number(arg)); break;
+                case "look": Look.Print(); break;
+                case "quit": return false;
+                default: Console.WriteLine("unknown command: " + parts[0]); break;
+            }
+        }
+        catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException)
+        {
+            Console.WriteLine("bad command: " + line);
+        }
+        return true;
+    }
+
+    static float Number(string s) => float.Parse(s, CultureInfo.InvariantCulture);
+
+    static int Action(string name)
+    {
+        if (int.TryParse(name, out int id)) return id;
+        id = ReInput.GetActionId(name.ToLowerInvariant());
+        if (id < 0) throw new ArgumentException(name);
+        return id;
     }
 }

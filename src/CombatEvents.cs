@@ -51,8 +51,10 @@ public class SkillAction : IGameStreamEvent
 {
     public enum ActionType
     {
-        USE, VIEW, EQUIP, UNEQUIP, TryEquip, TryUnequip, CONFIRM_UPGRADE, INVENTORY_SELECT_SKILL,
-        INVENTORY_EQUIP_SKILL, INVENTORY_EQUIP_SLOT, INVENTORY_EQUIP_CANCEL, INVENTORY_UNEQUIP_SKILL
+        USE, VIEW, EQUIP, UNEQUIP, CONFIRM_UPGRADE, INVENTORY_SELECT_SKILL,
+        INVENTORY_EQUIP_SKILL, INVENTORY_EQUIP_SLOT, INVENTORY_EQUIP_CANCEL,
+        // The inventory publishes these names for what SkillManager and SkillDetailView handle.
+        TryEquip = INVENTORY_EQUIP_SKILL, TryUnequip = UNEQUIP, INVENTORY_UNEQUIP_SKILL = UNEQUIP
     }
 
     public ActionType type;

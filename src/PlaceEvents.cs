@@ -35,7 +35,7 @@ public class ChestAction : IGameStreamEvent
 
 public class TempleAction : IGameStreamEvent
 {
-    public enum ActionType { Enter, Exit, EnterScene, ExitScene }
+    public enum ActionType { Enter, Exit, EnterScene = Enter, ExitScene = Exit }
 
     public ActionType type;
     public ArcaneTempleTrigger trigger;
@@ -51,7 +51,7 @@ public class TempleEvent : IGameStreamEvent
 
 public class KitCatAction : IGameStreamEvent
 {
-    public enum ActionType { Enter, Exit, EnterScene, ExitScene }
+    public enum ActionType { Enter, Exit, EnterScene = Enter, ExitScene = Exit }
 
     public ActionType type;
 }
@@ -83,7 +83,7 @@ public class EquipmentEvent : IGameStreamEvent
 
 public class EquipmentAction : IGameStreamEvent
 {
-    public enum ActionType { Equip, EQUIP, UNEQUIP, TryEquip, TryUnequip }
+    public enum ActionType { Equip, TryEquip, TryUnequip, EQUIP = TryEquip, UNEQUIP = TryUnequip }
 
     public ActionType type;
     public Equipment equipment;
