@@ -1,15 +1,58 @@
-using System.IO;
-using System.Xml.Serialization;
+using System.Linq;
+using System.Reflection;
+using CatQuest.Data.Static;
+using UnityEngine;
 using Xunit;
 
+// The data files load through the game's own loaders and hold the ids that the code names.
 public class DataTests
 {
     [Fact]
-    public void CaveDatabaseReadsCavesWithTheirChests()
+    public void DatabasesHoldTheIdsTheCodeNames()
     {
-        var xml = "<StaticCaveData><caves><cave id=\"cave_01\"><chests><id>chest_a</id><id>chest_b</id></chests></cave></caves></StaticCaveData>";
-        var data = (StaticCaveData)new XmlSerializer(typeof(StaticCaveData)).Deserialize(new StringReader(xml));
-        Assert.Equal("cave_01", data.caves[0].id);
-        Assert.Equal(new[] { "chest_a", "chest_b" }, data.caves[0].chests);
+        var scenes = XMLUtils.LoadFromText<SceneStackManager.SceneDefinitions>(Resources.Load<TextAsset>("Database/Scenes").text)
+            .scenes.ToDictionary(s => s.filename, s => s.type);
+        Assert.Equal(SceneType.Menu, scenes["Title"]);
+        Assert.Equal(SceneType.Temple, scenes["ArcaneTemple"]);
+        Assert.Equal(SceneType.KitCat, scenes["Kitcat_smithy"]);
+        Assert.Equal(SceneType.MewGameEnd, scenes["MewGameEnd"]);
+
+        var quests = XMLUtils.LoadDatabase<Quest>("Database/Quests");
+        Assert.Contains("MainQuest_001_PC", quests.Keys);
+        Assert.Contains("MainQuest_001_Mew", quests.Keys);
+        var skills = XMLUtils.LoadDatabase<StaticSkillData_v2>("Database/Skills");
+        Assert.Contains("cattrap", skills.Keys);
+        Assert.Contains("cattrap_enemy", skills.Keys);
+        Assert.NotEmpty(XMLUtils.LoadDatabase<StaticTownData>("Database/Towns"));
+        Assert.NotEmpty(XMLUtils.LoadDatabase<StaticMessageData>("Database/Messages"));
+        var cave = XMLUtils.LoadFromText<StaticCaveData>(Resources.Load<TextAsset>("Database/Caves").text).caves[0];
+        Assert.Equal(SceneType.Cave, scenes[cave.id]);
+
+        EquipData.Load("Data/CSV/equipments");
+        foreach (var id in new[] { 0, 1, 2, 70, 71, 72 })
+            Assert.NotNull(EquipData.Get(id));
+    }
+
+    [Fact]
+    public void EveryLanguageHasTheFormatStrings()
+    {
+        var settings = ScriptableObject.CreateInstance<LocalizationSettings>();
+        settings.LanguageCodes.AddRange(new[] { "en", "fr" });
+        settings.TextData.AddRange(new[] { "Data/CSV/strings.en", "Data/CSV/strings.fr" });
+        var formats = typeof(StringKey).GetFields().Select(f => (string)f.GetValue(null)).Where(k => k.EndsWith("_FORMAT")).ToList();
+        Assert.NotEmpty(formats);
+        foreach (var language in settings.LanguageCodes)
+        {
+            // The manager loads the language remembered in PlayerPrefs when it wakes.
+            PlayerPrefs.SetString("Language", language);
+            var go = new GameObject("Localization");
+            go.SetActive(false);
+            var manager = go.AddComponent<LocalizationManager>();
+            typeof(LocalizationManager).GetField("defaultLocalizationSettings", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(manager, settings);
+            go.SetActive(true);
+            Assert.Equal(language, manager.currentLanguage);
+            foreach (var key in formats)
+                Assert.Contains("{0}", manager.GetString(key));
+        }
     }
 }
