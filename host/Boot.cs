@@ -77,10 +77,10 @@ public static class Boot
         Wire(skills, "skillIcons", skillIds.ConvertAll(id => new Sprite { name = id }));
         Wire(enemies, "enemyIds", new List<string> { "ratty", "cat_mage" });
         Wire(enemies, "enemyDataAssets", new List<StaticEnemyData> { Prefabs.Enemy("ratty", "Ratty", 20, 5, 0, 10, null), Prefabs.Enemy("cat_mage", "CatMage", 30, 6, 8, 15, "cattrap_enemy") });
-        Wire(worldMap, "metaMarkerPrefab", Prefabs.Marker("MetaMarker", typeof(MetaMarker)));
-        Wire(worldMap, "questMetaMarkerPrefab", Prefabs.Marker("QuestMetaMarker", typeof(QuestMetaMarker)));
-        Wire(worldMap, "infoMetaMarkerPrefab", Prefabs.Marker("InfoMetaMarker", typeof(InfoMetaMarker)));
-        Wire(worldMap, "caveMetaMarkerPrefab", Prefabs.Marker("CaveMetaMarker", typeof(CaveMetaMarker)));
+        Wire(worldMap, "metaMarkerPrefab", Prefabs.Part("MetaMarker", typeof(MetaMarker)));
+        Wire(worldMap, "questMetaMarkerPrefab", Prefabs.Part("QuestMetaMarker", typeof(QuestMetaMarker)));
+        Wire(worldMap, "infoMetaMarkerPrefab", Prefabs.Part("InfoMetaMarker", typeof(InfoMetaMarker)));
+        Wire(worldMap, "caveMetaMarkerPrefab", Prefabs.Part("CaveMetaMarker", typeof(CaveMetaMarker)));
 
         var audio = Child(go, "AudioManager", typeof(AudioManager));
         Wire(audio.GetComponent<AudioManager>(), "clipInfos", Prefabs.Clips());
@@ -89,9 +89,9 @@ public static class Boot
         Wire(mew, "modifierNameKeys", mods);
         Wire(mew, "modifierDescKeys", Array.ConvertAll(mods, k => k + "_DESC"));
         Wire(mew, "modifierIcons", Array.ConvertAll(mods, k => new Sprite { name = k }));
-        Child(go, "TouchLayerManager", typeof(TouchLayerManager));
+        Wire(game, "m_TouchLayerManager", Child(go, "TouchLayerManager", typeof(TouchLayerManager)).GetComponent<TouchLayerManager>());
 
-        var camera = Child(go, "WorldCamera", typeof(Camera), typeof(AudioListener), typeof(CameraController), typeof(ProCamera2D), typeof(ProCamera2DShake));
+        var camera = Child(go, "WorldCamera", typeof(Camera), typeof(AudioListener), typeof(CameraController), typeof(ProCamera2D), typeof(ProCamera2DShake), typeof(UnityStandardAssets.ImageEffects.ScreenOverlay));
         Wire(game, "m_WorldCamera", camera.GetComponent<Camera>());
         Wire(game, "m_CameraController", camera.GetComponent<CameraController>());
         Wire(camera.GetComponent<CameraController>(), "m_Camera", camera.GetComponent<Camera>());

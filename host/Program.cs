@@ -1,5 +1,6 @@
 // The start: does Unity's part for the game's scripts (see README.md).
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using Rewired;
@@ -58,16 +59,19 @@ public static class Program
                     if (target == null || !EventSystem.Click(target)) Console.WriteLine("click: nothing to click named " + arg);
                     break;
                 case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg, true)); break;
-                case "scene": SceneManager.LoadScene(arg); break;
+                case "scene":
+                    if (Game.instance != null) Game.instance.sceneManager.PushScene(arg);
+                    else SceneManager.LoadScene(arg);
+                    break;
                 case "wait": EngineLoop.Run(Number(arg)); break;
                 case "look": Look.Print(); break;
                 case "quit": return false;
                 default: Console.WriteLine("unknown command: " + parts[0]); break;
             }
         }
-        catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException)
+        catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException || e is KeyNotFoundException)
         {
-            Console.WriteLine("bad command: " + line);
+            Console.WriteLine("bad command: " + line + " (" + e.Message + ")");
         }
         return true;
     }

@@ -56,9 +56,9 @@ namespace UnityEngine
             Time.s_Time += Time.FrameStep * Time.timeScale;
             Time.s_Unscaled += Time.FrameStep;
             Raise(TimeAdvanced);
+            SceneManagement.SceneManager.Tick();
             CoreLifecycle.RunStarts();
             CoreLifecycle.Call(m => m.Update);
-            SceneManagement.SceneManager.Tick();
             CoreCoroutines.RunFrame();
             Raise(AfterUpdate);
             CoreLifecycle.Call(m => m.LateUpdate);

@@ -95,10 +95,11 @@ namespace UnityEngine.SceneManagement
             go = go.Root;
             if (go.m_Detached || go.m_Scene == null) return;
             if (s_DontDestroy == null) { s_DontDestroy = NewScene("DontDestroyOnLoad"); s_DontDestroy.loaded = true; }
+            bool wasBuilding = go.m_Scene.building;
             go.m_Scene.roots.Remove(go);
             go.m_Scene = s_DontDestroy;
             s_DontDestroy.roots.Add(go);
-            CoreLifecycle.RefreshTree(go);
+            if (wasBuilding) CoreLifecycle.RefreshTree(go);
         }
 
         public static int sceneCount => s_Loaded.Count;

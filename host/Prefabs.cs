@@ -1,0 +1,202 @@
+// The prefab templates the game instantiates (GUI, panels, markers, enemies, VFX, texts) and the asset lists.
+using System;
+using System.Collections.Generic;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using static Unity;
+
+public static class Prefabs
+{
+    static readonly Type[] Panel = { typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup) };
+
+    static Type[] With(Type[] a, params Type[] b)
+    {
+        var all = new List<Type>(a);
+        all.AddRange(b);
+        return all.ToArray();
+    }
+
+    public static GameObject Rewired() => Prefab("Rewired Input Manager", typeof(InputHandler));
+
+    public static GameObject GuiSystem()
+    {
+        var go = Prefab("GuiSystem", typeof(RectTransform), typeof(GuiSystem));
+        var gui = go.GetComponent<GuiSystem>();
+        var uiCamera = Child(go, "UICamera", typeof(Camera));
+        var canvas = Child(go, "Canvas", typeof(Canvas), typeof(CanvasScaler)).GetComponent<Canvas>();
+        var canvas2 = Child(go, "Canvas2", typeof(Canvas)).GetComponent<Canvas>();
+        canvas.worldCamera = canvas2.worldCamera = uiCamera.GetComponent<Camera>();
+        Wire(gui, "m_Canvas", canvas);
+        Wire(gui, "m_Canvas2", canvas2);
+
+        var hud = Prefab("WorldMapHUD", typeof(RectTransform), typeof(CanvasGroup), typeof(CatQuest.UI.WorldMapHUD));
+        var hudScript = hud.GetComponent<CatQuest.UI.WorldMapHUD>();
+        Wire(hudScript, "buttonPrefab", Part("WorldButton", typeof(RectTransform), typeof(WorldButton)));
+        Wire(hudScript, "objectiveTrackerPrefab", Part("ObjectiveTracker", typeof(RectTransform), typeof(Image)));
+        Child(Child(hud, "m_CombatGroupTransform", typeof(CanvasGroup)), "CombatStats");
+        Wire(hudScript, "m_CombatGroupTransform", hud.transform.Find("m_CombatGroupTransform"));
+        Fill(hud);
+        Wire(gui, "m_WorldMapHudPrefab", hud);
+
+        var inventory = Prefab("InventoryWindow", typeof(RectTransform), typeof(CanvasGroup), typeof(InventoryWindow));
+        Child(inventory, "m_PlayerEquip", typeof(Animator), typeof(PlayerEquip));
+        var tabs = Child(inventory, "m_TabsController", typeof(TabsController));
+        Wire(tabs.GetComponent<TabsController>(), "m_TabInfos", new[]
+        {
+            Tab(tabs, 0, Child(inventory, "equipmentTabView", typeof(EquipmentTabView)), Child(inventory, "EquipmentDetailView", typeof(EquipmentDetailView))),
+            Tab(tabs, 1, Child(inventory, "skillTabView", typeof(SkillTabView)), Child(inventory, "SkillDetailView", typeof(SkillDetailView))),
+        });
+        var window = inventory.GetComponent<InventoryWindow>();
+        Wire(window, "m_PlayerEquip", inventory.GetComponentInChildren<PlayerEquip>(true));
+        Wire(window, "m_TabsController", tabs.GetComponent<TabsController>());
+        Wire(window, "equipmentTabView", inventory.GetComponentInChildren<EquipmentTabView>(true));
+        Wire(window, "skillTabView", inventory.GetComponentInChildren<SkillTabView>(true));
+        Fill(inventory);
+        Wire(gui, "m_InventoryWindowPrefab", inventory);
+
+        Wire(gui, "m_PanelSystemPrefab", PanelSystem());
+
+        var skills = Prefab("SkillUI", typeof(RectTransform), typeof(SkillOrbController));
+        foreach (var page in new[] { "pageOne", "pageTwo" })
+        {
+            var p = Child(skills, page);
+            for (int i = 0; i < 3; i++) Child(Child(Child(p, "SkillOrb" + i, typeof(Image), typeof(SkillOrb)), "Mask", typeof(RectMask2D)), "Button", typeof(Image), typeof(Button));
+        }
+        Wire(skills.GetComponent<SkillOrbController>(), "pageOne", skills.transform.Find("pageOne").gameObject);
+        Wire(skills.GetComponent<SkillOrbController>(), "pageTwo", skills.transform.Find("pageTwo").gameObject);
+        Fill(skills);
+        Wire(gui, "m_SkillUIPrefab", skills);
+        return go;
+    }
+
+    static TabInfo Tab(GameObject tabs, int id, GameObject view, GameObject detail)
+    {
+        var tab = Child(tabs, "Tab" + id, typeof(CanvasGroup), typeof(Image), typeof(Button), typeof(InventoryTabWidget));
+        return new TabInfo { button = tab.GetComponent<Button>(), buttonId = id, view = (RectTransform)view.transform, detailView = (RectTransform)detail.transform, tab = tab.GetComponent<InventoryTabWidget>() };
+    }
+
+    static GameObject PanelSystem()
+    {
+        var go = Prefab("PanelSystem", typeof(RectTransform), typeof(PanelSystem));
+        var ps = go.GetComponent<PanelSystem>();
+        var town = Window("TownPanel", typeof(TownPanel));
+        Wire(town.GetComponent<TownPanel>(), "questListItemPrefab", Part("QuestListItem", typeof(RectTransform), typeof(QuestListItem2)));
+        Wire(ps, "townPanelPrefab", town);
+        Wire(ps, "messagePanelPrefab", Window("MessagePanel", typeof(MessagePanel)));
+        Wire(ps, "dialogPanelPrefab", Window("DialogPanel", typeof(DialogPanel2)));
+        Wire(ps, "fadePanelPrefab", Window("FadePanel", typeof(FadePanel)));
+        Wire(ps, "rewardPanelPrefab", Window("RewardPanel", typeof(RewardPanel)));
+        Wire(ps, "confirmationPanelPrefab", Window("ConfirmationPanel", typeof(ConfirmationPanel)));
+        Wire(ps, "chestPanelPrefab", Window("ChestPanel", typeof(ChestPanel)));
+        Wire(ps, "itemRewardPanelPrefab", Window("ItemRewardPanel", typeof(ItemRewardPanel)));
+        Wire(ps, "textPanelPrefab", Window("TextPanel", typeof(TextPanel)));
+        Wire(ps, "questCompletePanelPrefab", Window("QuestCompletePanel", typeof(Animator), typeof(QuestCompletePanel)));
+        Wire(ps, "galleryPanelPrefab", Window("GalleryPanel", typeof(GalleryPanel)));
+        Wire(ps, "skillUpgradedPanelPrefab", Window("SkillUpgradedPanel", typeof(SkillUpgradedPanel)));
+        Wire(ps, "skillAnimPanelPrefab", Window("SkillAnimPanel", typeof(SkillAnimPanel)));
+        Wire(ps, "systemPanelPrefab", Window("SystemPanel", typeof(SystemPanel)));
+        return go;
+    }
+
+    // A panel: its own canvas and canvas group, the panel's script, and the parts its fields name.
+    public static GameObject Window(string name, params Type[] components)
+    {
+        var go = Prefab(name, With(Panel, components));
+        foreach (var p in go.GetComponents<UIPanel>()) Wire(p, "cg", go.GetComponent<CanvasGroup>());
+        Fill(go);
+        return go;
+    }
+
+    // A dialog speaker's portrait.
+    public static GameObject Portrait(string id) => Prefab(id, typeof(RectTransform), typeof(Image));
+
+    public static GameObject Part(string name, params Type[] components)
+    {
+        var go = Prefab(name, components);
+        Fill(go);
+        return go;
+    }
+
+    public static GameObject[] CombatTexts()
+    {
+        var list = new GameObject[(int)CombatTextSystem.TextType.COUNT];
+        for (int i = 0; i < list.Length; i++)
+            list[i] = Prefab(((CombatTextSystem.TextType)i).ToString(), typeof(TextMeshPro), typeof(ExpText));
+        return list;
+    }
+
+    // A StaticEnemyData asset with its enemy prefab.
+    public static StaticEnemyData Enemy(string id, string prefabName, int health, int attack, int magic, int drop, string skill)
+    {
+        var data = ScriptableObject.CreateInstance<StaticEnemyData>();
+        data.name = data.enemyId = id;
+        data.enemyName = prefabName;
+        data.baseHealth = health;
+        data.baseAttack = attack;
+        data.baseMagic = magic;
+        data.baseExpDrop = data.baseGoldDrop = drop;
+        data.skills = skill == null ? new StaticEnemyData.Skill[0] : new[] { new StaticEnemyData.Skill { id = skill, level = 1, interval = 6, delay = 1 } };
+
+        var go = Prefab(prefabName, typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(Enemy));
+        go.layer = LayerMask.NameToLayer("Default");
+        var enemy = go.GetComponent<Enemy>();
+        enemy.rb = go.GetComponent<Rigidbody2D>();
+        go.GetComponent<CircleCollider2D>().radius = 0.1f;
+        enemy.enemyContainer = Child(go, "Container");
+        var body = Child(enemy.enemyContainer, "Body", typeof(SpriteRenderer), typeof(Animator));
+        body.GetComponent<Animator>().runtimeAnimatorController = Animators.Enemy();
+        Wire(enemy, "animator", body.GetComponent<Animator>());
+        Wire(enemy, "bodySprites", new[] { body.GetComponent<SpriteRenderer>() });
+        Wire(enemy, "attackRangeObj", Area(go, "AttackRange", "Default", 0.35f));
+        Wire(enemy, "hitBoxObj", Area(go, "HitBox", "EnemyHitBox", 0.15f));
+        Wire(enemy, "sensorObj", Area(go, "Sensor", "Default", 1.5f));
+        Child(go, "ClickBox", typeof(BoxCollider)).layer = LayerMask.NameToLayer("Clickable");
+        Wire(enemy, "targetingCircle", Child(go, "TargetingCircle", typeof(SpriteRenderer)));
+        Wire(enemy, "questMarkerObj", Child(go, "QuestMarker", typeof(SpriteRenderer)));
+        Fill(go);
+        data.enemyPrefab = go;
+        return data;
+    }
+
+    static GameObject Area(GameObject parent, string name, string layer, float radius)
+    {
+        var go = Child(parent, name, typeof(CircleCollider2D));
+        go.layer = LayerMask.NameToLayer(layer);
+        go.GetComponent<CircleCollider2D>().isTrigger = true;
+        go.GetComponent<CircleCollider2D>().radius = radius;
+        return go;
+    }
+
+    // AudioManager's clip list: one blank clip per id.
+    public static List<AudioManager.AudioClipInfo> Clips()
+    {
+        var loops = new[] { "empty", "overworld", "overworld_02", "cave", "ruins", "kitcat", "arcanetemple", "music_victory_theme", "drakoth", "bgm_temple", "amb_overworld", "amb_kitcat", "sfx_forest_ambience" };
+        var effects = new[] { "chime_quest_complete", "chime_game_over", "chime_item_get", "chime_open_chest", "sfx_teleport_subscene", "sfx_transit_scene",
+            "sfx_speech", "sfx_panel_message", "sfx_equip_skill", "sfx_unequip_skill", "sfx_equip", "sfx_button_press", "sfx_button_press_pos",
+            "sfx_button_select", "sfx_button_popup", "sfx_world_button", "sfx_inspect_chest", "sfx_wood_shake", "sfx_window_inventory", "sfx_minimap",
+            "sfx_open_skill_ui", "sfx_combat_gethit", "sfx_player_gethit", "sfx_enemy_target", "sfx_enemy_death", "sfx_dragon_death", "sfx_level_up",
+            "sfx_catnap", "sfx_collect_gold", "sfx_collect_exp", "sfx_footstep", "sfx_water_splash", "sfx_roll", "sfx_slash", "sfx_rustle", "sfx_collided",
+            "sfx_spell_button_2", "sfx_move_cursor", "sfx_icloud_button_error", "sfx_icloud_button_success", "sfx_guitarweapon_hit", "sfx_flamepurr" };
+        var list = new List<AudioManager.AudioClipInfo>();
+        foreach (var id in loops) list.Add(new AudioManager.AudioClipInfo { id = id, clips = new[] { new AudioClip { name = id } }, volume = 1, loop = true });
+        foreach (var id in effects) list.Add(new AudioManager.AudioClipInfo { id = id, clips = new[] { new AudioClip { name = id } }, volume = 1 });
+        return list;
+    }
+
+    // VFXSystem's prefab lists: each effect an animated sprite.
+    public static void Vfx(VFXSystem vfx)
+    {
+        foreach (var name in new[] { "Basic Attack", "Dying", "skill_hit" }) vfx.vfxPrefabs.Add(Effect(name));
+        foreach (var name in new[] { "flamepurr_cast", "lightnyan_cast", "freezepaw_cast", "healing_paw_cast", "purrserk_cast", "astropaw_cast", "cattrap_cast", "cattrap_enemy_cast" })
+            vfx.skillCastVfxInfo.Add(new VFXSystem.VFXInfo { id = name, prefab = Effect(name) });
+        vfx.enemyTellInfos.Add(new VFXSystem.VFXInfo { id = "tell_circle", prefab = Effect("tell_circle") });
+    }
+
+    static GameObject Effect(string name)
+    {
+        var go = Prefab(name);
+        Child(go, "Sprite", typeof(SpriteRenderer), typeof(Animator));
+        return go;
+    }
+}

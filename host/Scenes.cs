@@ -1,0 +1,165 @@
+// The scenes the game loads by name: each builder puts into the new scene what Unity's scene file held.
+using System;
+using System.Collections.Generic;
+using TMPro;
+using UniRx;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using static Unity;
+
+public static class Scenes
+{
+    public static void Register()
+    {
+        SceneManager.RegisterSceneBuilder("Cutscene_Gardaro", s =>
+        {
+            if (Game.instance == null) Boot.BuildGame();
+            Cutscene<Cutscene_Gardaro>("Gardaro", 3f, c => c.OnCutsceneEnd());
+        });
+        SceneManager.RegisterSceneBuilder("LanguageSelect", s => LanguageSelect());
+        SceneManager.RegisterSceneBuilder("Cutscene_Prologue", s => Cutscene<Cutscene_Prologue>("Prologue", 12f, c => c.OnCutsceneEnd()));
+        SceneManager.RegisterSceneBuilder("Title", s => Title());
+        SceneManager.RegisterSceneBuilder("Cutscene_Intro", s => Cutscene<Cutscene_Intro>("Intro", 12f, c => c.OnCutsceneEnd()));
+        SceneManager.RegisterSceneBuilder("MainWorldMap", s => MainWorldMap());
+        SceneManager.RegisterSceneBuilder("DemoEnd", s => DemoEnd());
+        SceneManager.RegisterSceneBuilder("TimedDemoEnd", s => Cutscene<TimedDemoEnd>("Thanks for playing!", 2f, c => c.OnTitleAppeared()));
+    }
+
+    static GameObject Canvas(string name) => new GameObject(name, typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup));
+
+    static TextMeshProUGUI Label(GameObject parent, string name, string text)
+    {
+        var t = Child(parent, name, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+        t.text = text;
+        return t;
+    }
+
+    // A cutscene: its driver on a canvas, and the timeline's end signal after the cutscene's length.
+    static void Cutscene<T>(string title, float length, Action<T> end) where T : MonoBehaviour
+    {
+        var go = Canvas("Cutscene");
+        var driver = go.AddComponent<T>();
+        Label(go, "Caption", title);
+        Fill(go);
+        Observable.Timer(TimeSpan.FromSeconds(length)).Subscribe(_ => end(driver)).AddTo(driver);
+    }
+
+    static void LanguageSelect()
+    {
+        var go = Canvas("LanguageSelect");
+        var select = go.AddComponent<LanguageSelect>();
+        var options = new List<Button>();
+        foreach (var name in new[] { "English", "Français" })
+        {
+            var option = Child(go, name, typeof(Image), typeof(Button));
+            Label(option, "Label", name);
+            options.Add(option.GetComponent<Button>());
+        }
+        Wire(select, "options", options);
+    }
+
+    static void DemoEnd()
+    {
+        var go = Canvas("DemoEnd");
+        var end = go.AddComponent<DemoEnd>();
+        Wire(end, "buyNowText", Label(go, "Buy Now", "Buy Now"));
+        Wire(end, "returnToTitleText", Label(go, "Return to Title", "Return to Title"));
+        Fill(go);
+    }
+
+    static void Title()
+    {
+        var go = Canvas("Title");
+        var title = go.AddComponent<Title>();
+        var menu = Child(go, "Menu", typeof(Title_Menu_Console));
+        var console = menu.GetComponent<Title_Menu_Console>();
+        var normal = Child(menu, "normalRectTransform");
+        var mew = Child(menu, "mewRectTransform");
+        Wire(console, "normalRectTransform", normal.transform);
+        Wire(console, "mewRectTransform", mew.transform);
+        Wire(console, "texts", new List<TextMeshProUGUI> { Label(normal, "New Game", "New Game"), Label(normal, "Continue", "Continue"), Label(normal, "Settings", "Settings") });
+        Wire(console, "mewGameTexts", new List<TextMeshProUGUI> { Label(mew, "Mew New Game", "Mew Game"), Label(mew, "Mew Continue", "Continue Mew Game"), Label(mew, "Mew Settings", "Settings") });
+        Wire(console, "HGroupDividerPrefab", Prefab("Divider", typeof(RectTransform), typeof(Image)));
+        Wire(title, "m_ConsoleMenu", console);
+
+        var newGame = Prefabs.Window("NewGamePanel", typeof(NewGamePanel));
+        var mewGame = Prefabs.Window("MewGamePanel", typeof(MewGamePanel));
+        var confirm = Prefabs.Window("ConfirmationPanel", typeof(ConfirmationPanel));
+        var mewConfirm = Prefabs.Window("MewConfirmationPanel", typeof(MewConfirmationPanel));
+        var settings = Prefabs.Window("SettingsPanel", typeof(SystemPanel));
+        Wire(title, "m_NewGamePanel", Panel<NewGamePanel>(go, newGame));
+        Wire(title, "m_MewGamePanel", Panel<MewGamePanel>(go, mewGame));
+        Wire(title, "m_ConfirmationPanel", Panel<ConfirmationPanel>(go, confirm));
+        Wire(title, "m_MewConfirmationPanel", Panel<MewConfirmationPanel>(go, mewConfirm));
+        Wire(title, "m_SettingsPanel", Panel<SystemPanel>(go, settings));
+        var options = go.GetComponentInChildren<NewGamePanel>(true).gameObject;
+        Wire(options.GetComponent<NewGamePanel>(), "listItems", new List<NewGamePanelOption>
+        {
+            Child(options, "New Game +", typeof(NewGamePanelOption)).GetComponent<NewGamePanelOption>(),
+            Child(options, "New Game Option", typeof(NewGamePanelOption)).GetComponent<NewGamePanelOption>(),
+        });
+        Wire(go.GetComponentInChildren<MewGamePanel>(true), "modifierListItemPrefab", Prefabs.Part("ModifierItem", typeof(RectTransform), typeof(ModifierScrollListItem)));
+        var icons = go.GetComponentInChildren<MewConfirmationPanel>(true);
+        Wire(icons, "modifierIcons", Array.ConvertAll(new int[5], i => Child(icons.gameObject, "Icon" + i, typeof(Image)).GetComponent<Image>()));
+        foreach (var panel in go.GetComponentsInChildren<NewGamePanel>(true)) Wire(panel, "titleScript", title);
+        foreach (var panel in go.GetComponentsInChildren<MewGamePanel>(true)) Wire(panel, "titleScript", title);
+        Fill(go);
+    }
+
+    // A scene's panel: a copy of the panel template, inactive until shown.
+    static T Panel<T>(GameObject parent, GameObject template) where T : Component
+    {
+        var go = UnityEngine.Object.Instantiate(template, parent.transform, false);
+        go.name = template.name;
+        return go.GetComponent<T>();
+    }
+
+    static void MainWorldMap()
+    {
+        var root = new GameObject("MainWorldMap", typeof(MainWorldMap)) { tag = "Scene" };
+        var settings = Child(root, "SceneSettings", typeof(SceneInfo));
+        settings.tag = "SceneSettings";
+        var info = settings.GetComponent<SceneInfo>();
+        info.backgroundColor = new Color(0.4f, 0.7f, 0.4f);
+        info.playerStartingPoint = Child(settings, "PlayerStart").transform;
+        info.playerStartingPoint.position = new Vector3(0f, 0f, 0f);
+        var triggers = Child(settings, "questTriggerContainer");
+        var spawners = Child(settings, "spawnerContainer");
+        Wire(info, "questTriggerContainer", triggers);
+        Wire(info, "spawnerContainer", spawners);
+        Trigger<ObjectiveTrigger>(triggers, "mq001_goto_trigger", new Vector3(3f, 0f, 0f));
+        Trigger<ObjectiveTrigger>(triggers, "mq012_goto_trigger", new Vector3(-3f, 2f, 0f));
+        Trigger<CatnapTrigger>(settings, "catnap_trigger", new Vector3(-2f, 0f, 0f));
+        Spawner(spawners, "mq001_spawner", "ratty", true, 2, new Vector3(5f, 1f, 0f));
+        Spawner(spawners, "mq012_spawner", "cat_mage", true, 1, new Vector3(-5f, 1f, 0f));
+        Fill(root);
+    }
+
+    static T Trigger<T>(GameObject parent, string id, Vector3 position, float radius = 0.5f) where T : GameTrigger
+    {
+        var go = Child(parent, id, typeof(CircleCollider2D), typeof(T));
+        go.transform.position = position;
+        go.GetComponent<CircleCollider2D>().radius = radius;
+        var trigger = go.GetComponent<T>();
+        trigger.triggerId = id;
+        return trigger;
+    }
+
+    static EnemySpawner Spawner(GameObject parent, string id, string enemyId, bool questOnly, int max, Vector3 position)
+    {
+        var go = Child(parent, id, typeof(CircleCollider2D), typeof(EnemySpawner));
+        go.transform.position = position;
+        go.GetComponent<CircleCollider2D>().radius = 1f;
+        go.GetComponent<CircleCollider2D>().isTrigger = true;
+        var spawner = go.GetComponent<EnemySpawner>();
+        spawner.spawnerId = id;
+        spawner.enemyId = enemyId;
+        spawner.isQuestOnly = questOnly;
+        spawner.maxEnemies = max;
+        spawner.minLevel = 1;
+        spawner.levelModifier = 1;
+        spawner.respawnTime = 30;
+        return spawner;
+    }
+}
