@@ -14,6 +14,7 @@ namespace Rewired
         public int id;
         public string name;
         public int categoryId;
+        public int[] categoryIds;
     }
 
     public static partial class ReInput
@@ -26,10 +27,10 @@ namespace Rewired
 
         static ReInput() { EngineLoop.TimeAdvanced += () => players.Tick(); }
 
-        // Host: the action table (Rewired's input manager data).
-        public static void DefineAction(int id, string name, int categoryId)
+        // Host: the action table (Rewired's input manager data): an action is bound in the maps of these categories.
+        public static void DefineAction(int id, string name, params int[] categoryIds)
         {
-            actions[id] = new InputAction { id = id, name = name, categoryId = categoryId };
+            actions[id] = new InputAction { id = id, name = name, categoryId = categoryIds[0], categoryIds = categoryIds };
         }
 
         public static int GetActionId(string name)
@@ -88,7 +89,7 @@ namespace Rewired
         }
 
         bool Enabled(int actionId) =>
-            ReInput.actions.TryGetValue(actionId, out var a) && enabledCategories.Contains(a.categoryId);
+            ReInput.actions.TryGetValue(actionId, out var a) && enabledCategories.Overlaps(a.categoryIds);
 
         internal void Tick()
         {
