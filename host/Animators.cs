@@ -1,7 +1,7 @@
 // The animator controllers of the player, the spirit and the enemies (the states, their lengths and transitions).
 using UnityEngine;
 
-public static class Animators
+public static partial class Animators
 {
     static T On<T>(CombatAnimation clip, float hitTime = 0.5f) where T : StateMachineBehaviour
     {

@@ -10,7 +10,7 @@ using UnityEngine.UI;
 using CatQuest.Data.Static;
 using static Unity;
 
-public static class Boot
+public static partial class Boot
 {
     // Rewired's input manager data: action id, name, map categories (2 world map, 3 inventory, 4 UI, 5 minimap,
     // 8 confirmation, 10 system menu, 11 skill equip).

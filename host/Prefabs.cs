@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using static Unity;
 
-public static class Prefabs
+public static partial class Prefabs
 {
     static readonly Type[] Panel = { typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup) };
 

@@ -8,7 +8,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using static Unity;
 
-public static class Scenes
+public static partial class Scenes
 {
     public static void Register()
     {
