@@ -20,7 +20,7 @@ public static partial class Animators
         c.AddState("Hit", 0.3f, false, "Idle", On<PlayerAnimationStateBehaviour>(CombatAnimation.Hit));
         c.AddState("Die", 1f, false, null, On<PlayerAnimationStateBehaviour>(CombatAnimation.Death));
         c.AddState("Wake", 1.5f, false, "Idle", On<PlayerAnimationStateBehaviour>(CombatAnimation.Wake));
-        c.AddState("Dash", 0.3f, false, "Idle", On<PlayerAnimationStateBehaviour>(CombatAnimation.Dash)).AddEvent(0f, "Roll");
+        c.AddState("Dash", 0.3f, false, "Idle", On<PlayerAnimationStateBehaviour>(CombatAnimation.Dash), ScriptableObject.CreateInstance<DashHitBoxOff>()).AddEvent(0f, "Roll");
         c.AddState("TakeOff", 0.5f, false, "Fly", On<PlayerAnimationStateBehaviour>(CombatAnimation.TakeOff)).AddEvent(0f, "Takeoff");
         c.AddState("Fly", 1f, true);
         c.AddState("Land", 0.5f, false, "Idle", On<PlayerAnimationStateBehaviour>(CombatAnimation.Land)).AddEvent(0.4f, "Land");

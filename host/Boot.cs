@@ -77,10 +77,10 @@ public static partial class Boot
         Wire(skills, "skillIcons", skillIds.ConvertAll(id => new Sprite { name = id }));
         Wire(enemies, "enemyIds", new List<string> { "ratty", "cat_mage" });
         Wire(enemies, "enemyDataAssets", new List<StaticEnemyData> { Prefabs.Enemy("ratty", "Ratty", 20, 5, 0, 10, null), Prefabs.Enemy("cat_mage", "CatMage", 30, 6, 8, 15, "cattrap_enemy") });
-        Wire(worldMap, "metaMarkerPrefab", Prefabs.Part("MetaMarker", typeof(MetaMarker)));
-        Wire(worldMap, "questMetaMarkerPrefab", Prefabs.Part("QuestMetaMarker", typeof(QuestMetaMarker)));
-        Wire(worldMap, "infoMetaMarkerPrefab", Prefabs.Part("InfoMetaMarker", typeof(InfoMetaMarker)));
-        Wire(worldMap, "caveMetaMarkerPrefab", Prefabs.Part("CaveMetaMarker", typeof(CaveMetaMarker)));
+        Wire(worldMap, "metaMarkerPrefab", Prefabs.Marker("MetaMarker", typeof(MetaMarker)));
+        Wire(worldMap, "questMetaMarkerPrefab", Prefabs.Marker("QuestMetaMarker", typeof(QuestMetaMarker)));
+        Wire(worldMap, "infoMetaMarkerPrefab", Prefabs.Marker("InfoMetaMarker", typeof(InfoMetaMarker)));
+        Wire(worldMap, "caveMetaMarkerPrefab", Prefabs.Marker("CaveMetaMarker", typeof(CaveMetaMarker)));
 
         var audio = Child(go, "AudioManager", typeof(AudioManager));
         Wire(audio.GetComponent<AudioManager>(), "clipInfos", Prefabs.Clips());
@@ -113,8 +113,9 @@ public static partial class Boot
         var overlay = Child(go, "Overlay", typeof(RectTransform), typeof(Canvas));
         Child(overlay, "Notifications", typeof(NotificationSystem));
         var transition = Child(overlay, "SceneTransition", typeof(Image), typeof(SceneTransition));
-        for (int i = 0; i < 4; i++) Child(transition, "Loading" + i, typeof(TextMeshProUGUI));
+        for (int i = 0; i < 4; i++) Child(transition, "Loading" + i, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>().text = i == 0 ? "Loading" : ".";
         Wire(sceneManager, "effect", transition.GetComponent<SceneTransition>());
+        Prefabs.CombatParts(go);
         Fill(go);
     }
 

@@ -7,25 +7,44 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
-public static class Look
+public static partial class Look
 {
     public static void Print()
     {
         var names = new List<string>();
         for (int i = 0; i < SceneManager.sceneCount; i++) names.Add(SceneManager.GetSceneAt(i).name);
+        if (Cursor.visible) Console.WriteLine("cursor: shown");
+        if (Game.instance != null) Sounds();
         Console.WriteLine("scenes: " + string.Join(", ", names) + " (active: " + SceneManager.GetActiveScene().name + ")");
         foreach (var text in Texts()) Console.WriteLine("text: " + text.Replace("\n", " / "));
+        var models = new List<string>();
+        foreach (var go in Objects())
+            if (go.activeInHierarchy && go.GetComponent<SkinnedMeshRenderer>() is SkinnedMeshRenderer r && r.enabled) models.Add(go.name);
+        if (models.Count > 0) Console.WriteLine("models: " + string.Join(", ", models));
+        foreach (var r in Steamworks.SteamFriends.StoreOverlayRequests) Console.WriteLine("steam: store overlay " + r.appId.m_AppId + " " + r.flag);
         if (Game.instance == null) return;
         var p = Game.instance.gameData.player;
         var pos = p.worldmap.position.Value;
         Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "player: position ({0:0.##}, {1:0.##}) level {2} hp {3}/{4} mana {5}/{6} gold {7} xp {8}",
             pos.x, pos.y, p.progression.level.Value, p.combat.currentHealth.Value, p.combat.hp.Value, p.combat.currentMana.Value,
             p.combat.maxMana.Value, p.currency.gold.Value, p.progression.xp.Value));
+        Combat();
+        Skills();
+        Gear();
         var quest = p.quest.currentMainQuest;
         if (quest == null) return;
         var block = quest.index >= 0 && quest.index < quest.sequence.Length ? quest.sequence[quest.index] : null;
         var objective = block is ObjectiveBlock o ? o.type + " " + (o.triggerId ?? o.spawnerId ?? o.caveId ?? o.eventId) : block?.GetType().Name;
         Console.WriteLine("quest: " + quest.id + " \"" + quest.title + "\" step " + quest.index + " " + objective + (quest.isComplete ? " (complete)" : ""));
+    }
+
+    // What the AudioManager plays: each playing source's clip and volume.
+    static void Sounds()
+    {
+        var playing = new List<string>();
+        foreach (var s in Game.instance.audioManager.GetComponents<AudioSource>())
+            if (s.isPlaying) playing.Add(string.Format(CultureInfo.InvariantCulture, "{0} {1:0.##}", s.clip.name, s.volume));
+        if (playing.Count > 0) Console.WriteLine("sounds: " + string.Join(", ", playing));
     }
 
     // The texts on active objects under canvases, except where a canvas group hides them.

@@ -25,6 +25,7 @@ public static partial class Prefabs
         var gui = go.GetComponent<GuiSystem>();
         var uiCamera = Child(go, "UICamera", typeof(Camera));
         var canvas = Child(go, "Canvas", typeof(Canvas), typeof(CanvasScaler)).GetComponent<Canvas>();
+        CompleteBanner(canvas.gameObject);
         var canvas2 = Child(go, "Canvas2", typeof(Canvas)).GetComponent<Canvas>();
         canvas.worldCamera = canvas2.worldCamera = uiCamera.GetComponent<Camera>();
         Wire(gui, "m_Canvas", canvas);
@@ -36,6 +37,8 @@ public static partial class Prefabs
         Wire(hudScript, "objectiveTrackerPrefab", Part("ObjectiveTracker", typeof(RectTransform), typeof(Image)));
         Child(Child(hud, "m_CombatGroupTransform", typeof(CanvasGroup)), "CombatStats");
         Wire(hudScript, "m_CombatGroupTransform", hud.transform.Find("m_CombatGroupTransform"));
+        CombatHud(hud);
+        SystemHud(hud);
         Fill(hud);
         Wire(gui, "m_WorldMapHudPrefab", hud);
 
@@ -52,6 +55,8 @@ public static partial class Prefabs
         Wire(window, "m_TabsController", tabs.GetComponent<TabsController>());
         Wire(window, "equipmentTabView", inventory.GetComponentInChildren<EquipmentTabView>(true));
         Wire(window, "skillTabView", inventory.GetComponentInChildren<SkillTabView>(true));
+        SkillTab(inventory);
+        GearTab(inventory);
         Fill(inventory);
         Wire(gui, "m_InventoryWindowPrefab", inventory);
 
@@ -85,17 +90,18 @@ public static partial class Prefabs
         Wire(ps, "townPanelPrefab", town);
         Wire(ps, "messagePanelPrefab", Window("MessagePanel", typeof(MessagePanel)));
         Wire(ps, "dialogPanelPrefab", Window("DialogPanel", typeof(DialogPanel2)));
-        Wire(ps, "fadePanelPrefab", Window("FadePanel", typeof(FadePanel)));
+        Wire(ps, "fadePanelPrefab", FadeWindow());
         Wire(ps, "rewardPanelPrefab", Window("RewardPanel", typeof(RewardPanel)));
         Wire(ps, "confirmationPanelPrefab", Window("ConfirmationPanel", typeof(ConfirmationPanel)));
-        Wire(ps, "chestPanelPrefab", Window("ChestPanel", typeof(ChestPanel)));
-        Wire(ps, "itemRewardPanelPrefab", Window("ItemRewardPanel", typeof(ItemRewardPanel)));
+        Wire(ps, "chestPanelPrefab", ChestPanel());
+        Wire(ps, "itemRewardPanelPrefab", ItemRewardPanel());
         Wire(ps, "textPanelPrefab", Window("TextPanel", typeof(TextPanel)));
         Wire(ps, "questCompletePanelPrefab", Window("QuestCompletePanel", typeof(Animator), typeof(QuestCompletePanel)));
         Wire(ps, "galleryPanelPrefab", Window("GalleryPanel", typeof(GalleryPanel)));
         Wire(ps, "skillUpgradedPanelPrefab", Window("SkillUpgradedPanel", typeof(SkillUpgradedPanel)));
-        Wire(ps, "skillAnimPanelPrefab", Window("SkillAnimPanel", typeof(SkillAnimPanel)));
-        Wire(ps, "systemPanelPrefab", Window("SystemPanel", typeof(SystemPanel)));
+        Wire(ps, "skillAnimPanelPrefab", SkillAnimPanel());
+        Wire(ps, "systemPanelPrefab", SystemMenu("SystemPanel", false));
+        Panels(ps);
         return go;
     }
 
@@ -122,7 +128,7 @@ public static partial class Prefabs
     {
         var list = new GameObject[(int)CombatTextSystem.TextType.COUNT];
         for (int i = 0; i < list.Length; i++)
-            list[i] = Prefab(((CombatTextSystem.TextType)i).ToString(), typeof(TextMeshPro), typeof(ExpText));
+            list[i] = CombatText((CombatTextSystem.TextType)i);
         return list;
     }
 
@@ -150,6 +156,7 @@ public static partial class Prefabs
         Wire(enemy, "bodySprites", new[] { body.GetComponent<SpriteRenderer>() });
         Wire(enemy, "attackRangeObj", Area(go, "AttackRange", "Default", 0.35f));
         Wire(enemy, "hitBoxObj", Area(go, "HitBox", "EnemyHitBox", 0.15f));
+        enemy.attack = EnemyAttack(go);
         Wire(enemy, "sensorObj", Area(go, "Sensor", "Default", 1.5f));
         Child(go, "ClickBox", typeof(BoxCollider)).layer = LayerMask.NameToLayer("Clickable");
         Wire(enemy, "targetingCircle", Child(go, "TargetingCircle", typeof(SpriteRenderer)));
@@ -180,17 +187,16 @@ public static partial class Prefabs
             "sfx_spell_button_2", "sfx_move_cursor", "sfx_icloud_button_error", "sfx_icloud_button_success", "sfx_guitarweapon_hit", "sfx_flamepurr" };
         var list = new List<AudioManager.AudioClipInfo>();
         foreach (var id in loops) list.Add(new AudioManager.AudioClipInfo { id = id, clips = new[] { new AudioClip { name = id } }, volume = 1, loop = true });
-        foreach (var id in effects) list.Add(new AudioManager.AudioClipInfo { id = id, clips = new[] { new AudioClip { name = id } }, volume = 1 });
+        foreach (var id in effects) list.Add(new AudioManager.AudioClipInfo { id = id, clips = new[] { new AudioClip { name = id, length = 1 } }, volume = 1 });
         return list;
     }
 
     // VFXSystem's prefab lists: each effect an animated sprite.
     public static void Vfx(VFXSystem vfx)
     {
-        foreach (var name in new[] { "Basic Attack", "Dying", "skill_hit" }) vfx.vfxPrefabs.Add(Effect(name));
-        foreach (var name in new[] { "flamepurr_cast", "lightnyan_cast", "freezepaw_cast", "healing_paw_cast", "purrserk_cast", "astropaw_cast", "cattrap_cast", "cattrap_enemy_cast" })
-            vfx.skillCastVfxInfo.Add(new VFXSystem.VFXInfo { id = name, prefab = Effect(name) });
-        vfx.enemyTellInfos.Add(new VFXSystem.VFXInfo { id = "tell_circle", prefab = Effect("tell_circle") });
+        foreach (var name in new[] { "Basic Attack", "Dying" }) vfx.vfxPrefabs.Add(Effect(name));
+        SkillVfx(vfx);
+        CombatVfx(vfx);
     }
 
     static GameObject Effect(string name)

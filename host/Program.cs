@@ -32,7 +32,7 @@ public static class Program
         return 0;
     }
 
-    static bool Run(string line)
+    public static bool Run(string line)
     {
         var parts = line.Split(' ', 2);
         string arg = parts.Length > 1 ? parts[1].Trim() : "";
@@ -64,7 +64,7 @@ public static class Program
                     else SceneManager.LoadScene(arg);
                     break;
                 case "wait": EngineLoop.Run(Number(arg)); break;
-                case "look": Look.Print(); break;
+                case "look": Look.Print(); if (arg == "world") Look.World(); break;
                 case "quit": return false;
                 default: Console.WriteLine("unknown command: " + parts[0]); break;
             }

@@ -16,6 +16,7 @@ public static partial class Scenes
         {
             if (Game.instance == null) Boot.BuildGame();
             Cutscene<Cutscene_Gardaro>("Gardaro", 3f, c => c.OnCutsceneEnd());
+            new GameObject("VersionPatcher", typeof(VersionPatcher));
         });
         SceneManager.RegisterSceneBuilder("LanguageSelect", s => LanguageSelect());
         SceneManager.RegisterSceneBuilder("Cutscene_Prologue", s => Cutscene<Cutscene_Prologue>("Prologue", 12f, c => c.OnCutsceneEnd()));
@@ -24,6 +25,11 @@ public static partial class Scenes
         SceneManager.RegisterSceneBuilder("MainWorldMap", s => MainWorldMap());
         SceneManager.RegisterSceneBuilder("DemoEnd", s => DemoEnd());
         SceneManager.RegisterSceneBuilder("TimedDemoEnd", s => Cutscene<TimedDemoEnd>("Thanks for playing!", 2f, c => c.OnTitleAppeared()));
+        RegisterExtra();
+        StoryScenes();
+        SceneManager.RegisterSceneBuilder("MewGameEnd", s => MewGameEnd());
+        RegisterPlaces();
+        SceneManager.RegisterSceneBuilder("ArcaneTemple", s => ArcaneTemple());
     }
 
     static GameObject Canvas(string name) => new GameObject(name, typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup));
@@ -87,7 +93,7 @@ public static partial class Scenes
         var mewGame = Prefabs.Window("MewGamePanel", typeof(MewGamePanel));
         var confirm = Prefabs.Window("ConfirmationPanel", typeof(ConfirmationPanel));
         var mewConfirm = Prefabs.Window("MewConfirmationPanel", typeof(MewConfirmationPanel));
-        var settings = Prefabs.Window("SettingsPanel", typeof(SystemPanel));
+        var settings = Prefabs.SystemMenu("SettingsPanel", true);
         Wire(title, "m_NewGamePanel", Panel<NewGamePanel>(go, newGame));
         Wire(title, "m_MewGamePanel", Panel<MewGamePanel>(go, mewGame));
         Wire(title, "m_ConfirmationPanel", Panel<ConfirmationPanel>(go, confirm));
@@ -99,7 +105,7 @@ public static partial class Scenes
             Child(options, "New Game +", typeof(NewGamePanelOption)).GetComponent<NewGamePanelOption>(),
             Child(options, "New Game Option", typeof(NewGamePanelOption)).GetComponent<NewGamePanelOption>(),
         });
-        Wire(go.GetComponentInChildren<MewGamePanel>(true), "modifierListItemPrefab", Prefabs.Part("ModifierItem", typeof(RectTransform), typeof(ModifierScrollListItem)));
+        MewPanel(go.GetComponentInChildren<MewGamePanel>(true));
         var icons = go.GetComponentInChildren<MewConfirmationPanel>(true);
         Wire(icons, "modifierIcons", Array.ConvertAll(new int[5], i => Child(icons.gameObject, "Icon" + i, typeof(Image)).GetComponent<Image>()));
         foreach (var panel in go.GetComponentsInChildren<NewGamePanel>(true)) Wire(panel, "titleScript", title);
@@ -131,8 +137,11 @@ public static partial class Scenes
         Trigger<ObjectiveTrigger>(triggers, "mq001_goto_trigger", new Vector3(3f, 0f, 0f));
         Trigger<ObjectiveTrigger>(triggers, "mq012_goto_trigger", new Vector3(-3f, 2f, 0f));
         Trigger<CatnapTrigger>(settings, "catnap_trigger", new Vector3(-2f, 0f, 0f));
-        Spawner(spawners, "mq001_spawner", "ratty", true, 2, new Vector3(5f, 1f, 0f));
-        Spawner(spawners, "mq012_spawner", "cat_mage", true, 1, new Vector3(-5f, 1f, 0f));
+        WorldMapPlaces(settings);
+        StoryObjects(settings);
+        Spawner(spawners, "mq001_spawner", "ratty", true, 2, new Vector3(5f, 1f, 0f)).respawnTime = 0;
+        Spawner(spawners, "mq012_spawner", "cat_mage", true, 1, new Vector3(-5f, 1f, 0f)).respawnTime = 0;
+        CombatField(spawners);
         Fill(root);
     }
 

@@ -78,8 +78,8 @@ public class AudioManager : MonoBehaviour {
     effectsVolume.Subscribe(f => {
       UpdateVolume();
     });
-    musicVolume.Value = Game.instance.settings.MusicVolume;
-    effectsVolume.Value = Game.instance.settings.SFXVolume;
+    musicVolume.Value = Game.instance.settings.IsMusicMuted ? 0 : Game.instance.settings.MusicVolume;
+    effectsVolume.Value = Game.instance.settings.IsSFXMuted ? 0 : Game.instance.settings.SFXVolume;
 
     InitAudioEvents();
     UpdateVolume();

@@ -38,8 +38,8 @@ public class ChestManager : MonoBehaviour
 
         // An opened chest stays open.
         stream.EventsOfType<SystemEvent>().Where(e => e.type == SystemEvent.EventType.SCENE_ACTIVATED && e.info != null).Subscribe(e => {
-            foreach (var trigger in e.info.chestTriggers) {
-                if (IsCollected(trigger.triggerId)) {
+            foreach (var trigger in e.info.gameTriggers) {
+                if (trigger is ChestTrigger && IsCollected(trigger.triggerId)) {
                     trigger.Deactivate();
                 }
             }

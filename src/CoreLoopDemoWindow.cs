@@ -48,6 +48,8 @@ public class CoreLoopDemoWindow : CatQuest.UI.Window
     public override void Initialize(Game game)
     {
         m_Game = game;
+        m_CatEntity = new CatEntity();
+        m_CatEntity.Initialize(new CatData { stats = new CharacterData { level = 1, hp = 10, maxhp = 10, pdmg = 1 } });
         m_DamageTextPrefab = Resources.Load<Text>("Prefabs/UI/DamageFeedbackText");
 
         m_CharHpTexts[0].text = string.Format("Hp: {0}/{1}", 10, 10);

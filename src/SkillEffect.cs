@@ -24,6 +24,10 @@ public class SkillEffect : MonoBehaviour {
         StartCoroutine(Apply(source, skill));
     }
 
+    public void OnSkillCastHit() {
+        Game.gameStream.Publish(new CombatAnimationEvent { type = CombatAnimationEvent.EventType.SKILL_CAST_HIT, sender = gameObject });
+    }
+
     private IEnumerator Apply(ICombatEntity source, Skill skill) {
         targets.Clear();
         targetsList.Clear();

@@ -63,6 +63,7 @@ public class SystemSettings
         IsPowerSaving = PlayerPrefs.GetInt (PowerSaving) == 1;
         IsMusicMuted = PlayerPrefs.GetInt (MusicMuted) == 1;
         IsSFXMuted = PlayerPrefs.GetInt (SFXMuted) == 1;
+        IsPerformanceModeOn = PlayerPrefs.GetInt (PerformanceMode) == 1;
 
         var flags = PlayerPrefs.GetInt (Flags);
         IsFacebookLiked = (flags & FacebookLiked) != 0;

@@ -61,6 +61,10 @@ public class TrapSkill : MonoBehaviour {
         isActivated = false;
     }
 
+    public void OnTrapActivated() {
+        Game.gameStream.Publish(new CombatAnimationEvent { type = CombatAnimationEvent.EventType.TRAP_SKILL_ACTIVATED, sender = gameObject });
+    }
+
     private IEnumerator ActivateTrap() {
         while (isActivated) {
             StartCoroutine(Apply(source, skill));

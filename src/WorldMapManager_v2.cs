@@ -124,6 +124,7 @@ public class WorldMapManager_v2 : MonoBehaviour
 		}
 
 		Game.instance.player.TeleportTo(Game.instance.gameData.player.worldmap.position.Value);
+		grid.Init(Game.instance.gameData.player.worldmap.position.Value);
 		
 		stream.Publish(new WorldMapTriggerEvent 
 		{

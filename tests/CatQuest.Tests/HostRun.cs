@@ -7,6 +7,7 @@ using System.IO;
 public sealed class HostRun : IDisposable
 {
     public readonly string DataPath = Path.Combine(Path.GetTempPath(), "catquest-" + Guid.NewGuid().ToString("N"));
+    public string Arguments = "";
 
     static string HostDll()
     {
@@ -18,7 +19,7 @@ public sealed class HostRun : IDisposable
 
     public string Run(params string[] commands)
     {
-        var info = new ProcessStartInfo("dotnet", "\"" + HostDll() + "\"")
+        var info = new ProcessStartInfo("dotnet", "\"" + HostDll() + "\"" + Arguments)
         {
             RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false,
         };

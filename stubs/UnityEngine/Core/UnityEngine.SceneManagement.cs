@@ -10,7 +10,7 @@ namespace UnityEngine.SceneManagement
     {
         public int handle, buildIndex = -1;
         public string name;
-        public bool loaded, building;
+        public bool loaded, building, unloading;
         public readonly List<GameObject> roots = new List<GameObject>();
     }
 
@@ -116,7 +116,7 @@ namespace UnityEngine.SceneManagement
 
         public static Scene GetSceneByName(string name)
         {
-            foreach (var s in s_Loaded) if (s.name == name) return new Scene(s);
+            foreach (var s in s_Loaded) if (s.name == name && !s.unloading) return new Scene(s);
             return default;
         }
 
@@ -164,6 +164,7 @@ namespace UnityEngine.SceneManagement
             var d = scene.Data;
             if (d == null || !s_Loaded.Contains(d)) return null;
             var op = new AsyncOperation();
+            d.unloading = true;
             op.m_Finish = () => Unload(d);
             s_Ops.Add(op);
             return op;

@@ -141,8 +141,12 @@ namespace UnityEngine
             foreach (var p in old)
                 if (!now.ContainsKey(p.Key)) Notify(p.Value, "Exit");
             foreach (var p in now.ToArray())
-                if (pairs.ContainsKey(p.Key)) Notify(p.Value, old.ContainsKey(p.Key) ? "Stay" : "Enter");
+                if (pairs.ContainsKey(p.Key) && !(old.ContainsKey(p.Key) && Resting(p.Value))) Notify(p.Value, old.ContainsKey(p.Key) ? "Stay" : "Enter");
         }
+
+        // Bodies at rest sleep: a touching collision pair sends no Stay while neither body moved this step.
+        private static bool Resting(Pair p) =>
+            !p.trigger && (p.ra == null || p.ra.stepVelocity == Vector2.zero) && (p.rb == null || p.rb.stepVelocity == Vector2.zero);
 
         // A collider disabled, deactivated or destroyed leaves its pairs at once (Unity's callbacks on disable).
         internal static void Remove(Collider2D c)

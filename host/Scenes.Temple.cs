@@ -1,0 +1,28 @@
+// The Arcane Temple (issue 10): the subscene where the mage teaches the skill of the temple entered, at its altar.
+using UnityEngine;
+using static Unity;
+
+public static partial class Scenes
+{
+    static void ArcaneTemple()
+    {
+        var root = Subscene("ArcaneTemple", out var settings, typeof(ArcaneTemple));
+        Trigger<ArcaneTempleTrigger>(settings, "temple_exit_trigger", new Vector3(0f, -3f, 0f));
+        var altars = Child(settings, "triggerContainer");
+        var trigger = Trigger<ArcaneAltarTrigger>(altars, "altar_healing_paw", new Vector3(0f, 1f, 0f));
+        trigger.skillId = "healing_paw";
+        trigger.altar = Child(trigger.gameObject, "ArcaneAltar", typeof(ArcaneAltar)).GetComponent<ArcaneAltar>();
+        trigger.altar.altar = Child(trigger.altar.gameObject, "Altar", typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
+        trigger.altar.orb = Child(trigger.altar.gameObject, "Orb", typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
+        trigger.altar.mageTransform = Child(trigger.altar.gameObject, "MagePoint").transform;
+        trigger.altar.mageTransform.localPosition = new Vector3(0.5f, 0.5f, 0f);
+
+        var mage = Child(root, "Mage", typeof(WNPC));
+        Child(Child(mage, "container"), "Body", typeof(SpriteRenderer), typeof(Animator)).GetComponent<Animator>().runtimeAnimatorController = Animators.Spirit();
+        var temple = root.GetComponent<ArcaneTemple>();
+        Wire(mage.GetComponent<WNPC>(), "container", mage.transform.Find("container").gameObject);
+        Wire(temple, "mage", mage.GetComponent<WNPC>());
+        Wire(temple, "triggerContainer", altars);
+        Fill(root);
+    }
+}

@@ -1,0 +1,112 @@
+using System.IO;
+using System.Linq;
+using Xunit;
+
+// Quests and story (issue 11): each job played through the host as a user would.
+public class QuestJobTests
+{
+    static readonly string[] ToTitle = { "wait 4", "click English", "wait 2", "press enter", "wait 3" };
+    // New game to the world map, the first dialog read and the spell given.
+    static readonly string[] NewGame = { "click New Game", "wait 1", "press yes", "wait 2", "hold enter 1.5", "wait 9", "press enter", "wait 1", "press enter", "wait 1", "press enter", "wait 2" };
+    // MainQuest_001_PC: the go-to trigger at (3,0), the two rats of the spawner at (5,1); its message is then shown.
+    static readonly string[] FirstQuest = ["move 1 0 1.43", "wait 1", "move 1 0.5 1", .. Fight(16), "wait 1"];
+    // The message read, the reward shown, then MainQuest_002 (dialog, item) and MainQuest_012's opening, to its objectives.
+    static readonly string[] ToChapter12 = { "press enter", "wait 6", "press enter", "wait 2", "press enter", "wait 2", "press enter", "wait 8", "press enter", "wait 2", "press enter", "wait 3" };
+    // From about (3.25, 0.03), where the fight ends, to the town at (0,3) and its board.
+    static readonly string[] ToTown = { "move -1 0 1.55", "move 0 1 1.42", "wait 1", "press interact", "wait 2" };
+
+    static string[] Fight(int hits) => Enumerable.Repeat(new[] { "press attack", "wait 0.3" }, hits).SelectMany(c => c).ToArray();
+
+    static string[] Run(HostRun host, params string[][] parts) => host.Run(parts.SelectMany(p => p).ToArray()).Replace("\r", "").Split('\n');
+
+    [Fact]
+    public void J25_TheFirstMainQuestRunsBlockByBlockToItsRewardAndTheNextQuest()
+    {
+        using var host = new HostRun();
+        var output = Run(host, ToTitle, NewGame, ["look"], FirstQuest[..2], ["look"], FirstQuest[2..], ["look", "press enter", "wait 2", "look", "wait 4", "look"]);
+        Assert.Contains("quest: MainQuest_001_PC \"The Dragonblood\" step 3 GOTO mq001_goto_trigger", output);
+        Assert.Contains("quest: MainQuest_001_PC \"The Dragonblood\" step 4 SPAWNER mq001_spawner", output);
+        Assert.Contains("text: The road is safe again.", output);
+        Assert.Contains(output, l => l.StartsWith("player:") && l.Contains("level 2 hp 55/55"));
+        Assert.Contains("quest: MainQuest_001_PC \"The Dragonblood\" step 5 MessageBlock (complete)", output);
+        Assert.Equal("quest: MainQuest_002 \"The Mage's Gift\" step 0 DialogBlock", output.Last(l => l.StartsWith("quest:")));
+        string save = File.ReadAllText(host.Saved("save.dat"));
+        Assert.Contains("\"questsCompleted\": [\n        {\n            \"id\": \"MainQuest_001_PC\"", save.Replace("\r", ""));
+    }
+
+    [Fact]
+    public void J26_ASideQuestIsAcceptedAtTheTownAbandonedFromItsBoardThenCompletedInItsCave()
+    {
+        using var host = new HostRun();
+        var output = Run(host, ToTitle, NewGame, FirstQuest, ToChapter12, ToTown, ["look", "click Clear the Cave", "wait 1", "look", "press yes", "wait 2", "look"]);
+        Assert.Contains("text: Accept this quest?", output);
+        Assert.Equal("text: Clear the Cave", output.SkipWhile(l => l != "> press yes").First(l => l.StartsWith("text:")));
+        Assert.Contains("\"sideQuestId\": \"SideQuest_001\"", File.ReadAllText(host.Saved("save.dat")));
+
+        // Continue at the board: abandon (saved), accept again, clear the cave at (0,-3), read its message, take the reward.
+        string[] again = ["move 0 -1 0.6", "move 0 1 0.6", "wait 1", "press interact", "wait 2"];
+        output = Run(host, ["wait 4", "press enter", "wait 3", "click Continue", "wait 6"], again, ["look", "press enter", "wait 1", "press yes", "wait 6", "look"],
+            again, ["click Clear the Cave", "wait 1", "press yes", "wait 2", "move 0 -1 3.02", "wait 1", "press interact", "wait 4", "move 0 1 1.1"], Fight(12),
+            ["wait 1", "look", "press enter", "wait 6", "look"]);
+        Assert.Contains("text: Abandon quest", output);
+        Assert.Contains("text: The cave is quiet now.", output);
+        Assert.Contains("scenes: MainWorldMap, Cave_01 (active: Cave_01)", output);
+        Assert.Equal("quest: MainQuest_012 \"The Last Stand\" step 8 AllBlock", output.Last(l => l.StartsWith("quest:")));
+        string save = File.ReadAllText(host.Saved("save.dat"));
+        Assert.Contains("\"id\": \"SideQuest_001\"", save);
+    }
+
+    [Fact]
+    public void J27_AMonumentShowsItsMessageAndTheVisitIsSaved()
+    {
+        using var host = new HostRun();
+        var output = Run(host, ToTitle, NewGame, ["move 0 -1 1.43", "move 1 0 1.43", "wait 1", "press interact", "wait 2", "look", "press enter", "wait 2", "look"]);
+        Assert.Equal("text: An old monument.", output.SkipWhile(l => l != "> look").First(l => l.StartsWith("text:")));
+        Assert.DoesNotContain("text: An old monument.", output.Skip(output.ToList().LastIndexOf("> look")));
+        Assert.Contains("\"id\": \"monument_01_trigger\"", File.ReadAllText(host.Saved("save.dat")));
+    }
+
+    [Fact]
+    public void J29_TheStoryCutscenesLeadToTheWorldMap()
+    {
+        using var host = new HostRun();
+        var output = Run(host, ToTitle, ["scene Cutscene_LeaveFoundersIsle", "wait 2", "look", "wait 6", "look", "wait 14", "look"]);
+        Assert.Contains("scenes: Title, Cutscene_LeaveFoundersIsle (active: Cutscene_LeaveFoundersIsle)", output);
+        Assert.Contains("scenes: Title, Cutscene_LeaveFoundersIsle, Cutscene_EnterFelingard (active: Cutscene_EnterFelingard)", output);
+        Assert.Contains("scenes: MainWorldMap (active: MainWorldMap)", output);
+        Assert.Contains("text: Wake up, hero! / You carry the mark of the Dragonblood.", output);
+    }
+
+    // The story to its end: catnap at (-2,0), the go-to at (-3,2), enter the cave at (0,-3), the gallery, the staff,
+    // the shrine the quest teleports to and back, the last message and the save.
+    [Fact]
+    public void J29_AQuestsTeleportSubsceneIsPushedAndPoppedOnTheWayToTheStorysEnd()
+    {
+        using var host = new HostRun();
+        var output = Run(host, ToTitle, NewGame, FirstQuest, ToChapter12, ["move -1 0 2.5", "wait 1", "press interact", "wait 6", "move -1 0 0.48", "move 0 1 0.95",
+            "wait 1", "move 1 0 1.43", "move 0 -1 2.38", "wait 1", "press interact", "wait 4", "look", "press enter", "wait 2", "look", "press enter", "wait 3", "look",
+            "press enter", "wait 3", "look", "press enter", "wait 2", "press enter", "wait 7", "look"]);
+        Assert.Contains("text: The dragon falls.", output);
+        Assert.Contains("text: Golden Staff", output);
+        Assert.Contains("scenes: MainWorldMap, Cave_01, Subscene_Shrine (active: Subscene_Shrine)", output);
+        Assert.Contains("text: The old shrine glows.", output);
+        Assert.Contains("quest: MainQuest_012 \"The Last Stand\" step 18 MessageBlock", output);
+        Assert.Contains("text: Mew Game unlocked!", output);
+        Assert.DoesNotContain("Subscene_Shrine", output.SkipWhile(l => !l.Contains("step 18")));
+        Assert.Contains("\"mainQuestIndex\": 19", File.ReadAllText(host.Saved("save.dat")));
+    }
+
+    // A panel pauses the world: the rats near the town stand still while its board is open and wander once it is closed.
+    [Fact]
+    public void J30_AnOpenPanelPausesTheWorld()
+    {
+        using var host = new HostRun();
+        var output = Run(host, ToTitle, NewGame, ["move 0 1 1.43", "wait 1", "press interact", "wait 2", "look", "wait 2", "look", "press cancel", "wait 3",
+            "move 0 -1 0.6", "move 0 1 0.6", "wait 1", "press interact", "wait 2", "look"]);
+        var looks = string.Join("\n", output).Split("> look").Skip(1).Select(l => string.Join("\n", l.Split('\n').Where(x => x.StartsWith("enemy:")))).ToArray();
+        Assert.Contains("text: Clear the Cave", output);
+        Assert.NotEmpty(looks[0]);
+        Assert.Equal(looks[0], looks[1]);
+        Assert.NotEqual(looks[1], looks[2]);
+    }
+}
