@@ -1,0 +1,102 @@
+using System.IO;
+using Xunit;
+
+// World map jobs (issue 8). `look world` adds the camera, the interact button, the markers, the objective tracker,
+// the objects the world grid keeps on, the looks and the player's animation state (host/Scenes.WorldMap.cs).
+public class WorldMapJobTests
+{
+    // Title -> new game -> the first dialog read: on the world map at (0, 0).
+    static readonly string[] ToWorldMap = { "wait 4", "click English", "wait 2", "press enter", "wait 3", "click New Game", "wait 1", "press yes",
+        "wait 2", "hold enter 1.5", "wait 9", "press enter", "wait 1", "press enter", "wait 1", "press enter", "wait 2" };
+
+    static string[] Looks(HostRun host, params string[] commands) =>
+        host.Run([.. ToWorldMap, .. commands]).Replace("\r", "").Split("> look world\n");
+
+    [Fact]
+    public void J08_J38_WalkingSouthSwitchesTheFarRowOnAndBackOffAndTheLooksRun()
+    {
+        using var host = new HostRun();
+        var looks = Looks(host, "look world", "move 0 -1 3.4", "look world", "move 0 1 3.4", "look world");
+        Assert.Contains("wnpc_near, cloud_near, sparkle_01", looks[1]);
+        Assert.DoesNotContain("wnpc_far", looks[1]);
+        Assert.Contains("player: position (0, -7.05)", looks[2]);
+        Assert.Contains("wnpc_near, wnpc_far, cloud_near, cloud_far, sparkle_01", looks[2]);
+        Assert.DoesNotContain("wnpc_far", looks[3]);
+        Assert.Contains("player: position (0, 0.0", looks[3]);
+        // J38: the shore's ambience plays while the player is on it, the sign shows near it, the wind blows.
+        Assert.Contains("sign_01 hidden", looks[1]);
+        Assert.Matches("looks: .*WindStreaks playing.*sign_01 shown.*sound sfx_forest_ambience", looks[2]);
+        Assert.DoesNotContain("sfx_forest_ambience", looks[3].Split("looks:")[1]);
+        Assert.DoesNotContain("Exception", string.Concat(looks));
+    }
+
+    [Fact]
+    public void J09_J10_ATriggerShowsItsButtonAndInteractRoutesByTriggerTypeWhileTheMarkersAndTrackerPoint()
+    {
+        using var host = new HostRun();
+        var looks = Looks(host, "look world", "move 1 -1 2.02", "look world", "press interact", "wait 1", "look world", "press enter", "wait 1",
+            "move -1 1 2.02", "look world", "move -1 -1 2.02", "look world", "press interact", "wait 3", "look world");
+        Assert.Contains("button: \nmarkers: town_01_trigger, cave_01_trigger, monument_01_trigger, temple_trigger\ntracker: 0\n", looks[1]);
+        Assert.Contains("button: monument_01_trigger UI_inspect_button\n", looks[2]);
+        Assert.Matches("tracker: 1[78][0-9]\n", looks[2]);
+        Assert.Contains("text: An old monument.", looks[3]);
+        // Back at the start: the button is gone, the visited monument's marker too.
+        Assert.Contains("button: \nmarkers: town_01_trigger, cave_01_trigger, temple_trigger\n", looks[4]);
+        Assert.Contains("button: temple_trigger UI_enter_button\n", looks[5]);
+        Assert.Contains("scenes: MainWorldMap, ArcaneTemple (active: ArcaneTemple)", looks[6]);
+    }
+
+    [Fact]
+    public void J11_J35_TheMinimapZoomsOutAndPausesTheWorldAndTheCameraFollowsAndShakes()
+    {
+        using var host = new HostRun();
+        var looks = Looks(host, "press minimap", "wait 1", "move 1 0 0.5", "look world", "press minimap", "wait 1", "look world",
+            "move 1 0 0.5", "press skill1", "wait 0.1", "look world");
+        Assert.Contains("player: position (0, 0)", looks[1]);
+        Assert.Contains("camera: (0, 0, -20) fov 60 paused minimap\n", looks[1]);
+        Assert.Contains("camera: (0, 0, -3.5) fov 60\n", looks[2]);
+        // The camera stands over the player and a cast shakes it with GameValues' strong shake.
+        Assert.Matches(@"player: position \((\d\.\d+), 0\)[^$]*camera: \(\1, 0, -3\.5\) fov 60 shake 0\.3\n", looks[3]);
+    }
+
+    [Fact]
+    public void J13_TheStorysUnlocksLetTheKeyOpenTheGoldChestThePlayerWalkOnWaterAndFly()
+    {
+        using var host = new HostRun();
+        // Before: the gold chest wants a key, the shore's boundary stops the player, flying does nothing.
+        var looks = Looks(host, "move 1 -0.33 2.9", "look world", "move -1 0.33 2.9", "move 0 -1 4.2", "press fly", "wait 0.2", "look world");
+        Assert.Contains("button: world_chest_gold UI_no_key_button\n", looks[1]);
+        Assert.Matches(@"player: position \(-?0\.\d+, -8\.[12]\d?\)", looks[2]);
+        Assert.Contains("animation: Idle layer PlayerMover unlocks Skills, Meta ", looks[2]);
+        // MainQuest_012's unlock block, played to the story's end and continued at the catnap (-2, 0).
+        host.Run(MewJobTests.Story);
+        looks = host.Run("wait 4", "press enter", "wait 3", "click Continue", "wait 13", "move 0 -1 5", "look world", "press fly", "wait 0.2", "look world",
+            "wait 1", "look world", "press fly", "wait 1", "look world", "move 0 1 4", "move 1 0 3.8", "look world").Replace("\r", "").Split("> look world\n");
+        Assert.Matches(@"player: position \(-2, -10\.\d+\)", looks[1]);
+        Assert.Contains("animation: TakeOff layer PlayerMoverFlying unlocks All", looks[2]);
+        Assert.Contains("animation: Fly layer PlayerMoverFlying", looks[3]);
+        Assert.Contains("animation: Idle layer PlayerMover ", looks[4]);
+        Assert.Contains("button: world_chest_gold UI_inspect_button\n", looks[5]);
+    }
+
+    [Fact]
+    public void J23_J24_ACatnapHealsSavesAndSetsTheCheckpointWhereTheDeadPlayerRespawnsAlsoFromACave()
+    {
+        using var host = new HostRun();
+        // Hit by the field's rattys, a nap at (-2, 0), killed by the rattys, then killed in the cave.
+        var looks = Looks(host, "move -0.6 1 2.8", "wait 1", "look world", "move 0.6 -1 2.8", "move -1 0 0.4", "press interact", "wait 0.5",
+            "look world", "wait 1", "look world", "wait 1", "move -0.6 1 2.8", "wait 9", "look world", "wait 5", "look world",
+            "wait 1", "move 0.55 -0.83 1.6", "press interact", "wait 3", "move 0 1 1", "wait 12", "look world", "wait 4", "look world");
+        Assert.Contains("hp 40/50", looks[1]);
+        Assert.Contains("animation: Die layer PlayerMover unlocks Skills, Meta checkpoint (-2, 0, 0)", looks[2]);
+        Assert.Contains("text: Game Saved", looks[3]);
+        Assert.Contains("hp 50/50", looks[3]);
+        Assert.Contains("\"x\": -2", File.ReadAllText(host.Saved("save.dat")));
+        Assert.Contains("text: Game Over", looks[4]);
+        Assert.Contains("hp 0/50", looks[4]);
+        Assert.Contains("player: position (-2, 0) level 1 hp 50/50", looks[5]);
+        Assert.Contains("scenes: MainWorldMap, Cave_01 (active: Cave_01)\ntext: Game Over", looks[6]);
+        Assert.Contains("scenes: MainWorldMap (active: MainWorldMap)", looks[7]);
+        Assert.Contains("player: position (-2, 0) level 1 hp 50/50", looks[7]);
+    }
+}
