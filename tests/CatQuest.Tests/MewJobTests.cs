@@ -58,7 +58,8 @@ public class MewJobTests
     }
 }
 
-// The achievements: in this test process, the game boots with the Steam platform, which a test's own call lets pass.
+// The achievements: in this test process, the game boots on Windows (with the Razer keyboard) with the Steam platform,
+// which a test's own call lets pass.
 [CollectionDefinition("Steam", DisableParallelization = true)]
 public class SteamCollection { }
 
@@ -81,9 +82,11 @@ public class SteamAchievementJobTests
         string data = Path.Combine(Path.GetTempPath(), "catquest-steam-" + Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("CATQUEST_DATA_PATH", data);
         SteamAPI.StartedThroughSteam = true;
+        Application.platform = RuntimePlatform.WindowsPlayer;
         Boot.Start();
         Game.instance.gameObject.AddComponent<GBSocialManager>();
         Play(MewJobTests.Story);
+        Assert.True(ChromaSDK.UnityNativeChromaSDK.IsPlaying("RazerGreen_Keyboard.chroma"));
         Assert.False(Application.quitRequested);
         Assert.True(SteamUserStats.GetStat("player_level", out int level) && level == 3);
         Assert.True(SteamUserStats.GetStat("mainquests_completed", out int quests) && quests == 3);
