@@ -7,7 +7,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using CatQuest.Data.Static;
 using static Unity;
 
 public static partial class Boot
@@ -132,29 +131,16 @@ public static partial class Boot
         var body = Child(container, "Body", typeof(SpriteRenderer), typeof(Animator), typeof(AnimationEventHandler));
         body.GetComponent<Animator>().runtimeAnimatorController = Animators.Player();
         Wire(player, "animator", body.GetComponent<Animator>());
-        var parts = Child(container, "Parts");
-        for (var part = EquipData.PartRenderType.Head; part < EquipData.PartRenderType.Max; part++) Child(parts, part.ToString(), typeof(SpriteRenderer));
-        player.hitBox = Collider(go, "HitBox", "PlayerHitBox", 0.15f);
-        player.collector = Collider(go, "Collector", "Default", 0.4f);
-        player.attackRange = Collider(go, "AttackRange", "Default", 0.4f);
-        player.chargeRange = Collider(go, "ChargeRange", "Default", 1f);
-        var attack = Collider(go, "Attack", "Default", 0.3f).gameObject.AddComponent<Attack>();
-        attack.mask = global::Attack.Mask.Enemy;
-        player.attack = attack;
+        Prefabs.Parts(Child(container, "Parts"));
+        player.hitBox = Area(go, "HitBox", "PlayerHitBox", 0.15f);
+        player.collector = Area(go, "Collector", "Default", 0.4f);
+        player.attackRange = Area(go, "AttackRange", "Default", 0.4f);
+        player.chargeRange = Area(go, "ChargeRange", "Default", 1f);
+        player.attack = Prefabs.AttackArea(go, 0.3f, Attack.Mask.Enemy);
         var marker = Child(go, "MoveMarker");
         Wire(player, "playerMoveMarker", marker);
         Wire(player, "playerMoveMarkerSprite", Child(marker, "Sprite", typeof(SpriteRenderer)).GetComponent<SpriteRenderer>());
         return player;
-    }
-
-    static CircleCollider2D Collider(GameObject parent, string name, string layer, float radius)
-    {
-        var go = Child(parent, name, typeof(CircleCollider2D));
-        go.layer = LayerMask.NameToLayer(layer);
-        var c = go.GetComponent<CircleCollider2D>();
-        c.isTrigger = true;
-        c.radius = radius;
-        return c;
     }
 
     // The Game prefab's GameData inspector values; Unity's serializer makes the rest.

@@ -6,11 +6,11 @@ using static Unity;
 
 public static partial class Prefabs
 {
-    // An enemy's attack: what CombatManager_v2 overlaps with the player's hit box when the attack hits.
-    static Attack EnemyAttack(GameObject enemy)
+    // An attack: what CombatManager_v2 overlaps with the hit boxes of the mask's side when the attack hits.
+    public static Attack AttackArea(GameObject parent, float radius, Attack.Mask mask)
     {
-        var attack = Area(enemy, "Attack", "Default", 0.4f).AddComponent<Attack>();
-        attack.mask = global::Attack.Mask.Player;
+        var attack = Area(parent, "Attack", "Default", radius).gameObject.AddComponent<Attack>();
+        attack.mask = mask;
         return attack;
     }
 
@@ -70,7 +70,7 @@ public static partial class Prefabs
 
         var vfx = Child(game, "LevelUpVFX", typeof(Animator), typeof(PlayOnceAnimation), typeof(LevelUpVFX));
         Wire(vfx.GetComponent<LevelUpVFX>(), "levelUpVfx", Child(vfx, "levelUpVfx", typeof(SpriteRenderer)));
-        vfx.GetComponent<Animator>().runtimeAnimatorController = Animators.PlayOnce(1f);
+        vfx.GetComponent<Animator>().runtimeAnimatorController = Animators.PlayOnce(1f, 1f);
     }
 
     // The HUD's combat parts: the enemies' HP bars, the player's HP and mana bars under the player.
@@ -95,12 +95,12 @@ public static partial class Animators
         return c;
     }
 
-    // An effect played once: its end calls OnAnimationEnd.
-    public static AnimatorController PlayOnce(float length)
+    // An animation the Play trigger runs once; at "end" (s) its event OnAnimationEnd is sent.
+    public static AnimatorController PlayOnce(float length, float end)
     {
         var c = new AnimatorController();
         c.AddState("Empty", 1f, true);
-        c.AddState("Play", length, false, "Empty").AddEvent(length, "OnAnimationEnd");
+        c.AddState("Play", length, false, "Empty").AddEvent(end, "OnAnimationEnd");
         c.AddTransition("Empty", "Play", "Play");
         return c;
     }

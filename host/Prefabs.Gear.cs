@@ -22,14 +22,21 @@ public static partial class Prefabs
         Wire(view.GetComponent<EquipmentTabView>(), "descGroup", desc);
         foreach (var name in new[] { "Defence", "Health", "Attack", "Magic" }) Child(desc, name, typeof(IconText));
         var doll = inventory.GetComponentInChildren<PlayerEquip>(true);
-        var parts = new SpriteRenderer[12];
-        for (int i = 0; i < parts.Length; i++) parts[i] = Child(doll.gameObject, ((EquipData.PartRenderType)i).ToString(), typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
-        Wire(doll, "m_Parts", parts);
+        Wire(doll, "m_Parts", Parts(doll.gameObject));
     }
 
-    public static GameObject ChestPanel()
+    // The renderers the gear dresses: one per part (EquipData.PartRenderType), named after it.
+    public static SpriteRenderer[] Parts(GameObject parent)
     {
-        var go = Window("ChestPanel", typeof(Animator), typeof(ChestPanel));
+        var parts = new SpriteRenderer[(int)EquipData.PartRenderType.Max];
+        for (int i = 0; i < parts.Length; i++) parts[i] = Child(parent, ((EquipData.PartRenderType)i).ToString(), typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
+        return parts;
+    }
+
+    // A panel that appears, then opens (the animation events OnAppeared and OnOpened): the chest, the learnt skill's orb.
+    static GameObject OpeningWindow(string name, System.Type script)
+    {
+        var go = Window(name, typeof(Animator), script);
         var c = new AnimatorController();
         c.AddState("Empty", 1f, true);
         c.AddState("Appear", 0.5f, false, "Closed").AddEvent(0.5f, "OnAppeared");

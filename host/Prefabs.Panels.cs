@@ -1,13 +1,12 @@
-// The panel prefabs' layout and animation that the generic filler cannot know (issue 11).
+// The town panel's layout that the generic filler cannot know (issue 11).
 using System.Reflection;
 using UnityEngine;
 using static Unity;
 
 public static partial class Prefabs
 {
-    static void Panels(PanelSystem ps)
+    static void TownLayout(TownPanel panel)
     {
-        var panel = ((GameObject)Field(ps, "townPanelPrefab")).GetComponent<TownPanel>();
         var background = (GameObject)Field(panel, "backgroundLayout");
         foreach (var part in new[] { "backgroundText", "backgroundTextParagraph", "backgroundButton" })
             ((Component)Field(panel, part)).transform.SetParent(background.transform, false);
@@ -21,13 +20,6 @@ public static partial class Prefabs
         var paper = ((Component)Field(item, "panel")).transform;
         foreach (var part in new[] { "title", "questLevel", "questLevelLocked", "questLevelLabel" })
             ((Component)Field(item, part)).transform.SetParent(paper, false);
-
-        // The quest-complete stamp: the Play trigger runs it once, and it ends with the animation event.
-        var stamp = new AnimatorController();
-        stamp.AddState("Empty", 1f, true);
-        stamp.AddState("Play", 2f, false, "Empty").AddEvent(1f, "OnAnimationEnd");
-        stamp.AddTransition("Empty", "Play", "Play");
-        ((GameObject)Field(ps, "questCompletePanelPrefab")).GetComponent<Animator>().runtimeAnimatorController = stamp;
     }
 
     static object Field(object target, string name) =>

@@ -21,20 +21,6 @@ public static partial class Prefabs
         }
     }
 
-    // The learnt skill's orb: it appears, then opens (the animation events OnAppeared and OnOpened).
-    static GameObject SkillAnimPanel()
-    {
-        var go = Window("SkillAnimPanel", typeof(Animator), typeof(SkillAnimPanel));
-        var c = new AnimatorController();
-        c.AddState("Empty", 1f, true);
-        c.AddState("Appear", 0.5f, false, "Closed").AddEvent(0.5f, "OnAppeared");
-        c.AddState("Closed", 1f, true);
-        c.AddState("Open", 0.5f, false, "Empty").AddEvent(0.5f, "OnOpened");
-        c.AddTransition("Empty", "Appear", "Appear").AddTransition("Closed", "Open", "Open");
-        go.GetComponent<Animator>().runtimeAnimatorController = c;
-        return go;
-    }
-
     // The inventory's skill tab: a page of 12 skill widgets, and the detail view's 4 cast slots.
     public static void SkillTab(GameObject inventory)
     {
@@ -80,19 +66,5 @@ public static partial class Animators
         if (hitEvent != null) vfx.AddEvent(Mathf.Min(length / 2f, 0.3f), hitEvent);
         c.AddTransition("empty", "vfx", "play");
         return c;
-    }
-}
-
-public static partial class Look
-{
-    // The skills learnt, their levels and the cast slot (1-4) each one is in.
-    static void Skills()
-    {
-        var s = Game.instance.gameData.player.skills;
-        if (s.obtained.Count == 0) return;
-        var list = new System.Collections.Generic.List<string>();
-        foreach (var skill in s.obtained)
-            list.Add(skill.data.skillId + " level " + skill.level + (s.equipped.IndexOf(skill) < 0 ? "" : " in slot " + (s.equipped.IndexOf(skill) + 1)));
-        System.Console.WriteLine("skills: " + string.Join(", ", list));
     }
 }

@@ -35,8 +35,9 @@ public static partial class Prefabs
         var hudScript = hud.GetComponent<CatQuest.UI.WorldMapHUD>();
         Wire(hudScript, "buttonPrefab", Part("WorldButton", typeof(RectTransform), typeof(WorldButton)));
         Wire(hudScript, "objectiveTrackerPrefab", Part("ObjectiveTracker", typeof(RectTransform), typeof(Image)));
-        Child(Child(hud, "m_CombatGroupTransform", typeof(CanvasGroup)), "CombatStats");
-        Wire(hudScript, "m_CombatGroupTransform", hud.transform.Find("m_CombatGroupTransform"));
+        var combatGroup = Child(hud, "m_CombatGroupTransform", typeof(CanvasGroup));
+        Child(combatGroup, "CombatStats");
+        Wire(hudScript, "m_CombatGroupTransform", combatGroup.transform);
         CombatHud(hud);
         SystemHud(hud);
         Fill(hud);
@@ -85,23 +86,26 @@ public static partial class Prefabs
     {
         var go = Prefab("PanelSystem", typeof(RectTransform), typeof(PanelSystem));
         var ps = go.GetComponent<PanelSystem>();
-        var town = Window("TownPanel", typeof(TownPanel));
-        Wire(town.GetComponent<TownPanel>(), "questListItemPrefab", Part("QuestListItem", typeof(RectTransform), typeof(QuestListItem2)));
-        Wire(ps, "townPanelPrefab", town);
+        var town = Window("TownPanel", typeof(TownPanel)).GetComponent<TownPanel>();
+        Wire(town, "questListItemPrefab", Part("QuestListItem", typeof(RectTransform), typeof(QuestListItem2)));
+        TownLayout(town);
+        Wire(ps, "townPanelPrefab", town.gameObject);
         Wire(ps, "messagePanelPrefab", Window("MessagePanel", typeof(MessagePanel)));
         Wire(ps, "dialogPanelPrefab", Window("DialogPanel", typeof(DialogPanel2)));
         Wire(ps, "fadePanelPrefab", FadeWindow());
         Wire(ps, "rewardPanelPrefab", Window("RewardPanel", typeof(RewardPanel)));
         Wire(ps, "confirmationPanelPrefab", Window("ConfirmationPanel", typeof(ConfirmationPanel)));
-        Wire(ps, "chestPanelPrefab", ChestPanel());
+        Wire(ps, "chestPanelPrefab", OpeningWindow("ChestPanel", typeof(ChestPanel)));
         Wire(ps, "itemRewardPanelPrefab", ItemRewardPanel());
         Wire(ps, "textPanelPrefab", Window("TextPanel", typeof(TextPanel)));
-        Wire(ps, "questCompletePanelPrefab", Window("QuestCompletePanel", typeof(Animator), typeof(QuestCompletePanel)));
+        // The quest-complete stamp: the Play trigger runs it once, and it ends with the animation event.
+        var stamp = Window("QuestCompletePanel", typeof(Animator), typeof(QuestCompletePanel));
+        stamp.GetComponent<Animator>().runtimeAnimatorController = Animators.PlayOnce(2f, 1f);
+        Wire(ps, "questCompletePanelPrefab", stamp);
         Wire(ps, "galleryPanelPrefab", Window("GalleryPanel", typeof(GalleryPanel)));
         Wire(ps, "skillUpgradedPanelPrefab", Window("SkillUpgradedPanel", typeof(SkillUpgradedPanel)));
-        Wire(ps, "skillAnimPanelPrefab", SkillAnimPanel());
+        Wire(ps, "skillAnimPanelPrefab", OpeningWindow("SkillAnimPanel", typeof(SkillAnimPanel)));
         Wire(ps, "systemPanelPrefab", SystemMenu("SystemPanel", false));
-        Panels(ps);
         return go;
     }
 
@@ -154,25 +158,16 @@ public static partial class Prefabs
         body.GetComponent<Animator>().runtimeAnimatorController = Animators.Enemy();
         Wire(enemy, "animator", body.GetComponent<Animator>());
         Wire(enemy, "bodySprites", new[] { body.GetComponent<SpriteRenderer>() });
-        Wire(enemy, "attackRangeObj", Area(go, "AttackRange", "Default", 0.35f));
-        Wire(enemy, "hitBoxObj", Area(go, "HitBox", "EnemyHitBox", 0.15f));
-        enemy.attack = EnemyAttack(go);
-        Wire(enemy, "sensorObj", Area(go, "Sensor", "Default", 1.5f));
+        Wire(enemy, "attackRangeObj", Area(go, "AttackRange", "Default", 0.35f).gameObject);
+        Wire(enemy, "hitBoxObj", Area(go, "HitBox", "EnemyHitBox", 0.15f).gameObject);
+        enemy.attack = AttackArea(go, 0.4f, Attack.Mask.Player);
+        Wire(enemy, "sensorObj", Area(go, "Sensor", "Default", 1.5f).gameObject);
         Child(go, "ClickBox", typeof(BoxCollider)).layer = LayerMask.NameToLayer("Clickable");
         Wire(enemy, "targetingCircle", Child(go, "TargetingCircle", typeof(SpriteRenderer)));
         Wire(enemy, "questMarkerObj", Child(go, "QuestMarker", typeof(SpriteRenderer)));
         Fill(go);
         data.enemyPrefab = go;
         return data;
-    }
-
-    static GameObject Area(GameObject parent, string name, string layer, float radius)
-    {
-        var go = Child(parent, name, typeof(CircleCollider2D));
-        go.layer = LayerMask.NameToLayer(layer);
-        go.GetComponent<CircleCollider2D>().isTrigger = true;
-        go.GetComponent<CircleCollider2D>().radius = radius;
-        return go;
     }
 
     // AudioManager's clip list: one blank clip per id.

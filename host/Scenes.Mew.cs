@@ -32,13 +32,8 @@ public static partial class Scenes
     // The end of a Mew run: the reward chest that the count of rewarded modifiers chooses, then the exit to the title.
     static void MewGameEnd()
     {
-        var root = new GameObject("MewGameEnd", typeof(MewGameEnd)) { tag = "Scene" };
-        var settings = Child(root, "SceneSettings", typeof(SceneInfo));
-        settings.tag = "SceneSettings";
-        var info = settings.GetComponent<SceneInfo>();
-        info.playerStartingPoint = Child(settings, "PlayerStart").transform;
-        var chests = Child(settings, "chestTriggerContainer");
-        Wire(info, "chestTriggerContainer", chests);
+        var root = SceneRoot("MewGameEnd", Vector3.zero, out var settings, typeof(MewGameEnd));
+        var chests = Container(settings, "chestTriggerContainer");
         var end = root.GetComponent<MewGameEnd>();
         Wire(end, "armorChest", WorldChest(chests, "mew_armor_chest", ChestType.Gold, "mew_armor", new Vector3(-1f, 1.5f, 0f)));
         Wire(end, "weaponChest", WorldChest(chests, "mew_weapon_chest", ChestType.Gold, "mew_weapon", new Vector3(0f, 1.5f, 0f)));

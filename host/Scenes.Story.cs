@@ -14,19 +14,13 @@ public static partial class Scenes
 
     static void Shrine()
     {
-        var root = new GameObject("Subscene_Shrine") { tag = "Scene" };
-        var settings = Child(root, "SceneSettings", typeof(SceneInfo));
-        settings.tag = "SceneSettings";
-        settings.GetComponent<SceneInfo>().playerStartingPoint = Child(settings, "PlayerStart").transform;
-        Fill(root);
+        Fill(SceneRoot("Subscene_Shrine", Vector3.zero, out _));
     }
 
     // The statue MainQuest_012 shows, hidden until then.
     static void StoryObjects(GameObject settings)
     {
-        var container = Child(settings, "questObjectContainer");
-        Wire(settings.GetComponent<SceneInfo>(), "questObjectContainer", container);
-        var statue = Child(container, "mq012_statue", typeof(SpriteRenderer), typeof(QuestObject));
+        var statue = Child(Container(settings, "questObjectContainer"), "mq012_statue", typeof(SpriteRenderer), typeof(QuestObject));
         statue.transform.position = new Vector3(-3f, 3f, 0f);
         statue.GetComponent<QuestObject>().id = "mq012_statue";
     }

@@ -6,7 +6,7 @@ public static partial class Scenes
 {
     static void ArcaneTemple()
     {
-        var root = Subscene("ArcaneTemple", out var settings, typeof(ArcaneTemple));
+        var root = SceneRoot("ArcaneTemple", SubsceneStart, out var settings, typeof(ArcaneTemple));
         Trigger<ArcaneTempleTrigger>(settings, "temple_exit_trigger", new Vector3(0f, -3f, 0f));
         var altars = Child(settings, "triggerContainer");
         var trigger = Trigger<ArcaneAltarTrigger>(altars, "altar_healing_paw", new Vector3(0f, 1f, 0f));
@@ -17,11 +17,10 @@ public static partial class Scenes
         trigger.altar.mageTransform = Child(trigger.altar.gameObject, "MagePoint").transform;
         trigger.altar.mageTransform.localPosition = new Vector3(0.5f, 0.5f, 0f);
 
-        var mage = Child(root, "Mage", typeof(WNPC));
-        Child(Child(mage, "container"), "Body", typeof(SpriteRenderer), typeof(Animator)).GetComponent<Animator>().runtimeAnimatorController = Animators.Spirit();
+        var mage = Npc(root, "Mage");
+        mage.GetComponentInChildren<Animator>(true).runtimeAnimatorController = Animators.Spirit();
         var temple = root.GetComponent<ArcaneTemple>();
-        Wire(mage.GetComponent<WNPC>(), "container", mage.transform.Find("container").gameObject);
-        Wire(temple, "mage", mage.GetComponent<WNPC>());
+        Wire(temple, "mage", mage);
         Wire(temple, "triggerContainer", altars);
         Fill(root);
     }

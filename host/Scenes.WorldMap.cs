@@ -31,12 +31,7 @@ public static partial class Scenes
     {
         root.AddComponent<SortSprites>();
         foreach (var (name, y) in new[] { ("wnpc_near", -1.5f), ("wnpc_far", -14f) })
-        {
-            var npc = Child(root, name);
-            npc.transform.position = new Vector3(1.5f, y, 0f);
-            var body = Child(Child(npc, "container"), "Body", typeof(SpriteRenderer), typeof(Animator));
-            Wire(npc.AddComponent<WNPC>(), "container", body.transform.parent.gameObject);
-        }
+            Npc(root, name).transform.position = new Vector3(1.5f, y, 0f);
         var clouds = Child(root, "Clouds", typeof(CloudManager));
         var cm = clouds.GetComponent<CloudManager>();
         (cm.moveDistance, cm.moveDuration, cm.minOpacity, cm.maxOpacity, cm.farYOffset, cm.minCooldown, cm.maxCooldown, cm.tFade) = (2f, 4f, 0.3f, 0.8f, 5f, 0.5f, 1f, 0.2f);
@@ -72,6 +67,17 @@ public static partial class Scenes
         water.GetComponent<BoxCollider2D>().size = new Vector2(40f, 9f);
         water.GetComponent<BoxCollider2D>().isTrigger = true;
         Physics2D.IgnoreLayerCollision(LayerMask.NameToLayer("PlayerMoverFlying"), LayerMask.NameToLayer("LandBoundary"));
+    }
+
+    // A wandering cat: its body (sprite and animator) in its container.
+    static WNPC Npc(GameObject parent, string name)
+    {
+        var npc = Child(parent, name);
+        var container = Child(npc, "container");
+        Child(container, "Body", typeof(SpriteRenderer), typeof(Animator));
+        var wnpc = npc.AddComponent<WNPC>();
+        Wire(wnpc, "container", container);
+        return wnpc;
     }
 
     static GameObject Place(GameObject go, Vector3 position, bool sprite)

@@ -89,27 +89,24 @@ public static partial class Scenes
         Wire(console, "HGroupDividerPrefab", Prefab("Divider", typeof(RectTransform), typeof(Image)));
         Wire(title, "m_ConsoleMenu", console);
 
-        var newGame = Prefabs.Window("NewGamePanel", typeof(NewGamePanel));
-        var mewGame = Prefabs.Window("MewGamePanel", typeof(MewGamePanel));
-        var confirm = Prefabs.Window("ConfirmationPanel", typeof(ConfirmationPanel));
-        var mewConfirm = Prefabs.Window("MewConfirmationPanel", typeof(MewConfirmationPanel));
-        var settings = Prefabs.SystemMenu("SettingsPanel", true);
-        Wire(title, "m_NewGamePanel", Panel<NewGamePanel>(go, newGame));
-        Wire(title, "m_MewGamePanel", Panel<MewGamePanel>(go, mewGame));
-        Wire(title, "m_ConfirmationPanel", Panel<ConfirmationPanel>(go, confirm));
-        Wire(title, "m_MewConfirmationPanel", Panel<MewConfirmationPanel>(go, mewConfirm));
-        Wire(title, "m_SettingsPanel", Panel<SystemPanel>(go, settings));
-        var options = go.GetComponentInChildren<NewGamePanel>(true).gameObject;
-        Wire(options.GetComponent<NewGamePanel>(), "listItems", new List<NewGamePanelOption>
+        var newGame = Panel<NewGamePanel>(go, Prefabs.Window("NewGamePanel", typeof(NewGamePanel)));
+        var mewGame = Panel<MewGamePanel>(go, Prefabs.Window("MewGamePanel", typeof(MewGamePanel)));
+        var confirm = Panel<ConfirmationPanel>(go, Prefabs.Window("ConfirmationPanel", typeof(ConfirmationPanel)));
+        var mewConfirm = Panel<MewConfirmationPanel>(go, Prefabs.Window("MewConfirmationPanel", typeof(MewConfirmationPanel)));
+        Wire(title, "m_NewGamePanel", newGame);
+        Wire(title, "m_MewGamePanel", mewGame);
+        Wire(title, "m_ConfirmationPanel", confirm);
+        Wire(title, "m_MewConfirmationPanel", mewConfirm);
+        Wire(title, "m_SettingsPanel", Panel<SystemPanel>(go, Prefabs.SystemMenu("SettingsPanel", true)));
+        Wire(newGame, "listItems", new List<NewGamePanelOption>
         {
-            Child(options, "New Game +", typeof(NewGamePanelOption)).GetComponent<NewGamePanelOption>(),
-            Child(options, "New Game Option", typeof(NewGamePanelOption)).GetComponent<NewGamePanelOption>(),
+            Child(newGame.gameObject, "New Game +", typeof(NewGamePanelOption)).GetComponent<NewGamePanelOption>(),
+            Child(newGame.gameObject, "New Game Option", typeof(NewGamePanelOption)).GetComponent<NewGamePanelOption>(),
         });
-        MewPanel(go.GetComponentInChildren<MewGamePanel>(true));
-        var icons = go.GetComponentInChildren<MewConfirmationPanel>(true);
-        Wire(icons, "modifierIcons", Array.ConvertAll(new int[5], i => Child(icons.gameObject, "Icon" + i, typeof(Image)).GetComponent<Image>()));
-        foreach (var panel in go.GetComponentsInChildren<NewGamePanel>(true)) Wire(panel, "titleScript", title);
-        foreach (var panel in go.GetComponentsInChildren<MewGamePanel>(true)) Wire(panel, "titleScript", title);
+        MewPanel(mewGame);
+        Wire(mewConfirm, "modifierIcons", Array.ConvertAll(new int[5], i => Child(mewConfirm.gameObject, "Icon" + i, typeof(Image)).GetComponent<Image>()));
+        Wire(newGame, "titleScript", title);
+        Wire(mewGame, "titleScript", title);
         Fill(go);
     }
 
@@ -123,17 +120,10 @@ public static partial class Scenes
 
     static void MainWorldMap()
     {
-        var root = new GameObject("MainWorldMap", typeof(MainWorldMap)) { tag = "Scene" };
-        var settings = Child(root, "SceneSettings", typeof(SceneInfo));
-        settings.tag = "SceneSettings";
-        var info = settings.GetComponent<SceneInfo>();
-        info.backgroundColor = new Color(0.4f, 0.7f, 0.4f);
-        info.playerStartingPoint = Child(settings, "PlayerStart").transform;
-        info.playerStartingPoint.position = new Vector3(0f, 0f, 0f);
-        var triggers = Child(settings, "questTriggerContainer");
-        var spawners = Child(settings, "spawnerContainer");
-        Wire(info, "questTriggerContainer", triggers);
-        Wire(info, "spawnerContainer", spawners);
+        var root = SceneRoot("MainWorldMap", Vector3.zero, out var settings, typeof(MainWorldMap));
+        settings.GetComponent<SceneInfo>().backgroundColor = new Color(0.4f, 0.7f, 0.4f);
+        var triggers = Container(settings, "questTriggerContainer");
+        var spawners = Container(settings, "spawnerContainer");
         Trigger<ObjectiveTrigger>(triggers, "mq001_goto_trigger", new Vector3(3f, 0f, 0f));
         Trigger<ObjectiveTrigger>(triggers, "mq012_goto_trigger", new Vector3(-3f, 2f, 0f));
         Trigger<CatnapTrigger>(settings, "catnap_trigger", new Vector3(-2f, 0f, 0f));
@@ -143,6 +133,29 @@ public static partial class Scenes
         Spawner(spawners, "mq012_spawner", "cat_mage", true, 1, new Vector3(-5f, 1f, 0f)).respawnTime = 0;
         CombatField(spawners);
         Fill(root);
+    }
+
+    // The player's start in a subscene pushed over the world map.
+    static readonly Vector3 SubsceneStart = new Vector3(0f, -2f, 0f);
+
+    // A scene's root (tagged Scene) and its SceneInfo (tagged SceneSettings) with the player's start.
+    static GameObject SceneRoot(string name, Vector3 start, out GameObject settings, params Type[] components)
+    {
+        var root = new GameObject(name, components) { tag = "Scene" };
+        settings = Child(root, "SceneSettings", typeof(SceneInfo));
+        settings.tag = "SceneSettings";
+        var info = settings.GetComponent<SceneInfo>();
+        info.playerStartingPoint = Child(settings, "PlayerStart").transform;
+        info.playerStartingPoint.position = start;
+        return root;
+    }
+
+    // A SceneInfo container: a child named after the field that holds it.
+    static GameObject Container(GameObject settings, string field)
+    {
+        var go = Child(settings, field);
+        Wire(settings.GetComponent<SceneInfo>(), field, go);
+        return go;
     }
 
     static T Trigger<T>(GameObject parent, string id, Vector3 position, float radius = 0.5f) where T : GameTrigger

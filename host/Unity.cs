@@ -40,6 +40,16 @@ public static class Unity
         return go;
     }
 
+    // A trigger circle on a child object in that layer (a hit box, a range, a sensor).
+    public static CircleCollider2D Area(GameObject parent, string name, string layer, float radius)
+    {
+        var c = Child(parent, name, typeof(CircleCollider2D)).GetComponent<CircleCollider2D>();
+        c.gameObject.layer = LayerMask.NameToLayer(layer);
+        c.isTrigger = true;
+        c.radius = radius;
+        return c;
+    }
+
     // A serialized field set as the inspector does, private or inherited.
     public static void Wire(object target, string field, object value)
     {

@@ -106,7 +106,7 @@ namespace DG.Tweening
                     continue;
                 }
                 float dt = type == UpdateType.Fixed ? Time.fixedDeltaTime : t.isIndependentUpdate ? Time.unscaledDeltaTime : Time.deltaTime;
-                try { t.Advance(dt * t.timeScale); }
+                try { t.Advance(dt); }
                 catch (Exception e)
                 {
                     UnityEngine.Debug.LogWarning("DOTween: a tween failed and was killed: " + e);

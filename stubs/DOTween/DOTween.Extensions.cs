@@ -23,14 +23,10 @@ namespace DG.Tweening
             t.isIndependentUpdate = isIndependentUpdate;
             return t;
         }
-        public static T SetId<T>(this T t, object id) where T : Tween { t.id = id; return t; }
         public static T SetTarget<T>(this T t, object target) where T : Tween { t.target = target; return t; }
-        public static T SetAutoKill<T>(this T t, bool autoKillOnCompletion = true) where T : Tween { t.autoKill = autoKillOnCompletion; return t; }
         public static T SetRelative<T>(this T t, bool isRelative = true) where T : Tween { t.isRelative = isRelative; return t; }
         public static T OnStart<T>(this T t, TweenCallback action) where T : Tween { t.onStart = action; return t; }
-        public static T OnPlay<T>(this T t, TweenCallback action) where T : Tween { t.onPlay = action; return t; }
         public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween { t.onUpdate = action; return t; }
-        public static T OnStepComplete<T>(this T t, TweenCallback action) where T : Tween { t.onStepComplete = action; return t; }
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { t.onComplete = action; return t; }
         public static T OnKill<T>(this T t, TweenCallback action) where T : Tween { t.onKill = action; return t; }
     }
@@ -39,11 +35,7 @@ namespace DG.Tweening
     {
         public static T Play<T>(this T t) where T : Tween
         {
-            if (t.active && !t.playing && !t.complete)
-            {
-                t.playing = true;
-                if (t.started) Tween.Fire(t.onPlay);
-            }
+            if (t.active && !t.complete) t.playing = true;
             return t;
         }
 
@@ -183,18 +175,17 @@ namespace DG.Tweening
             => C(target, () => target.color, c => target.color = c, endValue, duration);
 
         public static TweenerCore<Color, Color, ColorOptions> DOBlendableColor(this SpriteRenderer target, Color endValue, float duration)
-        {
-            Color done = default;
-            var t = C(target, () => done, c => { target.color += c - done; done = c; }, endValue, duration);
-            t.afterStartup = () => t.endValue = endValue - target.color;
-            return t;
-        }
+            => Blend(target, () => target.color, c => target.color = c, endValue, duration);
 
         public static TweenerCore<Color, Color, ColorOptions> DOBlendableColor(this Graphic target, Color endValue, float duration)
+            => Blend(target, () => target.color, c => target.color = c, endValue, duration);
+
+        // Adds only its own change to the colour, so several blendable tweens can run on it together.
+        static TweenerCore<Color, Color, ColorOptions> Blend(object target, Func<Color> get, Action<Color> set, Color endValue, float duration)
         {
             Color done = default;
-            var t = C(target, () => done, c => { target.color += c - done; done = c; }, endValue, duration);
-            t.afterStartup = () => t.endValue = endValue - target.color;
+            var t = C(target, () => done, c => { set(get() + (c - done)); done = c; }, endValue, duration);
+            t.afterStartup = () => t.endValue = endValue - get();
             return t;
         }
 

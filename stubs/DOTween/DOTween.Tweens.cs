@@ -11,15 +11,14 @@ namespace DG.Tweening
 
         public object id;
         public object target;
-        public float timeScale = 1f;
-        public TweenCallback onStart, onPlay, onUpdate, onStepComplete, onComplete, onKill;
+        public TweenCallback onStart, onUpdate, onComplete, onKill;
 
         internal float delay, duration, delayElapsed, elapsed, easeOvershoot = 1.70158f;
         internal int loops = 1, completedLoops;
         internal LoopType loopType;
         internal Ease easeType = Ease.OutQuad;
         internal UpdateType updateType;
-        internal bool isIndependentUpdate, autoKill = true, isRelative;
+        internal bool isIndependentUpdate, isRelative;
         internal bool active = true, playing = true, started, complete;
         internal Sequence parent;
 
@@ -50,7 +49,6 @@ namespace DG.Tweening
         {
             started = true;
             Startup();
-            Fire(onPlay);
             Fire(onStart);
         }
 
@@ -65,16 +63,12 @@ namespace DG.Tweening
             else Render(duration > 0f ? Math.Max(0f, time / duration - done) : 1f, done);
             if (!callbacks) return;
             Fire(onUpdate);
-            if (done > completedLoops)
-            {
-                completedLoops = finished ? loops : done;
-                Fire(onStepComplete);
-            }
+            if (done > completedLoops) completedLoops = finished ? loops : done;
             if (!finished || !active) return;
             complete = true;
             playing = false;
             Fire(onComplete);
-            if (autoKill && parent == null) Kill();
+            if (parent == null) Kill();
         }
 
         internal static void Fire(TweenCallback callback)
@@ -114,28 +108,14 @@ namespace DG.Tweening
             Goto(duration * loops);
         }
 
-        public void Restart(bool includeDelay = true)
-        {
-            if (!active || parent != null) return;
-            if (this is Sequence s) s.renderedLoop = -1;
-            if (started) Render(0f, 0);
-            delayElapsed = includeDelay ? 0f : delay;
-            elapsed = 0f;
-            completedLoops = 0;
-            complete = false;
-            playing = true;
-        }
-
         public bool IsActive() => active;
         public bool IsPlaying() => active && playing;
-        public bool IsComplete() => active && complete;
-        public float Duration(bool includeLoops = true) => !includeLoops ? duration : loops == -1 ? float.PositiveInfinity : duration * loops;
-        public float Elapsed(bool includeLoops = true) => includeLoops ? elapsed : complete ? duration : Math.Max(0f, elapsed - completedLoops * duration);
 
-        public float ElapsedPercentage(bool includeLoops = true)
+        public float ElapsedPercentage()
         {
-            if (includeLoops && loops != -1) return duration > 0f ? Math.Min(1f, elapsed / (duration * loops)) : (complete ? 1f : 0f);
-            return duration > 0f ? Math.Min(1f, Elapsed(false) / duration) : (complete ? 1f : 0f);
+            if (duration <= 0f) return complete ? 1f : 0f;
+            if (loops != -1) return Math.Min(1f, elapsed / (duration * loops));
+            return Math.Min(1f, (complete ? duration : Math.Max(0f, elapsed - completedLoops * duration)) / duration);
         }
     }
 
@@ -172,7 +152,7 @@ namespace DG.Tweening
         public Sequence Append(Tween t) => Insert(duration, t);
         public Sequence Join(Tween t) => Insert(lastInsert, t);
 
-        public Sequence Insert(float atPosition, Tween t)
+        Sequence Insert(float atPosition, Tween t)
         {
             if (!Nestable(t)) return this;
             TweenManager.Remove(t);
@@ -184,30 +164,8 @@ namespace DG.Tweening
             return this;
         }
 
-        public Sequence Prepend(Tween t)
-        {
-            if (!Nestable(t)) return this;
-            Shift(t.delay + t.duration * Math.Max(1, t.loops));
-            return Insert(0f, t);
-        }
-
         public Sequence AppendInterval(float interval) { duration += interval; return this; }
-        public Sequence PrependInterval(float interval) { Shift(interval); return this; }
-        public Sequence AppendCallback(TweenCallback callback) => InsertCallback(duration, callback);
-        public Sequence PrependCallback(TweenCallback callback) { items.Insert(0, new Item { callback = callback }); return this; }
-
-        public Sequence InsertCallback(float atPosition, TweenCallback callback)
-        {
-            items.Add(new Item { time = atPosition, callback = callback });
-            duration = Math.Max(duration, atPosition);
-            return this;
-        }
-
-        void Shift(float by)
-        {
-            foreach (var i in items) i.time += by;
-            duration += by;
-        }
+        public Sequence AppendCallback(TweenCallback callback) { items.Add(new Item { time = duration, callback = callback }); return this; }
 
         // Children are shown in order of insertion; a callback fires once per loop when the position reaches it.
         internal override void Render(float t, int loop)
@@ -272,7 +230,6 @@ namespace DG.Tweening.Core
         public T2 startValue, endValue;
         public DOGetter<T1> getter;
         public DOSetter<T1> setter;
-        public TPlugOptions plugOptions;
         internal Func<T2, T2, float, T2> lerp;
         internal Func<T2, T2, T2> add;
         internal Action afterStartup;

@@ -17,9 +17,6 @@ namespace Com.LuisPedroFonseca.ProCamera2D
 
         private void Awake() { _instance = this; }
 
-        public void AddCameraTarget(Transform targetTransform) => CameraTargets.Add(targetTransform);
-        public void RemoveCameraTarget(Transform targetTransform) => CameraTargets.Remove(targetTransform);
-
         public void MoveCameraInstantlyToPosition(Vector3 cameraPos)
         {
             transform.position = new Vector3(cameraPos.x, cameraPos.y, transform.position.z);
@@ -41,8 +38,6 @@ namespace Com.LuisPedroFonseca.ProCamera2D
     {
         static ProCamera2DShake _instance;
         public bool IsShaking;
-        public int ConstantShakePreset = -1;
-        public float LastDuration;
         public Vector2 LastStrength;
 
         public static ProCamera2DShake Instance
@@ -60,12 +55,11 @@ namespace Com.LuisPedroFonseca.ProCamera2D
         public void Shake(float duration, Vector2 strength, int vibrato)
         {
             IsShaking = true;
-            LastDuration = duration;
             LastStrength = strength;
         }
 
         public void StopShaking() { IsShaking = false; }
-        public void ConstantShake(int presetIndex) { ConstantShakePreset = presetIndex; }
-        public void StopConstantShaking(float duration) { ConstantShakePreset = -1; }
+        public void ConstantShake(int presetIndex) { }
+        public void StopConstantShaking(float duration) { }
     }
 }

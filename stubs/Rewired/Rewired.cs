@@ -7,13 +7,11 @@ namespace Rewired
 {
     public enum UpdateLoopType { Update, FixedUpdate, OnGUI }
     public enum AxisRange { Full, Positive, Negative }
-    public enum ControllerType { Keyboard, Mouse, Joystick, Custom }
 
     public partial class InputAction
     {
         public int id;
         public string name;
-        public int categoryId;
         public int[] categoryIds;
     }
 
@@ -30,7 +28,7 @@ namespace Rewired
         // Host: the action table (Rewired's input manager data): an action is bound in the maps of these categories.
         public static void DefineAction(int id, string name, params int[] categoryIds)
         {
-            actions[id] = new InputAction { id = id, name = name, categoryId = categoryIds[0], categoryIds = categoryIds };
+            actions[id] = new InputAction { id = id, name = name, categoryIds = categoryIds };
         }
 
         public static int GetActionId(string name)
@@ -116,11 +114,6 @@ namespace Rewired
             State(actionId);
         }
 
-        public void RemoveInputEventDelegate(Action<InputActionEventData> callback)
-        {
-            delegates.RemoveAll(d => d.Value == callback);
-        }
-
         public bool GetButton(int actionId) => Enabled(actionId) && State(actionId).cur;
         public bool GetButtonDown(int actionId) => Enabled(actionId) && State(actionId).cur && !State(actionId).prev;
         public bool GetButtonUp(int actionId) => Enabled(actionId) && !State(actionId).cur && State(actionId).prev;
@@ -179,18 +172,10 @@ namespace Rewired
 
     public partial class Controller
     {
-        public int id;
-        public string name;
-        public ControllerType type;
         public Guid hardwareTypeGuid;
     }
 
     public partial class Joystick : Controller { }
 
-    public partial class ControllerStatusChangedEventArgs : EventArgs
-    {
-        public int controllerId;
-        public ControllerType controllerType;
-        public string name;
-    }
+    public partial class ControllerStatusChangedEventArgs : EventArgs { }
 }

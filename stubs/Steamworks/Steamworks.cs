@@ -38,7 +38,6 @@ namespace Steamworks
     {
         public ulong m_nGameID;
         public EResult m_eResult;
-        public CSteamID m_steamIDUser;
     }
 
     public partial struct UserStatsStored_t
@@ -57,9 +56,6 @@ namespace Steamworks
 
     public partial struct UserAchievementIconFetched_t
     {
-        public CGameID m_nGameID;
-        public string m_rgchAchievementName;
-        public bool m_bAchieved;
         public int m_nIconHandle;
     }
 
@@ -152,7 +148,7 @@ namespace Steamworks
         public static bool RequestCurrentStats()
         {
             if (!SteamAPI.initialized) return false;
-            Callback<UserStatsReceived_t>.Post(new UserStatsReceived_t { m_nGameID = GameId, m_eResult = EResult.k_EResultOK, m_steamIDUser = SteamUser.GetSteamID() });
+            Callback<UserStatsReceived_t>.Post(new UserStatsReceived_t { m_nGameID = GameId, m_eResult = EResult.k_EResultOK });
             return true;
         }
 

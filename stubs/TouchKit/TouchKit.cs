@@ -51,7 +51,6 @@ namespace Prime31.TouchKit
         }
 
         public static void addGestureRecognizer(TKAbstractGestureRecognizer recognizer) => instance.gestureRecognizers.Add(recognizer);
-        public static void removeGestureRecognizer(TKAbstractGestureRecognizer recognizer) => instance.gestureRecognizers.Remove(recognizer);
     }
 
     public abstract partial class TKAbstractGestureRecognizer
@@ -70,10 +69,9 @@ namespace Prime31.TouchKit
     public partial class TKSwipeRecognizer : TKAbstractGestureRecognizer
     {
         public event Action<TKSwipeRecognizer> gestureRecognizedEvent;
-        public TKSwipeDirection swipesToDetect;
         public TKSwipeDirection completedSwipeDirection;
 
-        public TKSwipeRecognizer(TKSwipeDirection swipesToDetect) { this.swipesToDetect = swipesToDetect; }
+        public TKSwipeRecognizer(TKSwipeDirection swipesToDetect) { }
 
         protected override void fireRecognizedEvent() => gestureRecognizedEvent?.Invoke(this);
     }

@@ -25,8 +25,6 @@ namespace UniRx
         private bool isStopped, isDisposed;
         private Exception error;
 
-        public bool HasObservers => observers.Length > 0 && !isStopped && !isDisposed;
-
         public void OnNext(T value)
         {
             Check();

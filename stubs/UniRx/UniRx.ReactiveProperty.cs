@@ -80,8 +80,6 @@ namespace UniRx
     [AttributeUsage(AttributeTargets.Field)]
     public partial class RangeReactivePropertyAttribute : Attribute
     {
-        public float Min { get; }
-        public float Max { get; }
-        public RangeReactivePropertyAttribute(float min, float max) { Min = min; Max = max; }
+        public RangeReactivePropertyAttribute(float min, float max) { }
     }
 }

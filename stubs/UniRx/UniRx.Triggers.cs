@@ -45,75 +45,55 @@ namespace UniRx.Triggers
         }
     }
 
-    public abstract partial class ObservableTriggerBase : MonoBehaviour
-    {
-        protected abstract void RaiseOnCompletedOnDestroy();
-        private void OnDestroy() => RaiseOnCompletedOnDestroy();
-    }
-
     // One trigger class per handler interface, so a trigger makes its object a target only for that event.
-    public abstract partial class ObservablePointerTriggerBase : ObservableTriggerBase
+    public abstract partial class ObservablePointerTriggerBase : MonoBehaviour
     {
         [NonSerialized] private Subject<PointerEventData> subject;
 
         protected void Raise(PointerEventData eventData) => subject?.OnNext(eventData);
-        protected IObservable<PointerEventData> Observe() => subject ??= new Subject<PointerEventData>();
-        protected override void RaiseOnCompletedOnDestroy() => subject?.OnCompleted();
+        internal IObservable<PointerEventData> Observe() => subject ??= new Subject<PointerEventData>();
+        private void OnDestroy() => subject?.OnCompleted();
     }
 
     public partial class ObservablePointerClickTrigger : ObservablePointerTriggerBase, IPointerClickHandler
     {
         void IPointerClickHandler.OnPointerClick(PointerEventData eventData) => Raise(eventData);
-        public IObservable<PointerEventData> OnPointerClickAsObservable() => Observe();
     }
 
     public partial class ObservablePointerDownTrigger : ObservablePointerTriggerBase, IPointerDownHandler
     {
         void IPointerDownHandler.OnPointerDown(PointerEventData eventData) => Raise(eventData);
-        public IObservable<PointerEventData> OnPointerDownAsObservable() => Observe();
     }
 
     public partial class ObservablePointerUpTrigger : ObservablePointerTriggerBase, IPointerUpHandler
     {
         void IPointerUpHandler.OnPointerUp(PointerEventData eventData) => Raise(eventData);
-        public IObservable<PointerEventData> OnPointerUpAsObservable() => Observe();
     }
 
     public partial class ObservablePointerEnterTrigger : ObservablePointerTriggerBase, IPointerEnterHandler
     {
         void IPointerEnterHandler.OnPointerEnter(PointerEventData eventData) => Raise(eventData);
-        public IObservable<PointerEventData> OnPointerEnterAsObservable() => Observe();
     }
 
     public partial class ObservablePointerExitTrigger : ObservablePointerTriggerBase, IPointerExitHandler
     {
         void IPointerExitHandler.OnPointerExit(PointerEventData eventData) => Raise(eventData);
-        public IObservable<PointerEventData> OnPointerExitAsObservable() => Observe();
     }
 
     public static partial class ObservableTriggerExtensions
     {
-        private static T Trigger<T>(Component component) where T : Component
+        private static IObservable<PointerEventData> On<T>(Component component) where T : ObservablePointerTriggerBase
         {
-            if (component == null || component.gameObject == null) return null;
+            if (component == null || component.gameObject == null) return Observable.Empty<PointerEventData>();
             var trigger = component.GetComponent<T>();
-            return trigger != null ? trigger : component.gameObject.AddComponent<T>();
+            return (trigger != null ? trigger : component.gameObject.AddComponent<T>()).Observe();
         }
 
-        public static IObservable<PointerEventData> OnPointerClickAsObservable(this Component component)
-            => Trigger<ObservablePointerClickTrigger>(component)?.OnPointerClickAsObservable() ?? Observable.Empty<PointerEventData>();
-
-        public static IObservable<PointerEventData> OnPointerDownAsObservable(this Component component)
-            => Trigger<ObservablePointerDownTrigger>(component)?.OnPointerDownAsObservable() ?? Observable.Empty<PointerEventData>();
-
-        public static IObservable<PointerEventData> OnPointerUpAsObservable(this Component component)
-            => Trigger<ObservablePointerUpTrigger>(component)?.OnPointerUpAsObservable() ?? Observable.Empty<PointerEventData>();
-
-        public static IObservable<PointerEventData> OnPointerEnterAsObservable(this Component component)
-            => Trigger<ObservablePointerEnterTrigger>(component)?.OnPointerEnterAsObservable() ?? Observable.Empty<PointerEventData>();
-
-        public static IObservable<PointerEventData> OnPointerExitAsObservable(this Component component)
-            => Trigger<ObservablePointerExitTrigger>(component)?.OnPointerExitAsObservable() ?? Observable.Empty<PointerEventData>();
+        public static IObservable<PointerEventData> OnPointerClickAsObservable(this Component component) => On<ObservablePointerClickTrigger>(component);
+        public static IObservable<PointerEventData> OnPointerDownAsObservable(this Component component) => On<ObservablePointerDownTrigger>(component);
+        public static IObservable<PointerEventData> OnPointerUpAsObservable(this Component component) => On<ObservablePointerUpTrigger>(component);
+        public static IObservable<PointerEventData> OnPointerEnterAsObservable(this Component component) => On<ObservablePointerEnterTrigger>(component);
+        public static IObservable<PointerEventData> OnPointerExitAsObservable(this Component component) => On<ObservablePointerExitTrigger>(component);
     }
 }
 

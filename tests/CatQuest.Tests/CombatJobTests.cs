@@ -1,13 +1,11 @@
 using System.IO;
 using Xunit;
+using static Script;
 
 // Combat jobs (issue 9) on MainWorldMap: the ratty field (field_spawner, 3 rattys, 30 s respawn) up-left of the
 // start, the cat mage (field_mage_spawner) down-right.
 public class CombatJobTests
 {
-    // Title -> new game -> the first dialog read: on the world map at (0, 0).
-    static readonly string[] ToWorldMap = { "wait 4", "click English", "wait 2", "press enter", "wait 3", "click New Game", "wait 1", "press yes",
-        "wait 2", "hold enter 1.5", "wait 9", "press enter", "wait 1", "press enter", "wait 1", "press enter", "wait 2" };
     static readonly string[] ToField = { "move -0.6 0.8 2.2" };
     static readonly string[] Fight = { "press attack", "wait 0.5", "press attack", "wait 0.5", "press attack", "wait 0.5", "press attack", "wait 2" };
     // Rows 0.84 apart over about 2.5 x 2.5 around the fight, back to where it started: the orbs are picked up.
@@ -25,7 +23,7 @@ public class CombatJobTests
             "wait 15", .. Fight, .. Sweep, "wait 20", .. Fight, .. Sweep[..7], "look"]);
         Assert.Contains("enemy: ratty level 1 hp 10/20", looks[1]);
         Assert.Contains("world text: 10\n", looks[1]);
-        Assert.Contains("enemy hp bar: ", looks[1]);
+        Assert.Matches(@"enemy hp bar: [1-9]?\d%\n", looks[1]);
         Assert.Contains("level 1 hp 30/50 mana 10/10 gold 30 xp 30\n", looks[2]);
         Assert.DoesNotContain("orb:", looks[2]);
         // The fifth ratty's xp orb: 50 xp is level 2 (ExpToNextLevel(1)), with level 2's stats; the game saves it.

@@ -41,16 +41,14 @@ public class DataTests
         settings.TextData.AddRange(new[] { "Data/CSV/strings.en", "Data/CSV/strings.fr" });
         var formats = typeof(StringKey).GetFields().Select(f => (string)f.GetValue(null)).Where(k => k.EndsWith("_FORMAT")).ToList();
         Assert.NotEmpty(formats);
+        // The manager's own loader, on an object that never wakes: no PlayerPrefs, no LocalizationManager.instance.
+        var go = new GameObject("Localization");
+        go.SetActive(false);
+        var manager = go.AddComponent<LocalizationManager>();
+        typeof(LocalizationManager).GetField("defaultLocalizationSettings", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(manager, settings);
         foreach (var language in settings.LanguageCodes)
         {
-            // The manager loads the language remembered in PlayerPrefs when it wakes.
-            PlayerPrefs.SetString("Language", language);
-            var go = new GameObject("Localization");
-            go.SetActive(false);
-            var manager = go.AddComponent<LocalizationManager>();
-            typeof(LocalizationManager).GetField("defaultLocalizationSettings", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(manager, settings);
-            go.SetActive(true);
-            Assert.Equal(language, manager.currentLanguage);
+            typeof(LocalizationManager).GetMethod("LoadStrings", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(manager, new object[] { language });
             foreach (var key in formats)
                 Assert.Contains("{0}", manager.GetString(key));
         }

@@ -27,19 +27,14 @@ public class FormulaRuleTests
     }
 
     [Fact]
-    public void StatGrowsEachLevelRoundedAwayFromZero()
+    public void StatGrowsEachLevelRoundedAwayFromZeroAndSlowsByOnePercentEveryTenLevels()
     {
         Assert.Equal(12, Formula.GetStatValue(10, 0.15f, 2));   // ceil(11.5)
         Assert.Equal(14, Formula.GetStatValue(10, 0.15f, 3));   // ceil(1.15 * 12)
         Assert.Equal(-12, Formula.GetStatValue(-10, 0.15f, 2)); // floor(-11.5)
         Assert.Equal(-14, Formula.GetStatValue(-10, 0.15f, 3));
-    }
-
-    [Fact]
-    public void StatGrowthSlowsByOnePercentEveryTenLevels()
-    {
-        Assert.Equal(512, Formula.GetStatValue(1, 1f, 10));  // doubles up to level 10
-        Assert.Equal(1019, Formula.GetStatValue(1, 1f, 11)); // then x1.99: ceil(1018.88)
+        Assert.Equal(512, Formula.GetStatValue(1, 1f, 10));     // doubles up to level 10
+        Assert.Equal(1019, Formula.GetStatValue(1, 1f, 11));    // then x1.99: ceil(1018.88)
     }
 
     [Fact]

@@ -1,16 +1,10 @@
 using System.IO;
 using Xunit;
+using static Script;
 
 // The start (issue 7): each job runs the host as a process on its own data folder.
 public class HostJobTests
 {
-    // First run: logo, language choice, prologue (skipped), title.
-    static readonly string[] ToTitle = { "wait 4", "click English", "wait 2", "press enter", "wait 3" };
-    // Title -> New Game -> yes -> intro (held to skip) -> world map, the player wakes.
-    static readonly string[] NewGame = { "click New Game", "wait 1", "press yes", "wait 2", "hold enter 1.5", "wait 9" };
-    // The first dialog's two lines, then the spell is given (the game saves).
-    static readonly string[] ReadDialog = { "press enter", "wait 1", "press enter", "wait 1", "press enter", "wait 2" };
-
     [Fact]
     public void J01_BootBuildsTheGameAndWritesThePlayerFile()
     {
@@ -31,7 +25,7 @@ public class HostJobTests
         Assert.Contains("scenes: Title (active: Title)\ntext: New Game\ntext: Continue\ntext: Settings\nplayer", output);
         Assert.Contains("text: Are you sure?", output);
         Assert.EndsWith("text: Settings\nplayer: position (-1000, 0) level 1 hp 50/50 mana 10/10 gold 0 xp 0\n", output.Replace("\r", ""));
-        Assert.Contains("Language", File.ReadAllText(host.Saved("playerprefs.txt")));
+        Assert.Contains("Language\ten", File.ReadAllText(host.Saved("playerprefs.txt")));
         Assert.Contains("scenes: Cutscene_Prologue", host.Run("wait 4", "look"));
     }
 
@@ -51,10 +45,10 @@ public class HostJobTests
     public void J05_ContinueStandsAtTheSavedCheckpointAndATamperedSaveIsRefused()
     {
         using var host = new HostRun();
-        host.Run([.. ToTitle, .. NewGame, .. ReadDialog, "move -1 0 0.9", "press interact", "wait 3"]);
+        host.Run([.. ToWorldMap, "move -1 0 0.9", "press interact", "wait 3"]);
         string save = File.ReadAllText(host.Saved("save.dat"));
         Assert.Contains("\"x\": -2", save);
-        string[] toContinue = { "wait 4", "press enter", "wait 3", "click Continue", "wait 3", "look" };
+        string[] toContinue = [.. ToTitleAgain, "click Continue", "wait 3", "look"];
         string output = host.Run(toContinue);
         Assert.Contains("scenes: MainWorldMap", output);
         Assert.Contains("player: position (-2, 0) level 1 hp 50/50 mana 10/10 gold 0 xp 0", output);
@@ -71,7 +65,7 @@ public class HostJobTests
     public void J06_ReturnToTitleResetsTheGameForANewStart()
     {
         using var host = new HostRun();
-        string output = host.Run([.. ToTitle, .. NewGame, .. ReadDialog, "scene DemoEnd", "wait 1", "click Return to Title", "wait 3", "look", .. NewGame, "look"]);
+        string output = host.Run([.. ToWorldMap, "scene DemoEnd", "wait 1", "click Return to Title", "wait 3", "look", .. NewGame, "look"]);
         Assert.Contains("scenes: Title (active: Title)\ntext: New Game", output);
         Assert.EndsWith("text: Wake up, hero! / You carry the mark of the Dragonblood.\nplayer: position (0, 0) level 1 hp 50/50 mana 10/10 gold 0 xp 0\nquest: MainQuest_001_PC \"The Dragonblood\" step 0 DialogBlock\n", output.Replace("\r", ""));
         Assert.DoesNotContain("Exception", output);

@@ -7,7 +7,6 @@ using System.IO;
 public sealed class HostRun : IDisposable
 {
     public readonly string DataPath = Path.Combine(Path.GetTempPath(), "catquest-" + Guid.NewGuid().ToString("N"));
-    public string Arguments = "";
 
     static string HostDll()
     {
@@ -19,7 +18,7 @@ public sealed class HostRun : IDisposable
 
     public string Run(params string[] commands)
     {
-        var info = new ProcessStartInfo("dotnet", "\"" + HostDll() + "\"" + Arguments)
+        var info = new ProcessStartInfo("dotnet", "\"" + HostDll() + "\"")
         {
             RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false,
         };

@@ -1,25 +1,17 @@
 using System.IO;
 using Xunit;
+using static Script;
 
 // Places and gear (issue 12): the cave, chests, Kit Cat's smithy, the inventory. World map: cave (0,-3), Kit Cat (3,3),
 // gold chest (6,-2), coin chest (-6,-2); in the cave the player starts at (0,-2), its exit is at (0,-3), its chest at (2,-2).
 public class PlacesJobTests
 {
-    static readonly string[] ToWorldMap = { "wait 4", "click English", "wait 2", "press enter", "wait 3", "click New Game", "wait 1", "press yes",
-        "wait 2", "hold enter 1.5", "wait 9", "press enter", "wait 1", "press enter", "wait 1", "press enter", "wait 2" };
     static readonly string[] ToCave = { "move 0 -1 1.5", "wait 0.5", "press interact", "wait 3" };
     static readonly string[] OpenCaveChest = { "move 1 0 0.95", "wait 0.5", "press interact", "wait 2", "press enter", "wait 2" };
     // The first quest's two rattys, its story read to the end: 210 gold, at (3.75, 0.57).
     static readonly string[] EarnGold = ["move 1 0 1.5", "wait 2", .. Repeat(5, "press attack", "wait 0.6"), "wait 3", .. Repeat(18, "press enter", "wait 1")];
     static readonly string[] ToSmithyChest = { "move -0.295 0.955 1.21", "wait 0.5", "press interact", "wait 3", "move 0.7071 0.7071 1.347", "wait 0.5" };
     static readonly string[] BuyChest = { "press interact", "wait 2", "press enter", "wait 1", "press yes", "wait 2", "press enter", "wait 2" };
-
-    static string[] Repeat(int n, params string[] commands)
-    {
-        var all = new string[n * commands.Length];
-        for (int i = 0; i < all.Length; i++) all[i] = commands[i % commands.Length];
-        return all;
-    }
 
     [Fact]
     public void J19_ClearingTheCaveShowsCompleteCreditsItAndTheExitLeadsBackToItsDoor()
@@ -52,8 +44,8 @@ public class PlacesJobTests
         Assert.DoesNotContain("world_chest_gold", save);
 
         // After a reload the coin chest stays open: nothing more to take.
-        var again = host.Run("wait 4", "press enter", "wait 3", "click Continue", "wait 8", "press enter", "wait 1", "press enter", "wait 1",
-            "press enter", "wait 2", "move 0 -1 0.95", "move -1 0 2.86", "wait 0.5", "press interact", "wait 1", "look");
+        var again = host.Run([.. ToTitleAgain, "click Continue", "wait 8", "press enter", "wait 1", "press enter", "wait 1",
+            "press enter", "wait 2", "move 0 -1 0.95", "move -1 0 2.86", "wait 0.5", "press interact", "wait 1", "look"]);
         Assert.Contains("player: position (-6.14, -1.9)", again);
         Assert.Contains("gold 50 ", again);
     }

@@ -1,13 +1,12 @@
 using System.IO;
 using System.Linq;
 using Xunit;
+using static Script;
 
 // Quests and story (issue 11): each job played through the host as a user would.
+// J29's teleport subscene (the shrine) is checked on the way to the story's end, in MewJobTests' J28_J29 test.
 public class QuestJobTests
 {
-    static readonly string[] ToTitle = { "wait 4", "click English", "wait 2", "press enter", "wait 3" };
-    // New game to the world map, the first dialog read and the spell given.
-    static readonly string[] NewGame = { "click New Game", "wait 1", "press yes", "wait 2", "hold enter 1.5", "wait 9", "press enter", "wait 1", "press enter", "wait 1", "press enter", "wait 2" };
     // MainQuest_001_PC: the go-to trigger at (3,0), the two rats of the spawner at (5,1); its message is then shown.
     static readonly string[] FirstQuest = ["move 1 0 1.43", "wait 1", "move 1 0.5 1", .. Fight(16), "wait 1"];
     // The message read, the reward shown, then MainQuest_002 (dialog, item) and MainQuest_012's opening, to its objectives.
@@ -15,7 +14,7 @@ public class QuestJobTests
     // From about (3.25, 0.03), where the fight ends, to the town at (0,3) and its board.
     static readonly string[] ToTown = { "move -1 0 1.55", "move 0 1 1.42", "wait 1", "press interact", "wait 2" };
 
-    static string[] Fight(int hits) => Enumerable.Repeat(new[] { "press attack", "wait 0.3" }, hits).SelectMany(c => c).ToArray();
+    static string[] Fight(int hits) => Repeat(hits, "press attack", "wait 0.3");
 
     static string[] Run(HostRun host, params string[][] parts) => host.Run(parts.SelectMany(p => p).ToArray()).Replace("\r", "").Split('\n');
 
@@ -23,7 +22,7 @@ public class QuestJobTests
     public void J25_TheFirstMainQuestRunsBlockByBlockToItsRewardAndTheNextQuest()
     {
         using var host = new HostRun();
-        var output = Run(host, ToTitle, NewGame, ["look"], FirstQuest[..2], ["look"], FirstQuest[2..], ["look", "press enter", "wait 2", "look", "wait 4", "look"]);
+        var output = Run(host, ToWorldMap, ["look"], FirstQuest[..2], ["look"], FirstQuest[2..], ["look", "press enter", "wait 2", "look", "wait 4", "look"]);
         Assert.Contains("quest: MainQuest_001_PC \"The Dragonblood\" step 3 GOTO mq001_goto_trigger", output);
         Assert.Contains("quest: MainQuest_001_PC \"The Dragonblood\" step 4 SPAWNER mq001_spawner", output);
         Assert.Contains("text: The road is safe again.", output);
@@ -38,14 +37,14 @@ public class QuestJobTests
     public void J26_ASideQuestIsAcceptedAtTheTownAbandonedFromItsBoardThenCompletedInItsCave()
     {
         using var host = new HostRun();
-        var output = Run(host, ToTitle, NewGame, FirstQuest, ToChapter12, ToTown, ["look", "click Clear the Cave", "wait 1", "look", "press yes", "wait 2", "look"]);
+        var output = Run(host, ToWorldMap, FirstQuest, ToChapter12, ToTown, ["look", "click Clear the Cave", "wait 1", "look", "press yes", "wait 2", "look"]);
         Assert.Contains("text: Accept this quest?", output);
         Assert.Equal("text: Clear the Cave", output.SkipWhile(l => l != "> press yes").First(l => l.StartsWith("text:")));
         Assert.Contains("\"sideQuestId\": \"SideQuest_001\"", File.ReadAllText(host.Saved("save.dat")));
 
         // Continue at the board: abandon (saved), accept again, clear the cave at (0,-3), read its message, take the reward.
         string[] again = ["move 0 -1 0.6", "move 0 1 0.6", "wait 1", "press interact", "wait 2"];
-        output = Run(host, ["wait 4", "press enter", "wait 3", "click Continue", "wait 6"], again, ["look", "press enter", "wait 1", "press yes", "wait 6", "look"],
+        output = Run(host, ToTitleAgain, ["click Continue", "wait 6"], again, ["look", "press enter", "wait 1", "press yes", "wait 6", "look"],
             again, ["click Clear the Cave", "wait 1", "press yes", "wait 2", "move 0 -1 3.02", "wait 1", "press interact", "wait 4", "move 0 1 1.1"], Fight(12),
             ["wait 1", "look", "press enter", "wait 6", "look"]);
         Assert.Contains("text: Abandon quest", output);
@@ -60,7 +59,7 @@ public class QuestJobTests
     public void J27_AMonumentShowsItsMessageAndTheVisitIsSaved()
     {
         using var host = new HostRun();
-        var output = Run(host, ToTitle, NewGame, ["move 0 -1 1.43", "move 1 0 1.43", "wait 1", "press interact", "wait 2", "look", "press enter", "wait 2", "look"]);
+        var output = Run(host, ToWorldMap, ["move 0 -1 1.43", "move 1 0 1.43", "wait 1", "press interact", "wait 2", "look", "press enter", "wait 2", "look"]);
         Assert.Equal("text: An old monument.", output.SkipWhile(l => l != "> look").First(l => l.StartsWith("text:")));
         Assert.DoesNotContain("text: An old monument.", output.Skip(output.ToList().LastIndexOf("> look")));
         Assert.Contains("\"id\": \"monument_01_trigger\"", File.ReadAllText(host.Saved("save.dat")));
@@ -77,31 +76,12 @@ public class QuestJobTests
         Assert.Contains("text: Wake up, hero! / You carry the mark of the Dragonblood.", output);
     }
 
-    // The story to its end: catnap at (-2,0), the go-to at (-3,2), enter the cave at (0,-3), the gallery, the staff,
-    // the shrine the quest teleports to and back, the last message and the save.
-    [Fact]
-    public void J29_AQuestsTeleportSubsceneIsPushedAndPoppedOnTheWayToTheStorysEnd()
-    {
-        using var host = new HostRun();
-        var output = Run(host, ToTitle, NewGame, FirstQuest, ToChapter12, ["move -1 0 2.5", "wait 1", "press interact", "wait 6", "move -1 0 0.48", "move 0 1 0.95",
-            "wait 1", "move 1 0 1.43", "move 0 -1 2.38", "wait 1", "press interact", "wait 4", "look", "press enter", "wait 2", "look", "press enter", "wait 3", "look",
-            "press enter", "wait 3", "look", "press enter", "wait 2", "press enter", "wait 7", "look"]);
-        Assert.Contains("text: The dragon falls.", output);
-        Assert.Contains("text: Golden Staff", output);
-        Assert.Contains("scenes: MainWorldMap, Cave_01, Subscene_Shrine (active: Subscene_Shrine)", output);
-        Assert.Contains("text: The old shrine glows.", output);
-        Assert.Contains("quest: MainQuest_012 \"The Last Stand\" step 18 MessageBlock", output);
-        Assert.Contains("text: Mew Game unlocked!", output);
-        Assert.DoesNotContain("Subscene_Shrine", output.SkipWhile(l => !l.Contains("step 18")));
-        Assert.Contains("\"mainQuestIndex\": 19", File.ReadAllText(host.Saved("save.dat")));
-    }
-
     // A panel pauses the world: the rats near the town stand still while its board is open and wander once it is closed.
     [Fact]
     public void J30_AnOpenPanelPausesTheWorld()
     {
         using var host = new HostRun();
-        var output = Run(host, ToTitle, NewGame, ["move 0 1 1.43", "wait 1", "press interact", "wait 2", "look", "wait 2", "look", "press cancel", "wait 3",
+        var output = Run(host, ToWorldMap, ["move 0 1 1.43", "wait 1", "press interact", "wait 2", "look", "wait 2", "look", "press cancel", "wait 3",
             "move 0 -1 0.6", "move 0 1 0.6", "wait 1", "press interact", "wait 2", "look"]);
         var looks = string.Join("\n", output).Split("> look").Skip(1).Select(l => string.Join("\n", l.Split('\n').Where(x => x.StartsWith("enemy:")))).ToArray();
         Assert.Contains("text: Clear the Cave", output);

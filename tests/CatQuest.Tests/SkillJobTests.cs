@@ -1,13 +1,10 @@
 using System.IO;
-using System.Linq;
 using Xunit;
+using static Script;
 
 // Skill jobs (issue 10): cast a skill, the skill loadout, the Arcane Temple. Flamepurr (2 mana) is given in slot 1.
 public class SkillJobTests
 {
-    // Title -> new game -> the first dialog read: on the world map at (0, 0), 10 mana, flamepurr in slot 1.
-    static readonly string[] ToWorldMap = { "wait 4", "click English", "wait 2", "press enter", "wait 3", "click New Game", "wait 1", "press yes",
-        "wait 2", "hold enter 1.5", "wait 9", "press enter", "wait 1", "press enter", "wait 1", "press enter", "wait 2" };
     // To the quest's goto trigger at (3, 0): its two rattys come at the player.
     static readonly string[] ToRattys = { "move 1 0 1.5", "wait 2" };
 
@@ -22,7 +19,7 @@ public class SkillJobTests
     {
         using var host = new HostRun();
         // The first quest (the two rattys burnt) and the next ones' dialogs: 200 gold.
-        string[] quests = ["press skill1", "wait 5", .. Enumerable.Repeat(new[] { "press enter", "wait 3" }, 8).SelectMany(c => c)];
+        string[] quests = ["press skill1", "wait 5", .. Repeat(8, "press enter", "wait 3")];
         string[] equip = { "press enter", "wait 2", "press pageleft", "wait 0.5", "press pageright", "wait 0.5", "press right", "wait 0.3", "press right",
             "wait 0.3", "press enter", "wait 0.5", "press equipskill2", "wait 0.5", "look", "press inventory", "wait 1" };
         var looks = host.Run([.. ToWorldMap, .. ToRattys, .. quests, "look", "move -0.9 -0.44 3.3", "wait 0.5", .. ToTheMage, "press yes", "wait 4", "look",

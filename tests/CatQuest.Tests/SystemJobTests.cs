@@ -1,21 +1,18 @@
 using System.IO;
 using System.Text.RegularExpressions;
 using Xunit;
+using static Script;
 
 // Pause and settings, languages, audio, HUD, presentation and debug jobs, and the demo scenes (issue 14).
 public class SystemJobTests
 {
-    static readonly string[] ToTitle = { "wait 4", "click English", "wait 2", "press enter", "wait 3" };
-    static readonly string[] ToWorld = [.. ToTitle, "click New Game", "wait 1", "press yes", "wait 2", "hold enter 1.5", "wait 9",
-        "press enter", "wait 1", "press enter", "wait 1", "press enter", "wait 2"];
-
     // Pause: time stops and the cursor shows; settings: the music volume twice down, the language to French (the texts change
     // at once); back, quit to the title. After a restart PlayerPrefs holds both.
     [Fact]
     public void J31_J32_J37_PausePanelSetsVolumeAndLanguageThenQuitsToTitle()
     {
         using var host = new HostRun();
-        string output = host.Run([.. ToWorld, "look",
+        string output = host.Run([.. ToWorldMap, "look",
             "press system", "wait 1", "move 1 0 1", "press systemdown", "wait 0.1", "press systementer", "wait 1",
             "press systementer", "wait 0.1", "press systementer", "wait 0.1", "click Language", "wait 1", "look",
             "press system", "wait 1", "press systemdown", "wait 0.1", "press systemdown", "wait 0.1", "press systementer", "wait 1",
@@ -30,7 +27,7 @@ public class SystemJobTests
         Assert.Contains("Language\tfr", prefs);
         Assert.Contains("MusicVolume\t0.8", prefs);
 
-        output = host.Run("wait 4", "press enter", "wait 3", "look");
+        output = host.Run([.. ToTitleAgain, "look"]);
         Assert.Contains("sounds: overworld 0.8\nscenes: Title (active: Title)\ntext: Nouvelle partie", output.Replace("\r", ""));
     }
 
@@ -39,7 +36,7 @@ public class SystemJobTests
     public void J34_J36_SideQuestTitleCaveLevelAndCaveMusic()
     {
         using var host = new HostRun();
-        string output = host.Run([.. ToWorld, "move 0 1 1.4", "press interact", "wait 1", "press down", "wait 0.2", "press enter", "wait 1",
+        string output = host.Run([.. ToWorldMap, "move 0 1 1.4", "press interact", "wait 1", "press down", "wait 0.2", "press enter", "wait 1",
             "press yes", "wait 1", "look", "scene Cave_01", "wait 3", "look"]).Replace("\r", "");
         Assert.Contains("text: Clear the Cave\ntext: 1\ntext: 0\nplayer", output);
         Assert.Contains("sounds: cave 1\nscenes: MainWorldMap, Cave_01 (active: Cave_01)\ntext: Lv.2\ntext: Clear the Cave", output);

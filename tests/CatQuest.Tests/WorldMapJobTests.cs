@@ -1,14 +1,11 @@
 using System.IO;
 using Xunit;
+using static Script;
 
 // World map jobs (issue 8). `look world` adds the camera, the interact button, the markers, the objective tracker,
 // the objects the world grid keeps on, the looks and the player's animation state (host/Scenes.WorldMap.cs).
 public class WorldMapJobTests
 {
-    // Title -> new game -> the first dialog read: on the world map at (0, 0).
-    static readonly string[] ToWorldMap = { "wait 4", "click English", "wait 2", "press enter", "wait 3", "click New Game", "wait 1", "press yes",
-        "wait 2", "hold enter 1.5", "wait 9", "press enter", "wait 1", "press enter", "wait 1", "press enter", "wait 2" };
-
     static string[] Looks(HostRun host, params string[] commands) =>
         host.Run([.. ToWorldMap, .. commands]).Replace("\r", "").Split("> look world\n");
 
@@ -69,9 +66,9 @@ public class WorldMapJobTests
         Assert.Matches(@"player: position \(-?0\.\d+, -8\.[12]\d?\)", looks[2]);
         Assert.Contains("animation: Idle layer PlayerMover unlocks Skills, Meta ", looks[2]);
         // MainQuest_012's unlock block, played to the story's end and continued at the catnap (-2, 0).
-        host.Run(MewJobTests.Story);
-        looks = host.Run("wait 4", "press enter", "wait 3", "click Continue", "wait 13", "move 0 -1 5", "look world", "press fly", "wait 0.2", "look world",
-            "wait 1", "look world", "press fly", "wait 1", "look world", "move 0 1 4", "move 1 0 3.8", "look world").Replace("\r", "").Split("> look world\n");
+        host.Run(Story);
+        looks = host.Run([.. ToTitleAgain, "click Continue", "wait 13", "move 0 -1 5", "look world", "press fly", "wait 0.2", "look world",
+            "wait 1", "look world", "press fly", "wait 1", "look world", "move 0 1 4", "move 1 0 3.8", "look world"]).Replace("\r", "").Split("> look world\n");
         Assert.Matches(@"player: position \(-2, -10\.\d+\)", looks[1]);
         Assert.Contains("animation: TakeOff layer PlayerMoverFlying unlocks All", looks[2]);
         Assert.Contains("animation: Fly layer PlayerMoverFlying", looks[3]);

@@ -11,8 +11,6 @@ namespace UnityEngine
         public int shortNameHash { get; internal set; }
         public int fullPathHash { get; internal set; }
         public float normalizedTime { get; internal set; }
-        public float length { get; internal set; }
-        public bool loop { get; internal set; }
 
         public bool IsName(string name)
         {
@@ -33,7 +31,6 @@ namespace UnityEngine
         [SerializeField] private RuntimeAnimatorController m_Controller;
         public float speed = 1f;
         public AnimatorCullingMode cullingMode;
-        public bool keepAnimatorControllerStateOnDisable;
 
         private static readonly List<Animator> running = new List<Animator>();
         private bool registered, initialized, entered;
@@ -89,7 +86,7 @@ namespace UnityEngine
             return new AnimatorStateInfo
             {
                 shortNameHash = current.shortNameHash, fullPathHash = current.fullPathHash,
-                normalizedTime = n, length = current.length, loop = current.loop,
+                normalizedTime = n,
             };
         }
 
@@ -104,7 +101,7 @@ namespace UnityEngine
         {
             registered = false;
             running.Remove(this);
-            if (!keepAnimatorControllerStateOnDisable) Clear();
+            Clear();
         }
 
         private void Clear()

@@ -24,7 +24,6 @@ namespace UnityEngine
         public static string productName => "Cat Quest";
         public static string identifier => "com.gentlebros.catquest";
         public static bool isPlaying => true;
-        public static string dataPath => AppContext.BaseDirectory.TrimEnd('/', '\\');
         public static bool quitRequested { get; private set; }
 
         public static string persistentDataPath
@@ -139,8 +138,6 @@ namespace UnityEngine
 
         public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f, bool depthTest = true) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f, bool depthTest = true) { }
     }
 
     public partial class UnityException : SystemException

@@ -14,22 +14,15 @@ namespace UnityEngine
     public static partial class Input
     {
         static readonly Dictionary<KeyCode, int> s_Keys = new Dictionary<KeyCode, int>();
-        static readonly Dictionary<int, int> s_Buttons = new Dictionary<int, int>();
 
         public static Vector3 mousePosition { get; set; }
 
-        // Host: the key is down during the next frame and up in the frame after.
+        // Host: the key is down during the next frame. No mouse: the buttons stay up.
         public static void PressKey(KeyCode key) => s_Keys[key] = Time.frameCount + 1;
-        public static void PressMouseButton(int button) => s_Buttons[button] = Time.frameCount + 1;
-
-        static bool At<T>(Dictionary<T, int> d, T k, int offset) => d.TryGetValue(k, out int f) && f + offset == Time.frameCount;
-
-        public static bool GetKey(KeyCode key) => At(s_Keys, key, 0);
-        public static bool GetKeyDown(KeyCode key) => At(s_Keys, key, 0);
-        public static bool GetKeyUp(KeyCode key) => At(s_Keys, key, 1);
-        public static bool GetMouseButton(int button) => At(s_Buttons, button, 0);
-        public static bool GetMouseButtonDown(int button) => At(s_Buttons, button, 0);
-        public static bool GetMouseButtonUp(int button) => At(s_Buttons, button, 1);
+        public static bool GetKeyDown(KeyCode key) => s_Keys.TryGetValue(key, out int f) && f == Time.frameCount;
+        public static bool GetMouseButton(int button) => false;
+        public static bool GetMouseButtonDown(int button) => false;
+        public static bool GetMouseButtonUp(int button) => false;
     }
 
     public partial struct Resolution

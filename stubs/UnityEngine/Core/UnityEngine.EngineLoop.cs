@@ -13,7 +13,6 @@ namespace UnityEngine
         public static float deltaTime => s_InFixed ? fixedDeltaTime : (float)(FrameStep * timeScale);
         public static float unscaledTime => (float)s_Unscaled;
         public static float unscaledDeltaTime => (float)FrameStep;
-        public static float fixedTime => (float)s_FixedTime;
         public static float fixedDeltaTime { get; set; } = (float)FrameStep;
         public static float timeScale { get; set; } = 1f;
         public static float realtimeSinceStartup => (float)s_Unscaled;

@@ -8,7 +8,7 @@ namespace UnityEngine.SceneManagement
 
     internal sealed class SceneData
     {
-        public int handle, buildIndex = -1;
+        public int handle;
         public string name;
         public bool loaded, building, unloading;
         public readonly List<GameObject> roots = new List<GameObject>();
@@ -24,9 +24,6 @@ namespace UnityEngine.SceneManagement
         public int handle => m_Handle;
         public string name => Data?.name;
         public bool isLoaded => Data != null && Data.loaded;
-        public int buildIndex => Data?.buildIndex ?? -1;
-        public int rootCount => Data?.roots.Count ?? 0;
-        public bool IsValid() => Data != null;
         public GameObject[] GetRootGameObjects() => Data?.roots.ToArray() ?? new GameObject[0];
 
         public static bool operator ==(Scene lhs, Scene rhs) => lhs.m_Handle == rhs.m_Handle;
@@ -42,7 +39,6 @@ namespace UnityEngine.SceneManagement
         static readonly Dictionary<int, SceneData> s_ByHandle = new Dictionary<int, SceneData>();
         static readonly List<SceneData> s_Loaded = new List<SceneData>();
         static readonly Dictionary<string, Action<Scene>> s_Builders = new Dictionary<string, Action<Scene>>();
-        static readonly List<string> s_BuildOrder = new List<string>();
         static readonly List<AsyncOperation> s_Ops = new List<AsyncOperation>();
         static SceneData s_Active, s_Building, s_DontDestroy;
         static int s_NextHandle;
@@ -51,7 +47,7 @@ namespace UnityEngine.SceneManagement
 
         static SceneData NewScene(string name)
         {
-            var d = new SceneData { handle = ++s_NextHandle, name = name, buildIndex = s_BuildOrder.IndexOf(name) };
+            var d = new SceneData { handle = ++s_NextHandle, name = name };
             s_ByHandle[d.handle] = d;
             return d;
         }
@@ -59,12 +55,11 @@ namespace UnityEngine.SceneManagement
         // Host: a builder that fills the scene of that name when it is loaded.
         public static void RegisterSceneBuilder(string name, Action<Scene> builder)
         {
-            if (!s_BuildOrder.Contains(name)) s_BuildOrder.Add(name);
             s_Builders[name] = builder;
         }
 
-        // Host: an empty loaded scene, made active (the boot scene).
-        public static Scene CreateScene(string sceneName)
+        // An empty loaded scene, made active (where objects go before any scene is loaded).
+        internal static Scene CreateScene(string sceneName)
         {
             var d = NewScene(sceneName);
             d.loaded = true;

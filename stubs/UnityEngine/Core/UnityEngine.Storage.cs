@@ -59,7 +59,6 @@ namespace UnityEngine
         public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
         public static bool HasKey(string key) => Values.ContainsKey(key);
         public static void DeleteKey(string key) { if (Values.Remove(key)) Save(); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
 
         public static void Save()
         {
@@ -78,19 +77,14 @@ namespace UnityEngine
     public partial class TextAsset : Object
     {
         string m_Text = "";
-        byte[] m_Bytes;
 
         public TextAsset() { }
         public TextAsset(string text) { m_Text = text ?? ""; }
 
         public string text => m_Text;
-        public byte[] bytes => m_Bytes ?? Encoding.UTF8.GetBytes(m_Text);
         public override string ToString() => m_Text;
 
-        internal static TextAsset FromFile(string file) => new TextAsset(File.ReadAllText(file))
-        {
-            m_Bytes = File.ReadAllBytes(file), name = Path.GetFileNameWithoutExtension(file),
-        };
+        internal static TextAsset FromFile(string file) => new TextAsset(File.ReadAllText(file)) { name = Path.GetFileNameWithoutExtension(file) };
     }
 
     public static partial class Resources

@@ -61,9 +61,6 @@ namespace UnityEngine
         public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask = DefaultRaycastLayers) =>
             Query(Shape.Circle(point, radius), layerMask, null).ToArray();
 
-        public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask = DefaultRaycastLayers) =>
-            Query(Shape.Circle(point, radius), layerMask, null).FirstOrDefault();
-
         public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers) =>
             colliders.FirstOrDefault(c => Queryable(c, layerMask) && Contains(c.GetShape(), point));
 
@@ -170,7 +167,7 @@ namespace UnityEngine
             if (!trigger)
                 arg = new Collision2D
                 {
-                    collider = other, otherCollider = self, rigidbody = otherBody, otherRigidbody = selfBody,
+                    collider = other, otherCollider = self,
                     relativeVelocity = (otherBody != null ? otherBody.stepVelocity : Vector2.zero) - (selfBody != null ? selfBody.stepVelocity : Vector2.zero),
                     contacts = new[] { Contact(self, other) },
                 };

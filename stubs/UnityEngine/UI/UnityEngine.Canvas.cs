@@ -19,22 +19,18 @@ namespace UnityEngine
         [SerializeField] private float m_Alpha = 1f;
         [SerializeField] private bool m_Interactable = true;
         [SerializeField] private bool m_BlocksRaycasts = true;
-        [SerializeField] private bool m_IgnoreParentGroups;
 
         public float alpha { get => m_Alpha; set => m_Alpha = Mathf.Clamp01(value); }
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
         public bool blocksRaycasts { get => m_BlocksRaycasts; set => m_BlocksRaycasts = value; }
-        public bool ignoreParentGroups { get => m_IgnoreParentGroups; set => m_IgnoreParentGroups = value; }
 
-        // Whether the enabled groups on go and above it let its controls be used.
-        public static bool AllowsInteraction(GameObject go)
+        // Whether every enabled group on go and above it has the flag (interactable, blocksRaycasts) set.
+        internal static bool AllowedBy(GameObject go, Func<CanvasGroup, bool> flag)
         {
             for (Transform t = go.transform; t != null; t = t.parent)
             {
                 var group = t.GetComponent<CanvasGroup>();
-                if (group == null || !group.enabled) continue;
-                if (!group.interactable) return false;
-                if (group.ignoreParentGroups) break;
+                if (group != null && group.enabled && !flag(group)) return false;
             }
             return true;
         }

@@ -61,7 +61,7 @@ namespace UnityEngine.EventSystems
 
         private void OnEnable() { if (s_Current == null) s_Current = this; }
 
-        // The host's pointer is over a UI object only between PointerEnter and PointerExit.
+        // The host's pointer is over a UI object only during a Click.
         public bool IsPointerOverGameObject() => s_Hovered != null && s_Hovered.activeInHierarchy;
         public bool IsPointerOverGameObject(int pointerId) => IsPointerOverGameObject();
 
@@ -89,48 +89,10 @@ namespace UnityEngine.EventSystems
             return true;
         }
 
-        public static bool PointerEnter(GameObject target)
-        {
-            if (!CanHit(target)) return false;
-            Hover(target, NewData());
-            return true;
-        }
-
-        public static bool PointerExit(GameObject target)
-        {
-            if (s_Hovered == null || (target != null && s_Hovered != target)) return false;
-            Hover(null, NewData());
-            return true;
-        }
-
-        public static bool PointerDown(GameObject target)
-        {
-            if (!CanHit(target)) return false;
-            var data = NewData();
-            data.pointerPress = ExecuteHierarchy<IPointerDownHandler>(target, h => h.OnPointerDown(data));
-            return data.pointerPress != null;
-        }
-
-        public static bool PointerUp(GameObject target)
-        {
-            var data = NewData();
-            return ExecuteHierarchy<IPointerUpHandler>(target, h => h.OnPointerUp(data)) != null;
-        }
-
         private static PointerEventData NewData() => new PointerEventData(current) { button = PointerEventData.InputButton.Left, clickCount = 1, pointerId = -1 };
 
-        private static bool CanHit(GameObject target)
-        {
-            if (target == null || !target.activeInHierarchy) return false;
-            for (Transform t = target.transform; t != null; t = t.parent)
-            {
-                var group = t.GetComponent<CanvasGroup>();
-                if (group == null || !group.enabled) continue;
-                if (!group.blocksRaycasts) return false;
-                if (group.ignoreParentGroups) break;
-            }
-            return true;
-        }
+        private static bool CanHit(GameObject target) =>
+            target != null && target.activeInHierarchy && CanvasGroup.AllowedBy(target, g => g.blocksRaycasts);
 
         // Moves the pointer: exit the old object and its parents, enter the new ones, up to the shared parent.
         private static void Hover(GameObject target, PointerEventData data)

@@ -14,7 +14,7 @@ namespace UnityEngine.UI
         // Unset, the target graphic is the object's own Graphic, as the Unity editor sets it.
         public Graphic targetGraphic { get => m_TargetGraphic != null ? m_TargetGraphic : GetComponent<Graphic>(); set => m_TargetGraphic = value; }
         public Image image { get => targetGraphic as Image; set => m_TargetGraphic = value; }
-        public virtual bool IsInteractable() => m_Interactable && CanvasGroup.AllowsInteraction(gameObject);
+        public virtual bool IsInteractable() => m_Interactable && CanvasGroup.AllowedBy(gameObject, g => g.interactable);
 
         // Pointer state only changes the look (transitions).
         public virtual void OnPointerDown(PointerEventData eventData) { }

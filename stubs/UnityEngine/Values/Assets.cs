@@ -47,33 +47,14 @@ namespace UnityEngine
         public Vector2 pivot { get => m_Pivot; set => m_Pivot = value; }
     }
 
-    public partial class Shader : Object
-    {
-        public Shader() { }
-        public static Shader Find(string name) => new Shader { name = name };
-    }
-
     public partial class Material : Object
     {
-        [SerializeField] Shader m_Shader;
         [SerializeField] Color m_Color = Color.white;
 
         public Material() { }
-        public Material(Shader shader) { m_Shader = shader; }
-        public Material(Material source) { name = source.name; m_Shader = source.m_Shader; m_Color = source.m_Color; }
+        public Material(Material source) { name = source.name; m_Color = source.m_Color; }
 
-        public Shader shader { get => m_Shader; set => m_Shader = value; }
         public Color color { get => m_Color; set => m_Color = value; }
-    }
-
-    public partial class Mesh : Object
-    {
-        public Mesh() { }
-    }
-
-    public partial class Font : Object
-    {
-        public Font() { }
     }
 
     public partial class AudioClip : Object

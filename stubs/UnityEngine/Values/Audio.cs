@@ -45,17 +45,8 @@ namespace UnityEngine
 
 namespace UnityEngine.Audio
 {
-    public partial class AudioMixer : Object
-    {
-        public AudioMixer() { }
-    }
-
     public partial class AudioMixerGroup : Object
     {
-        [SerializeField] AudioMixer m_AudioMixer;
-
         public AudioMixerGroup() { }
-
-        public AudioMixer audioMixer { get => m_AudioMixer; set => m_AudioMixer = value; }
     }
 }

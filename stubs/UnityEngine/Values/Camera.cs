@@ -34,8 +34,6 @@ namespace UnityEngine
         void OnDisable() { s_Enabled.Remove(this); }
 
         public Color backgroundColor { get => m_BackgroundColor; set => m_BackgroundColor = value; }
-        public bool orthographic { get => m_Orthographic; set => m_Orthographic = value; }
-        public float orthographicSize { get => m_OrthographicSize; set => m_OrthographicSize = value; }
         public float fieldOfView { get => m_FieldOfView; set => m_FieldOfView = value; }
         public float aspect { get => m_Aspect > 0f ? m_Aspect : (float)Screen.width / Screen.height; set => m_Aspect = value; }
         public RenderTexture targetTexture { get => m_TargetTexture; set => m_TargetTexture = value; }

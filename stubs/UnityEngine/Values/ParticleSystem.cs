@@ -8,7 +8,6 @@ namespace UnityEngine
         bool m_Playing;
 
         public bool isPlaying => m_Playing;
-        public bool isStopped => !m_Playing;
         public MainModule main => new MainModule(this);
 
         public void Play() { m_Playing = true; }

@@ -41,21 +41,6 @@ namespace UnityEngine
             return Normalize(new Quaternion(c.x, c.y, c.z, 1f + dot));
         }
 
-        public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
-
-        public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
-        {
-            Vector3 f = forward.normalized;
-            if (f.sqrMagnitude == 0f) return identity;
-            Quaternion q = FromToRotation(Vector3.forward, f);
-            Vector3 wantedRight = Vector3.Cross(upwards, f);
-            if (wantedRight.sqrMagnitude < 1E-06f) return q;
-            Vector3 currentUp = q * Vector3.up;
-            Vector3 wantedUp = Vector3.Cross(f, wantedRight.normalized);
-            float angle = (float)Math.Atan2(Vector3.Dot(Vector3.Cross(currentUp, wantedUp), f), Vector3.Dot(currentUp, wantedUp));
-            return AngleAxis(angle * Mathf.Rad2Deg, f) * q;
-        }
-
         public static Quaternion Inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
         public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
         public static Quaternion Normalize(Quaternion q)
