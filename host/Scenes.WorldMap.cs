@@ -67,6 +67,10 @@ public static partial class Scenes
         water.GetComponent<BoxCollider2D>().size = new Vector2(40f, 9f);
         water.GetComponent<BoxCollider2D>().isTrigger = true;
         Physics2D.IgnoreLayerCollision(LayerMask.NameToLayer("PlayerMoverFlying"), LayerMask.NameToLayer("LandBoundary"));
+        // The project's collision matrix: game triggers meet only the player's mover.
+        for (int l = 0; l < 32; l++)
+            if (l != LayerMask.NameToLayer(GameObjectLayer.PlayerMover) && l != LayerMask.NameToLayer(GameObjectLayer.PlayerMoverFlying))
+                Physics2D.IgnoreLayerCollision(LayerMask.NameToLayer(GameObjectLayer.GameTrigger), l);
     }
 
     // A wandering cat: its body (sprite and animator) in its container.

@@ -74,6 +74,7 @@ public class SteamAchievementJobTests
         Environment.SetEnvironmentVariable("CATQUEST_DATA_PATH", data);
         SteamAPI.StartedThroughSteam = true;
         Application.platform = RuntimePlatform.WindowsPlayer;
+        UnityEngine.Random.InitState(0); // as in a fresh process: the walks below are tuned to the host's runs
         Boot.Start();
         Game.instance.gameObject.AddComponent<GBSocialManager>();
         Play(Story);

@@ -47,13 +47,13 @@ public class SkillJobTests
     public void J12_WithTooLittleGoldTheMageRefusesAndTheTempleIsLeft()
     {
         using var host = new HostRun();
-        var looks = host.Run([.. ToWorldMap, "move -1 -1 1.4", "wait 1", .. ToTheMage, "press enter", "wait 1", .. Leave]).Replace("\r", "").Split("> look\n");
+        var looks = host.Run([.. ToWorldMap, "move -1 -1 1.8", "wait 1", .. ToTheMage, "press enter", "wait 1", .. Leave]).Replace("\r", "").Split("> look\n");
         Assert.Contains("text: Learn Healing Paw for 100 gold?", looks[2]);
         Assert.Contains("text: Not enough gold.", looks[3]);
         Assert.Contains("gold 0", looks[3]);
         Assert.Contains("skills: flamepurr level 1 in slot 1\n", looks[3]);
         Assert.Contains("scenes: MainWorldMap (active: MainWorldMap)\n", looks[4]);
-        Assert.Contains("player: position (-2.08, -2.08)", looks[4]);
+        Assert.Contains("player: position (-2.67, -2.67)", looks[4]);
     }
 
     [Fact]
