@@ -1,7 +1,6 @@
 using System;
 using UniRx;
 using UnityEngine;
-using CatQuest.Data.Static;
 
 // The title scene: wires the menu's choices to new game, continue, the Mew game and the settings.
 public class Title : MonoBehaviour
@@ -50,28 +49,10 @@ public class Title : MonoBehaviour
         if (m_MobileMenu != null) m_MobileMenu.Dispose();
     }
 
+    // What "New Game +" carries over is not in the game's code: both start from SaveManager.Reset.
     public void StartNormalGame(bool plus)
     {
         Game.instance.saveManager.Reset();
-        if (plus) {
-            // New Game +: the level and gear of the last normal save carry over.
-            SaveUtil.Load(SaveManager.SAVE_FILE_NAME, so => {
-                var player = Game.instance.gameData.player;
-                player.progression.lastLevel = so.level;
-                player.progression.level.Value = so.level;
-                foreach (EquipmentSaveObject esave in so.equipmentObtained) {
-                    player.equipment.obtained[esave.id] = new Equipment(esave.id, esave.level);
-                }
-                for (int i = 0; i < so.equipmentEquipped.Length; i++) {
-                    if (so.equipmentEquipped[i] != -1) {
-                        Game.instance.equipmentManager.Equip(so.equipmentEquipped[i], (EquipData.PartType)i);
-                    }
-                }
-                player.combat.currentHealth.Value = player.combat.hp.Value;
-                player.combat.currentMana.Value = player.combat.maxMana.Value;
-                player.combat.currentDefence.Value = player.combat.defence.Value;
-            });
-        }
         StartGame(false);
     }
 
