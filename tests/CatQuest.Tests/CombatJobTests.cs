@@ -56,7 +56,7 @@ public class CombatJobTests
         Assert.Contains("player: position (-2.79, 3.72) level 1 hp 50/50", looks[1]);
         Assert.Contains("enemy tell: ", looks[1]);
         // 0.4 (dashDistance) toward the rattys, still in their reach, and their hit passes through.
-        Assert.Contains("player: position (-3.03, 4.04) level 1 hp 50/50", looks[2]);
-        Assert.Contains("player: position (-3.03, 4.04) level 1 hp 45/50", looks[3]);
+        Assert.Contains("player: position (-3.02, 3.96) level 1 hp 50/50", looks[2]);
+        Assert.Contains("player: position (-3.02, 3.96) level 1 hp 45/50", looks[3]);
     }
 }

@@ -11,8 +11,8 @@ public class QuestJobTests
     static readonly string[] FirstQuest = ["move 1 0 1.43", "wait 1", "move 1 0.5 1", .. Fight(16), "wait 1"];
     // The message read, the reward shown, then MainQuest_002 (dialog, item) and MainQuest_012's opening, to its objectives.
     static readonly string[] ToChapter12 = { "press enter", "wait 6", "press enter", "wait 2", "press enter", "wait 2", "press enter", "wait 8", "press enter", "wait 2", "press enter", "wait 3" };
-    // From about (3.25, 0.03), where the fight ends, to the town at (0,3) and its board.
-    static readonly string[] ToTown = { "move -1 0 1.55", "move 0 1 1.42", "wait 1", "press interact", "wait 2" };
+    // From about (4.24, 0.75), where the fight ends, to the town at (0,3) and its board.
+    static readonly string[] ToTown = { "move -1 0 2.05", "move 0 1 1.05", "wait 1", "press interact", "wait 2" };
 
     static string[] Fight(int hits) => Repeat(hits, "press attack", "wait 0.3");
 

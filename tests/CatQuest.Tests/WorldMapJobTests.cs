@@ -60,10 +60,10 @@ public class WorldMapJobTests
     public void J13_TheStorysUnlocksLetTheKeyOpenTheGoldChestThePlayerWalkOnWaterAndFly()
     {
         using var host = new HostRun();
-        // Before: the gold chest wants a key, the shore's boundary stops the player, flying does nothing.
-        var looks = Looks(host, "move 1 -0.33 2.9", "look world", "move -1 0.33 2.9", "move 0 -1 4.2", "press fly", "wait 0.2", "look world");
+        // Before: the gold chest wants a key, the shore's boundary stops the player (off x = 0 too), flying does nothing.
+        var looks = Looks(host, "move 1 -0.33 2.9", "look world", "move -1 0.33 1.9", "move 0 -1 4.2", "press fly", "wait 0.2", "look world");
         Assert.Contains("button: world_chest_gold UI_no_key_button\n", looks[1]);
-        Assert.Matches(@"player: position \(-?0\.\d+, -8\.[12]\d?\)", looks[2]);
+        Assert.Matches(@"player: position \(1\.\d+, -8\.0\d\)", looks[2]);
         Assert.Contains("animation: Idle layer PlayerMover unlocks Skills, Meta ", looks[2]);
         // MainQuest_012's unlock block, played to the story's end and continued at the catnap (-2, 0).
         host.Run(Story);

@@ -105,6 +105,21 @@ namespace UnityEngine
             return false;
         }
 
+        // A body touching a solid collider (a collision pair of the last step) does not move further into it:
+        // the part of its move against the contact normal is refused, the rest (along or away) is kept.
+        internal static Vector2 Refuse(Rigidbody2D body, Vector2 move)
+        {
+            foreach (var p in pairs.Values)
+                for (int side = 0; side < 2 && !p.trigger; side++)
+                {
+                    if (!ReferenceEquals(side == 0 ? p.ra : p.rb, body)) continue;
+                    var n = Contact(side == 0 ? p.a : p.b, side == 0 ? p.b : p.a).normal;
+                    float d = Vector2.Dot(move, n);
+                    if (d < 0f) move -= n * d;
+                }
+            return move;
+        }
+
         private static void Step()
         {
             float dt = Time.fixedDeltaTime;

@@ -53,6 +53,7 @@ namespace UnityEngine
                 to = from + velocity * dt;
                 if (drag > 0f) velocity *= 1f / (1f + dt * drag);
             }
+            to = from + Physics2D.Refuse(this, to - from);
             if ((constraints & RigidbodyConstraints2D.FreezePositionX) != 0) to.x = from.x;
             if ((constraints & RigidbodyConstraints2D.FreezePositionY) != 0) to.y = from.y;
             if (to.x == from.x && to.y == from.y) return;
