@@ -91,7 +91,7 @@ namespace DG.Tweening.Plugins
         {
             a ??= ""; b ??= "";
             int n = Math.Clamp((int)Math.Round(b.Length * (double)t), 0, b.Length);
-            return b.Substring(0, n) + (a.Length > n ? a.Substring(n) : "");
+            return b.Substring(0, n) + (n < b.Length && a.Length > n ? a.Substring(n) : "");
         }
 
         public static float Add(float a, float b) => a + b;

@@ -55,7 +55,7 @@ public class PlacesJobTests
     {
         using var host = new HostRun();
         var looks = host.Run([.. ToWorldMap, .. EarnGold, .. ToSmithyChest, "look", "press interact", "wait 2", "press enter", "wait 1", "look",
-            "press yes", "wait 2", "press enter", "wait 2", "look", "press enter", "wait 2", .. BuyChest, "look", "press enter", "wait 2", "press interact", "wait 2",
+            "press yes", "wait 2", "press enter", "wait 2", "look", "press enter", "wait 2", .. BuyChest, "look", "press enter", "wait 2", "look", "press interact", "wait 2",
             "press enter", "wait 1", "look"]).Replace("\r", "").Split("> look\n");
         Assert.Contains("scenes: MainWorldMap, Kitcat_smithy (active: Kitcat_smithy)", looks[1]);
         Assert.Contains("gold 210 ", looks[1]);
@@ -63,8 +63,10 @@ public class PlacesJobTests
         Assert.Matches("text: (Wooden Sword|Cloth Tunic)\n", looks[3]);
         Assert.Contains("gold 110 ", looks[3]);
         Assert.Contains("gold 10 ", looks[4]);
-        Assert.Contains("text: Not enough gold.", looks[5]);
-        Assert.Contains("gold 10 ", looks[5]);
+        // the gold counter, typed from 110 down to 10
+        Assert.Contains("(active: Kitcat_smithy)\ntext: 10\n", looks[5]);
+        Assert.Contains("text: Not enough gold.", looks[6]);
+        Assert.Contains("gold 10 ", looks[6]);
         Assert.Contains("\"gold\": 10,", File.ReadAllText(host.Saved("save.dat")));
     }
 
