@@ -180,6 +180,7 @@ public class InventoryWindow : MonoBehaviour {
 
         Game.instance.EnableCursor();
 
+        gameObject.SetActive(true);
         Refresh();
 
         var alphaTweener = cg.DOFade(1, 0.5f)

@@ -20,10 +20,10 @@ public class SkillJobTests
         using var host = new HostRun();
         // The first quest (the two rattys burnt) and the next ones' dialogs: 200 gold.
         string[] quests = ["press skill1", "wait 5", .. Repeat(8, "press enter", "wait 3")];
-        string[] equip = { "press enter", "wait 2", "press pageleft", "wait 0.5", "press pageright", "wait 0.5", "press right", "wait 0.3", "press right",
+        string[] equip = { "press enter", "wait 3", "press right", "wait 0.3", "press right",
             "wait 0.3", "press enter", "wait 0.5", "press equipskill2", "wait 0.5", "look", "press inventory", "wait 1" };
         var looks = host.Run([.. ToWorldMap, .. ToRattys, .. quests, "look", "move -0.9 -0.44 3.3", "wait 0.5", .. ToTheMage, "press yes", "wait 4", "look",
-            .. equip, .. Leave, "move 0.93 -0.36 3.7", "wait 2", "look", "press skill2", "wait 0.4", "look"]).Replace("\r", "").Split("> look\n");
+            .. equip, .. Leave, "move 0.93 -0.36 3.7", "wait 1.2", "look", "press skill2", "wait 0.4", "look"]).Replace("\r", "").Split("> look\n");
         Assert.Contains("gold 200", looks[1]);
         Assert.Contains("scenes: MainWorldMap, ArcaneTemple (active: ArcaneTemple)\ntext: This is Healing Paw.", looks[2]);
         Assert.Contains("text: Learn Healing Paw for 100 gold?", looks[3]);
