@@ -23,6 +23,12 @@ public class DataTests
         var skills = XMLUtils.LoadDatabase<StaticSkillData_v2>("Database/Skills");
         Assert.Contains("cattrap", skills.Keys);
         Assert.Contains("cattrap_enemy", skills.Keys);
+        // A cast lights the keyboard with the composite its data names, one of those Chroma plays (on an object that never wakes).
+        var chroma = new GameObject("Chroma");
+        chroma.SetActive(false);
+        var composites = (System.Collections.Generic.List<string>)typeof(Chroma).GetField("compositeAnims", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(chroma.AddComponent<Chroma>());
+        foreach (var id in new[] { "flamepurr", "lightnyan", "freezepaw", "healing_paw", "purrserk", "astropaw", "cattrap" })
+            Assert.Contains(skills[id].chromaAnimationName, composites);
         Assert.NotEmpty(XMLUtils.LoadDatabase<StaticTownData>("Database/Towns"));
         Assert.NotEmpty(XMLUtils.LoadDatabase<StaticMessageData>("Database/Messages"));
         var cave = XMLUtils.LoadFromText<StaticCaveData>(Resources.Load<TextAsset>("Database/Caves").text).caves[0];
