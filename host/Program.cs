@@ -55,6 +55,7 @@ public static class Program
                     ReInput.SetAxis(1, 0f);
                     break;
                 case "click":
+                    Input.PressMouse();
                     var target = Look.Find(arg);
                     if (target == null || !EventSystem.Click(target)) Console.WriteLine("click: nothing to click named " + arg);
                     break;

@@ -14,15 +14,19 @@ namespace UnityEngine
     public static partial class Input
     {
         static readonly Dictionary<KeyCode, int> s_Keys = new Dictionary<KeyCode, int>();
+        static int s_LeftButton = -2;
 
         public static Vector3 mousePosition { get; set; }
 
-        // Host: the key is down during the next frame. No mouse: the buttons stay up.
+        // Host: the key is down during the next frame.
         public static void PressKey(KeyCode key) => s_Keys[key] = Time.frameCount + 1;
         public static bool GetKeyDown(KeyCode key) => s_Keys.TryGetValue(key, out int f) && f == Time.frameCount;
-        public static bool GetMouseButton(int button) => false;
-        public static bool GetMouseButtonDown(int button) => false;
-        public static bool GetMouseButtonUp(int button) => false;
+
+        // Host: a click of the left mouse button, down during the next frame and up the frame after.
+        public static void PressMouse() => s_LeftButton = Time.frameCount + 1;
+        public static bool GetMouseButton(int button) => button == 0 && s_LeftButton == Time.frameCount;
+        public static bool GetMouseButtonDown(int button) => button == 0 && s_LeftButton == Time.frameCount;
+        public static bool GetMouseButtonUp(int button) => button == 0 && s_LeftButton + 1 == Time.frameCount;
     }
 
     public partial struct Resolution
@@ -35,8 +39,9 @@ namespace UnityEngine
 
     public static partial class Screen
     {
-        public static int width { get; private set; } = 1920;
-        public static int height { get; private set; } = 1080;
+        // The player starts at the resolution it saved in PlayerPrefs.
+        public static int width { get; private set; } = PlayerPrefs.GetInt("Screenmanager Resolution Width", 1920);
+        public static int height { get; private set; } = PlayerPrefs.GetInt("Screenmanager Resolution Height", 1080);
         public static float dpi => 96f;
         public static bool fullScreen { get; set; } = true;
         public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
