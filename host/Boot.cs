@@ -114,6 +114,7 @@ public static partial class Boot
         var transition = Child(overlay, "SceneTransition", typeof(Image), typeof(SceneTransition));
         for (int i = 0; i < 4; i++) Child(transition, "Loading" + i, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>().text = i == 0 ? "Loading" : ".";
         Wire(sceneManager, "effect", transition.GetComponent<SceneTransition>());
+        Child(overlay, "FPSText", typeof(TextMeshProUGUI), typeof(FPSText));
         Prefabs.CombatParts(go);
         Fill(go);
     }
