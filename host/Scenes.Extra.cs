@@ -1,5 +1,6 @@
 // The scenes the game's flow never loads but that `scene <name>` opens: the localisation test, the character
 // customiser and the core-loop demo, each with the objects its driver needs.
+using UniRx;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -66,5 +67,7 @@ public static partial class Scenes
         Fill(go);
         go.SetActive(true);
         window.Initialize(game);
+        // In the demo's state GuiSystem holds the window: its canvas, where the damage texts go, stays on while the demo runs.
+        Observable.EveryUpdate().Subscribe(_ => game.guiSystem.gameObject.SetActive(true)).AddTo(window);
     }
 }
