@@ -22,9 +22,9 @@ public class HostJobTests
         using var host = new HostRun();
         string output = host.Run(["wait 4", "look", .. ToTitle[1..], "look", "click Continue", "click New Game", "wait 1", "look", "press no", "wait 1", "look"]);
         Assert.Contains("scenes: LanguageSelect (active: LanguageSelect)\ntext: English\ntext: Français", output);
-        Assert.Contains("scenes: Title (active: Title)\ntext: New Game\ntext: Continue\ntext: Settings\nplayer", output);
+        Assert.Contains("scenes: Title (active: Title)\ntext: New Game\ntext: Continue\ntext: Settings\n" + Fps + "player", output);
         Assert.Contains("text: Are you sure?", output);
-        Assert.EndsWith("text: Settings\nplayer: position (-1000, 0) level 1 hp 50/50 mana 10/10 gold 0 xp 0\n", output.Replace("\r", ""));
+        Assert.EndsWith("text: Settings\n" + Fps + "player: position (-1000, 0) level 1 hp 50/50 mana 10/10 gold 0 xp 0\n", output.Replace("\r", ""));
         Assert.Contains("Language\ten", File.ReadAllText(host.Saved("playerprefs.txt")));
         Assert.Contains("scenes: Cutscene_Prologue", host.Run("wait 4", "look"));
     }
@@ -34,7 +34,7 @@ public class HostJobTests
     {
         using var host = new HostRun();
         string output = host.Run([.. ToTitle, .. NewGame, "look", .. ReadDialog, "look"]);
-        Assert.Contains("scenes: MainWorldMap (active: MainWorldMap)\ntext: Wake up, hero!", output);
+        Assert.Contains("scenes: MainWorldMap (active: MainWorldMap)\n" + Fps + "text: Wake up, hero!", output);
         Assert.Contains("quest: MainQuest_001_PC \"The Dragonblood\" step 0 DialogBlock", output);
         Assert.Contains("quest: MainQuest_001_PC \"The Dragonblood\" step 3 GOTO mq001_goto_trigger", output);
         Assert.Contains("\"mainQuestId\": \"MainQuest_001_PC\"", File.ReadAllText(host.Saved("save.dat")));

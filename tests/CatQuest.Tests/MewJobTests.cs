@@ -14,8 +14,8 @@ public class MewJobTests
     {
         using var host = new HostRun();
         string output = host.Run(Story).Replace("\r", "");
-        Assert.Contains("scenes: MainWorldMap, Cave_01 (active: Cave_01)\ntext: The dragon falls.", output);
-        Assert.Contains("scenes: MainWorldMap, Cave_01, Subscene_Shrine (active: Subscene_Shrine)\ntext: The old shrine glows.", output);
+        Assert.Contains("scenes: MainWorldMap, Cave_01 (active: Cave_01)\n" + Fps + "text: The dragon falls.", output);
+        Assert.Contains("scenes: MainWorldMap, Cave_01, Subscene_Shrine (active: Subscene_Shrine)\n" + Fps + "text: The old shrine glows.", output);
         Assert.DoesNotContain("Subscene_Shrine", output[output.LastIndexOf("> look")..]);
         Assert.Contains("text: Mew Game unlocked!", output);
         Assert.Contains("\"mainQuestIndex\": 19", File.ReadAllText(host.Saved("save.dat")));

@@ -39,7 +39,7 @@ public class QuestJobTests
         using var host = new HostRun();
         var output = Run(host, ToWorldMap, FirstQuest, ToChapter12, ToTown, ["look", "click Clear the Cave", "wait 1", "look", "press yes", "wait 2", "look"]);
         Assert.Contains("text: Accept this quest?", output);
-        Assert.Equal("text: Clear the Cave", output.SkipWhile(l => l != "> press yes").First(l => l.StartsWith("text:")));
+        Assert.Equal("text: Clear the Cave", output.SkipWhile(l => l != "> press yes").First(l => l.StartsWith("text:") && l + "\n" != Fps));
         Assert.Contains("\"sideQuestId\": \"SideQuest_001\"", File.ReadAllText(host.Saved("save.dat")));
 
         // Continue at the board: abandon (saved), accept again, clear the cave at (0,-3), read its message, take the reward.
@@ -60,7 +60,7 @@ public class QuestJobTests
     {
         using var host = new HostRun();
         var output = Run(host, ToWorldMap, ["move 0 -1 1.43", "move 1 0 1.43", "wait 1", "press interact", "wait 2", "look", "press enter", "wait 2", "look"]);
-        Assert.Equal("text: An old monument.", output.SkipWhile(l => l != "> look").First(l => l.StartsWith("text:")));
+        Assert.Equal("text: An old monument.", output.SkipWhile(l => l != "> look").First(l => l.StartsWith("text:") && l + "\n" != Fps));
         Assert.DoesNotContain("text: An old monument.", output.Skip(output.ToList().LastIndexOf("> look")));
         Assert.Contains("\"id\": \"monument_01_trigger\"", File.ReadAllText(host.Saved("save.dat")));
     }

@@ -25,5 +25,8 @@ static class Script
     public static readonly string[] Story = [.. ToWorldMap, "move 1 0 1.5", "wait 1", "move 1 0.5 0.5", "hold attack 2", "hold attack 2", "hold attack 2",
         .. ToStep8, "move -1 -0.12 2.8", .. StoryEnd];
 
+    // The boot overlay's frame counter, shown after the scenes' texts and before the GUI's.
+    public const string Fps = "text: 16.7 ms (60 fps)\n";
+
     public static string[] Repeat(int n, params string[] commands) => Enumerable.Repeat(commands, n).SelectMany(c => c).ToArray();
 }

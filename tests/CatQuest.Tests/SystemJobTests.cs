@@ -39,7 +39,7 @@ public class SystemJobTests
         string output = host.Run([.. ToWorldMap, "move 0 1 1.4", "press interact", "wait 1", "press down", "wait 0.2", "press enter", "wait 1",
             "press yes", "wait 1", "look", "scene Cave_01", "wait 3", "look"]).Replace("\r", "");
         Assert.Contains("text: Clear the Cave\ntext: 1\ntext: 0\nplayer", output);
-        Assert.Contains("sounds: cave 1\nscenes: MainWorldMap, Cave_01 (active: Cave_01)\ntext: Lv.2\ntext: Clear the Cave", output);
+        Assert.Contains("sounds: cave 1\nscenes: MainWorldMap, Cave_01 (active: Cave_01)\n" + Fps + "text: Lv.2\ntext: Clear the Cave", output);
     }
 
     // The title's Settings entry opens the same settings; a mute silences the music at once; each setting is saved.
@@ -50,7 +50,7 @@ public class SystemJobTests
         string output = host.Run([.. ToTitle, "click Settings", "wait 1", "click Mute Music", "click Resolution", "click Power Saving", "wait 0.5", "look", "click Back", "wait 1", "look"]).Replace("\r", "");
         Assert.Contains("sounds: overworld 0\n", output);
         Assert.Contains("text: Mute Music\ntext: On", output);
-        Assert.EndsWith("text: Settings\nplayer: position (-1000, 0) level 1 hp 50/50 mana 10/10 gold 0 xp 0\n", output);
+        Assert.EndsWith("text: Settings\n" + Fps + "player: position (-1000, 0) level 1 hp 50/50 mana 10/10 gold 0 xp 0\n", output);
         Assert.Contains("text: Resolution\ntext: 1280x720", output);
         string prefs = File.ReadAllText(host.Saved("playerprefs.txt"));
         Assert.Contains("MusicMuted\t1", prefs);
@@ -95,6 +95,6 @@ public class SystemJobTests
         using var host = new HostRun();
         string output = host.Run([.. ToTitle, "scene TimedDemoEnd", "wait 3", "look", "wait 6", "look"]).Replace("\r", "");
         Assert.Contains("scenes: Title, TimedDemoEnd (active: TimedDemoEnd)", output);
-        Assert.EndsWith("scenes: Title (active: Title)\ntext: New Game\ntext: Continue\ntext: Settings\nplayer: position (-1000, 0) level 1 hp 50/50 mana 10/10 gold 0 xp 0\n", output);
+        Assert.EndsWith("scenes: Title (active: Title)\ntext: New Game\ntext: Continue\ntext: Settings\n" + Fps + "player: position (-1000, 0) level 1 hp 50/50 mana 10/10 gold 0 xp 0\n", output);
     }
 }

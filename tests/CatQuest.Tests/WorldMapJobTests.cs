@@ -92,7 +92,7 @@ public class WorldMapJobTests
         Assert.Contains("text: Game Over", looks[4]);
         Assert.Contains("hp 0/50", looks[4]);
         Assert.Contains("player: position (-2, 0) level 1 hp 50/50", looks[5]);
-        Assert.Contains("scenes: MainWorldMap, Cave_01 (active: Cave_01)\ntext: Game Over", looks[6]);
+        Assert.Contains("scenes: MainWorldMap, Cave_01 (active: Cave_01)\n" + Fps + "text: Game Over", looks[6]);
         Assert.Contains("scenes: MainWorldMap (active: MainWorldMap)", looks[7]);
         Assert.Contains("player: position (-2, 0) level 1 hp 50/50", looks[7]);
     }
