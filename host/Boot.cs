@@ -24,6 +24,12 @@ public static partial class Boot
         (48, "equipskill3", [11]), (49, "equipskill4", [11]), (50, "cancelequip", [11]), (51, "sort", [3]), (54, "square", [4]),
     };
 
+    // Rewired's joystick data: the pads `connect` plugs in, both dual-analog gamepads, by hardware GUID.
+    public static readonly Dictionary<string, Guid> Pads = new Dictionary<string, Guid>
+    {
+        { "xbox", new Guid("0a000000-0000-0000-0000-00000000a001") }, { "ds4", new Guid("0a000000-0000-0000-0000-00000000a002") },
+    };
+
     public static void Start()
     {
         foreach (var a in Actions) ReInput.DefineAction(a.id, a.name, a.categories);

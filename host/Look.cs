@@ -28,6 +28,7 @@ public static partial class Look
         Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "player: position ({0:0.##}, {1:0.##}) level {2} hp {3}/{4} mana {5}/{6} gold {7} xp {8}",
             pos.x, pos.y, p.progression.level.Value, p.combat.currentHealth.Value, p.combat.hp.Value, p.combat.currentMana.Value,
             p.combat.maxMana.Value, p.currency.gold.Value, p.progression.xp.Value));
+        Devices();
         Combat();
         Skills();
         Gear();

@@ -1,6 +1,8 @@
 // The prefab templates the game instantiates (GUI, panels, markers, enemies, VFX, texts) and the asset lists.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
+using Rewired.Data.Mapping;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -17,7 +19,50 @@ public static partial class Prefabs
         return all.ToArray();
     }
 
-    public static GameObject Rewired() => Prefab("Rewired Input Manager", typeof(InputHandler));
+    // Rewired's prefab: the InputHandler with the dual-analog gamepads' template, and the button glyphs.
+    public static GameObject Rewired()
+    {
+        var go = Prefab("Rewired Input Manager", typeof(InputHandler), typeof(ControllerGlyphs));
+        var gamepads = ScriptableObject.CreateInstance<HardwareJoystickTemplateMap>();
+        gamepads.joystickGuids.AddRange(Boot.Pads.Values);
+        Wire(go.GetComponent<InputHandler>(), "dualAnalogGamepadMap", gamepads);
+        Glyphs(go.GetComponent<ControllerGlyphs>());
+        return go;
+    }
+
+    // ControllerGlyphs' table: the keyboard's glyphs first, then each pad's (the first pad's are the default ones);
+    // the glyphs of element ids 6 and 7 (InputHandler.Button Bottom_Row_1 and _2).
+    static void Glyphs(ControllerGlyphs glyphs)
+    {
+        var rows = new[] { ("keyboard", "keyboard_e", "keyboard_esc"), ("xbox", "xbox_a", "xbox_b"), ("ds4", "ds4_cross", "ds4_circle") };
+        var entryType = typeof(ControllerGlyphs).GetNestedType("ControllerEntry", BindingFlags.NonPublic);
+        var glyphType = typeof(ControllerGlyphs).GetNestedType("GlyphEntry", BindingFlags.NonPublic);
+        var entries = Array.CreateInstance(entryType, rows.Length);
+        for (int i = 0; i < rows.Length; i++)
+        {
+            var (name, first, second) = rows[i];
+            var entry = Activator.CreateInstance(entryType, true);
+            Wire(entry, "name", name);
+            if (Boot.Pads.TryGetValue(name, out var guid))
+            {
+                var map = ScriptableObject.CreateInstance<HardwareJoystickMap>();
+                map.Guid = guid;
+                Wire(entry, "joystick", map);
+                Wire(glyphs, name == "xbox" ? "XboxMap" : "DS4Map", map);
+            }
+            var list = Array.CreateInstance(glyphType, 2);
+            foreach (var (index, sprite) in new[] { (0, first), (1, second) })
+            {
+                var glyph = Activator.CreateInstance(glyphType, true);
+                Wire(glyph, "elementIdentifierId", (int)InputHandler.Button.Bottom_Row_1 + index);
+                Wire(glyph, "glyph", new Sprite { name = sprite });
+                list.SetValue(glyph, index);
+            }
+            Wire(entry, "glyphs", list);
+            entries.SetValue(entry, i);
+        }
+        Wire(glyphs, "controllers", entries);
+    }
 
     public static GameObject GuiSystem()
     {
@@ -33,7 +78,9 @@ public static partial class Prefabs
 
         var hud = Prefab("WorldMapHUD", typeof(RectTransform), typeof(CanvasGroup), typeof(CatQuest.UI.WorldMapHUD));
         var hudScript = hud.GetComponent<CatQuest.UI.WorldMapHUD>();
-        Wire(hudScript, "buttonPrefab", Part("WorldButton", typeof(RectTransform), typeof(WorldButton)));
+        var worldButton = Part("WorldButton", typeof(RectTransform), typeof(WorldButton)).GetComponent<WorldButton>();
+        Wire(worldButton.hint, "buttonId", InputHandler.Button.Bottom_Row_1);
+        Wire(hudScript, "buttonPrefab", worldButton.gameObject);
         Wire(hudScript, "objectiveTrackerPrefab", Part("ObjectiveTracker", typeof(RectTransform), typeof(Image)));
         var combatGroup = Child(hud, "m_CombatGroupTransform", typeof(CanvasGroup));
         Child(combatGroup, "CombatStats");

@@ -13,10 +13,11 @@ public static class Program
     public static int Main(string[] args)
     {
         TextReader input = Console.In;
-        foreach (var arg in args)
+        for (int i = 0; i < args.Length; i++)
         {
-            if (arg == "--development") Debug.isDebugBuild = true;
-            else input = new StreamReader(arg);
+            if (args[i] == "--development") Debug.isDebugBuild = true;
+            else if (args[i] == "--platform" && i + 1 < args.Length) Application.platform = (RuntimePlatform)Enum.Parse(typeof(RuntimePlatform), args[++i], true);
+            else input = new StreamReader(args[i]);
         }
         Boot.Start();
         string line;
@@ -59,6 +60,8 @@ public static class Program
                     var target = Look.Find(arg);
                     if (target == null || !EventSystem.Click(target)) Console.WriteLine("click: nothing to click named " + arg);
                     break;
+                case "connect": ReInput.Connect(arg, Boot.Pads[arg]); break;
+                case "disconnect": ReInput.Disconnect(); break;
                 case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg, true)); break;
                 case "scene":
                     if (Game.instance != null) Game.instance.sceneManager.PushScene(arg);

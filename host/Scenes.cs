@@ -74,12 +74,14 @@ public static partial class Scenes
         Fill(go);
     }
 
+    // A phone's title scene holds the mobile menu, the others the console one.
     static void Title()
     {
         var go = Canvas("Title");
         var title = go.AddComponent<Title>();
-        var menu = Child(go, "Menu", typeof(Title_Menu_Console));
-        var console = menu.GetComponent<Title_Menu_Console>();
+        bool phone = Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer;
+        var menu = Child(go, "Menu", phone ? typeof(Title_Menu_Mobile) : typeof(Title_Menu_Console));
+        var console = menu.GetComponent<TitleMenuBase>();
         var normal = Child(menu, "normalRectTransform");
         var mew = Child(menu, "mewRectTransform");
         Wire(console, "normalRectTransform", normal.transform);
@@ -87,7 +89,7 @@ public static partial class Scenes
         Wire(console, "texts", new List<TextMeshProUGUI> { Label(normal, "New Game", "New Game"), Label(normal, "Continue", "Continue"), Label(normal, "Settings", "Settings") });
         Wire(console, "mewGameTexts", new List<TextMeshProUGUI> { Label(mew, "Mew New Game", "Mew Game"), Label(mew, "Mew Continue", "Continue Mew Game"), Label(mew, "Mew Settings", "Settings") });
         Wire(console, "HGroupDividerPrefab", Prefab("Divider", typeof(RectTransform), typeof(Image)));
-        Wire(title, "m_ConsoleMenu", console);
+        Wire(title, phone ? "m_MobileMenu" : "m_ConsoleMenu", console);
 
         var newGame = Panel<NewGamePanel>(go, Prefabs.Window("NewGamePanel", typeof(NewGamePanel)));
         var mewGame = Panel<MewGamePanel>(go, Prefabs.Window("MewGamePanel", typeof(MewGamePanel)));

@@ -18,8 +18,9 @@ public static class Unity
         { typeof(Renderer), typeof(SpriteRenderer) }, { typeof(Selectable), typeof(Button) },
     };
 
-    // References to the game's systems, never parts of a prefab.
-    static readonly Type[] NotParts = { typeof(Game), typeof(Player), typeof(Spirit), typeof(Enemy), typeof(CameraController), typeof(GuiSystem), typeof(PanelSystem), typeof(Title) };
+    // References to the game's systems, never parts of a prefab, and the title menus, which the scene wires.
+    static readonly Type[] NotParts = { typeof(Game), typeof(Player), typeof(Spirit), typeof(Enemy), typeof(CameraController), typeof(GuiSystem), typeof(PanelSystem), typeof(Title),
+        typeof(Title_Menu_Console), typeof(Title_Menu_Mobile) };
 
     // A prefab template (in no scene, never awake): components are added after it is made.
     public static GameObject Prefab(string name, params Type[] components)

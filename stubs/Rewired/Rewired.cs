@@ -1,4 +1,4 @@
-// Stand-in for Rewired (Rewired): the gamepad/keyboard; the host is the device (DefineAction, Press, Hold, SetAxis).
+// Stand-in for Rewired (Rewired): the gamepad/keyboard; the host is the device (DefineAction, Press, Hold, SetAxis, Connect).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -41,6 +41,22 @@ namespace Rewired
         public static void Press(int actionId) { players.GetPlayer(0).Device(actionId).pulse = true; }
         public static void Hold(int actionId, bool down) { players.GetPlayer(0).Device(actionId).held = down; }
         public static void SetAxis(int actionId, float value) { players.GetPlayer(0).Device(actionId).axis = value; }
+
+        // Host: a pad plugged in or pulled out as Rewired does it: player 0 gets (loses) the joystick, then the events.
+        public static void Connect(string name, Guid hardwareTypeGuid)
+        {
+            players.GetPlayer(0).controllers.Joysticks.Add(new Joystick { name = name, hardwareTypeGuid = hardwareTypeGuid });
+            ControllerConnectedEvent?.Invoke(new ControllerStatusChangedEventArgs());
+        }
+
+        public static void Disconnect()
+        {
+            var joysticks = players.GetPlayer(0).controllers.Joysticks;
+            if (joysticks.Count == 0) return;
+            ControllerPreDisconnectEvent?.Invoke(new ControllerStatusChangedEventArgs());
+            joysticks.RemoveAt(0);
+            ControllerDisconnectedEvent?.Invoke(new ControllerStatusChangedEventArgs());
+        }
 
         public partial class PlayerHelper
         {
@@ -172,6 +188,7 @@ namespace Rewired
 
     public partial class Controller
     {
+        public string name;
         public Guid hardwareTypeGuid;
     }
 

@@ -5,22 +5,27 @@ using static Script;
 // The start (issue 7): each job runs the host as a process on its own data folder.
 public class HostJobTests
 {
+    // Booted as on Windows (J41): the game adds Razer Chroma, whose base animation the keyboard plays; the boot overlay
+    // shows the frame counter (J48).
     [Fact]
-    public void J01_BootBuildsTheGameAndWritesThePlayerFile()
+    public void J01_J41_J48_BootBuildsTheGameAndWritesThePlayerFile()
     {
-        using var host = new HostRun();
+        using var host = new HostRun { Options = "--platform WindowsPlayer" };
         string output = host.Run("wait 1", "look");
         Assert.Contains("[Gardaro] ==DumpDeviceInfo==", output);
         Assert.Contains("scenes: Cutscene_Gardaro", output);
+        Assert.Contains(Fps + "player: position (-1000, 0)", output.Replace("\r", ""));
+        Assert.Contains("keyboard: RazerGreen_Keyboard.chroma", output);
         Assert.True(File.Exists(host.Saved("player.dat")));
         Assert.DoesNotContain("Exception", output);
     }
 
+    // The prologue is skipped with a mouse click (J02).
     [Fact]
-    public void J03_FirstRunChoosesTheLanguageThenTheTitleMenuConfirmsANewGame()
+    public void J02_J03_FirstRunChoosesTheLanguageThenTheTitleMenuConfirmsANewGame()
     {
         using var host = new HostRun();
-        string output = host.Run(["wait 4", "look", .. ToTitle[1..], "look", "click Continue", "click New Game", "wait 1", "look", "press no", "wait 1", "look"]);
+        string output = host.Run(["wait 4", "look", "click English", "wait 2", "click Caption", "wait 3", "look", "click Continue", "click New Game", "wait 1", "look", "press no", "wait 1", "look"]);
         Assert.Contains("scenes: LanguageSelect (active: LanguageSelect)\ntext: English\ntext: Français", output);
         Assert.Contains("scenes: Title (active: Title)\ntext: New Game\ntext: Continue\ntext: Settings\n" + Fps + "player", output);
         Assert.Contains("text: Are you sure?", output);

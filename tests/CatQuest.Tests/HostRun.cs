@@ -7,6 +7,8 @@ using System.IO;
 public sealed class HostRun : IDisposable
 {
     public readonly string DataPath = Path.Combine(Path.GetTempPath(), "catquest-" + Guid.NewGuid().ToString("N"));
+    // The host's options for the next runs (e.g. "--platform Android").
+    public string Options = "";
 
     static string HostDll()
     {
@@ -18,7 +20,7 @@ public sealed class HostRun : IDisposable
 
     public string Run(params string[] commands)
     {
-        var info = new ProcessStartInfo("dotnet", "\"" + HostDll() + "\"")
+        var info = new ProcessStartInfo("dotnet", "\"" + HostDll() + "\" " + Options)
         {
             RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false,
         };

@@ -29,6 +29,11 @@ public class MewJobTests
         Assert.Contains("quest: MainQuest_001_Mew \"A New Life\" step 2 GOTO mq001_goto_trigger (complete)", output);
         Assert.Contains("\"livesLeft\": 9", File.ReadAllText(host.Saved("mewsave.dat")));
 
+        // J03 on a phone: the title holds the mobile menu, which opens on the Mew page after the Mew save.
+        host.Options = "--platform Android";
+        Assert.Contains("title: Mew page", host.Run([.. ToTitleAgain, "look"]));
+        host.Options = "";
+
         output = host.Run([.. ToTitleAgain, "press pageright", "wait 1", "click Continue Mew Game", "wait 13", "look", .. ToStep8[2..], "move -1 0 0.95", .. StoryEnd,
             "move 0 1 0.7", "wait 1", "press interact", "wait 3", "press enter", "wait 3", "press enter", "wait 3", "look", "move 0 -1 1.4", "wait 1", "press interact", "wait 4", "look"]);
         Assert.Contains("gold 300 xp 0", output);

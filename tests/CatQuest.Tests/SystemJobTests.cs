@@ -27,8 +27,12 @@ public class SystemJobTests
         Assert.Contains("Language\tfr", prefs);
         Assert.Contains("MusicVolume\t0.8", prefs);
 
-        output = host.Run([.. ToTitleAgain, "look"]);
-        Assert.Contains("sounds: overworld 0.8\nscenes: Title (active: Title)\ntext: Nouvelle partie", output.Replace("\r", ""));
+        // A pad plugged in at the title hides the mouse cursor (J37); pulled out, the cursor shows again.
+        output = host.Run([.. ToTitleAgain, "look", "connect xbox", "wait 1", "look", "disconnect", "wait 1", "look"]).Replace("\r", "");
+        Assert.Contains("sounds: overworld 0.8\nscenes: Title (active: Title)\ntext: Nouvelle partie", output);
+        Assert.Contains("> look\nsounds: overworld 0.8\nscenes: Title", output.Split("> connect xbox")[1]);
+        Assert.Contains("pad: xbox", output);
+        Assert.Contains("> look\ncursor: shown\n", output.Split("> disconnect")[1]);
     }
 
     // The HUD shows the side quest taken at the town board; in a cave the music changes and the counter shows the cave's level.
@@ -56,6 +60,8 @@ public class SystemJobTests
         Assert.Contains("MusicMuted\t1", prefs);
         Assert.Contains("Screenmanager Resolution Width\t1280", prefs);
         Assert.Contains("PowerSaving\t1", prefs);
+        // The next start is at the saved resolution.
+        Assert.Contains("Screen.width: 1280\nScreen.height: 720\n", host.Run("wait 1").Replace("\r", ""));
     }
 
     // An exception the game logs writes error.log with the save dump; the version stamp is kept in PlayerPrefs.
@@ -70,18 +76,20 @@ public class SystemJobTests
         Assert.Contains("LastVersion\t1.0", File.ReadAllText(host.Saved("playerprefs.txt")));
     }
 
-    // The scenes the flow never loads, opened as the editor plays them, and the loading text of a transition.
+    // The scenes the flow never loads, opened as the editor plays them (the demo's damage texts show while it fights),
+    // and the loading text of a transition.
     [Fact]
     public void J39_J44_J45_J46_J47_DemoAndTestScenesPlay()
     {
         using var host = new HostRun();
         string output = host.Run([.. ToTitle, "scene LocalizationTest", "wait 1",
             "scene CharacterCustomizer", "wait 1", "look", "click Head >", "wait 0.1", "click Weapon >", "wait 0.1", "click < Body", "wait 0.1", "look",
-            "scene CoreLoopDemo", "wait 1", "click DungeonButton", "wait 12", "look",
+            "scene CoreLoopDemo", "wait 1", "click DungeonButton", "wait 3", "look", "wait 9", "look",
             "scene DemoEnd", "wait 0.4", "look", "wait 2", "click Buy Now", "look"]).Replace("\r", "");
         Assert.Equal(9, Regex.Matches(output, "Done testing.").Count);
         Assert.Contains("models: Fur Hat, Fur Coat\n", output);
         Assert.Contains("models: Leather Cap, Cloth Tunic, Wooden Sword\n", output);
+        Assert.Contains("text: Wave: 1\ntext: 0/5\ntext: Max Wave: 1\n" + Fps + "text: -1\n", output);
         Assert.Contains("text: Wave: 2\ntext: 1/5\ntext: Max Wave: 2", output);
         Assert.Contains("text: Loading\n", output);
         Assert.Contains("steam: store overlay 0 k_EOverlayToStoreFlag_AddToCartAndShow", output);

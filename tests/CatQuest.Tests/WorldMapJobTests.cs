@@ -28,13 +28,16 @@ public class WorldMapJobTests
     }
 
     [Fact]
-    public void J09_J10_ATriggerShowsItsButtonAndInteractRoutesByTriggerTypeWhileTheMarkersAndTrackerPoint()
+    public void J09_J10_J37_ATriggerShowsItsButtonAndInteractRoutesByTriggerTypeWhileTheMarkersAndTrackerPoint()
     {
         using var host = new HostRun();
-        var looks = Looks(host, "look world", "move 1 -1 2.02", "look world", "press interact", "wait 1", "look world", "press enter", "wait 1",
-            "move -1 1 2.02", "look world", "move -1 -1 2.02", "look world", "press interact", "wait 3", "look world");
+        var looks = Looks(host, "look world", "move 1 -1 2.02", "connect xbox", "look world", "press interact", "wait 1", "look world", "press enter", "wait 1",
+            "disconnect", "move -1 1 2.02", "look world", "move -1 -1 2.02", "look world", "press interact", "wait 3", "look world");
         Assert.Contains("button: \nmarkers: town_01_trigger, cave_01_trigger, monument_01_trigger, temple_trigger\ntracker: 0\n", looks[1]);
         Assert.Contains("button: monument_01_trigger UI_inspect_button\n", looks[2]);
+        // J37: the button's glyph is the plugged-in pad's, whose interact the touched trigger lets through; then the keyboard's.
+        Assert.Contains("pad: xbox\nglyphs: WorldButton(Clone) xbox_a\n", looks[2]);
+        Assert.Contains("glyphs: WorldButton(Clone) keyboard_e\n", looks[5]);
         Assert.Matches("tracker: 1[78][0-9]\n", looks[2]);
         Assert.Contains("text: An old monument.", looks[3]);
         // Back at the start: the button is gone, the visited monument's marker too.
