@@ -1,6 +1,7 @@
 // The world map's places and ambience (issue 8): triggers other jobs walk to, and the world's looks.
 // Positions (player starts at 0,0): town_01_trigger (0,3), cave_01_trigger (0,-3), monument_01_trigger (3,-3),
-// temple_trigger (-3,-3), kitcat_trigger (3,3), world_chest_gold (6,-2), world_chest_coins (-6,-2);
+// temple_trigger (-3,-3) (healing_paw), the temples of lightnyan (-10,2), purrserk (-10,-2), astropaw (10,2) and cattrap (10,-2),
+// kitcat_trigger (3,3), world_chest_gold (6,-2), world_chest_coins (-6,-2);
 // from Scenes.cs: catnap_trigger (-2,0), mq001_goto_trigger (3,0), mq012_goto_trigger (-3,2).
 // South: tree (0,-4.5), roof (0,-5.5), sign (0,-7), the shore's ambience (y -6.8..-7.6), a land boundary (y -8.1..-9.1)
 // and the lake below it (walkable with WaterWalking, or flying).
@@ -19,6 +20,8 @@ public static partial class Scenes
         monument.messageTriggerId = "monument_01";
         monument.metaType = MetaType.Monument;
         Trigger<ArcaneTempleTrigger>(settings, "temple_trigger", new Vector3(-3f, -3f, 0f)).skillId = "healing_paw";
+        foreach (var (skill, x, y) in new[] { ("lightnyan", -10f, 2f), ("purrserk", -10f, -2f), ("astropaw", 10f, 2f), ("cattrap", 10f, -2f) })
+            Trigger<ArcaneTempleTrigger>(settings, "temple_" + skill + "_trigger", new Vector3(x, y, 0f)).skillId = skill;
         Trigger<KitCatTrigger>(settings, "kitcat_trigger", new Vector3(3f, 3f, 0f));
         WorldChest(settings, "world_chest_gold", ChestType.Gold, "chest_gold", new Vector3(6f, -2f, 0f));
         WorldChest(settings, "world_chest_coins", ChestType.Invisible, "chest_coins", new Vector3(-6f, -2f, 0f));

@@ -8,11 +8,12 @@ public class SkillJobTests
     // To the quest's goto trigger at (3, 0): its two rattys come at the player.
     static readonly string[] ToRattys = { "move 1 0 1.5", "wait 2" };
 
-    // At the world map's temple trigger (-3, -3): into the Arcane Temple, up to the altar, the mage's two lines, then the price.
-    static readonly string[] ToTheMage = { "press interact", "wait 3", "move 0 1 1.3", "wait 0.5", "press interact", "wait 2", "look",
-        "press enter", "wait 1", "look", "press enter", "wait 1", "press enter", "wait 1", "look" };
-    // From the altar down to the exit trigger, and out.
-    static readonly string[] Leave = { "move 0 -1 2", "wait 0.5", "press interact", "wait 3", "look" };
+    // At a world map's temple trigger: into the Arcane Temple (start (0, -2)), up to the temple's altar (healing paw's at (0, 1),
+    // lightnyan's at (-2, 1)), the mage's two lines, then the price.
+    static string[] ToTheMage(string walk) => ["press interact", "wait 3", walk, "wait 0.5", "press interact", "wait 2", "look",
+        "press enter", "wait 1", "look", "press enter", "wait 1", "press enter", "wait 1", "look"];
+    // From the altar down to the exit trigger (0, -3), and out.
+    static string[] Leave(string walk) => [walk, "wait 0.5", "press interact", "wait 3", "look"];
 
     [Fact]
     public void J12_TheMageTeachesHealingPawForGoldThenItIsEquippedAndHeals()
@@ -22,8 +23,8 @@ public class SkillJobTests
         string[] quests = ["press skill1", "wait 5", .. Repeat(8, "press enter", "wait 3")];
         string[] equip = { "press enter", "wait 3", "press right", "wait 0.3", "press right",
             "wait 0.3", "press enter", "wait 0.5", "press equipskill2", "wait 0.5", "look", "press inventory", "wait 1" };
-        var looks = host.Run([.. ToWorldMap, .. ToRattys, .. quests, "look", "move -0.9 -0.44 3.3", "wait 0.5", .. ToTheMage, "press yes", "wait 4", "look",
-            .. equip, .. Leave, "move 0.93 -0.36 3.7", "wait 1.2", "look", "press skill2", "wait 0.4", "look"]).Replace("\r", "").Split("> look\n");
+        var looks = host.Run([.. ToWorldMap, .. ToRattys, .. quests, "look", "move -0.9 -0.44 3.3", "wait 0.5", .. ToTheMage("move 0 1 1.3"), "press yes", "wait 4", "look",
+            .. equip, .. Leave("move 0 -1 2"), "move 0.93 -0.36 3.7", "wait 1.2", "look", "press skill2", "wait 0.4", "look"]).Replace("\r", "").Split("> look\n");
         Assert.Contains("gold 200", looks[1]);
         Assert.Contains("scenes: MainWorldMap, ArcaneTemple (active: ArcaneTemple)\ntext: This is Healing Paw.", looks[2]);
         Assert.Contains("text: Learn Healing Paw for 100 gold?", looks[3]);
@@ -43,17 +44,20 @@ public class SkillJobTests
         Assert.Contains("world text: 20\n", looks[9]);
     }
 
+    // At lightnyan's temple (-10, 2): the temple of each skill leads to that skill's altar.
     [Fact]
     public void J12_WithTooLittleGoldTheMageRefusesAndTheTempleIsLeft()
     {
         using var host = new HostRun();
-        var looks = host.Run([.. ToWorldMap, "move -1 -1 1.8", "wait 1", .. ToTheMage, "press enter", "wait 1", .. Leave]).Replace("\r", "").Split("> look\n");
-        Assert.Contains("text: Learn Healing Paw for 100 gold?", looks[2]);
+        var looks = host.Run([.. ToWorldMap, "move -0.98 0.2 5", "wait 0.5", .. ToTheMage("move -0.55 0.83 1.76"), "press enter", "wait 1",
+            .. Leave("move 0.45 -0.89 2.2")]).Replace("\r", "").Split("> look\n");
+        Assert.Contains("text: This is Lightnyan.", looks[1]);
+        Assert.Contains("text: Learn Lightnyan for 150 gold?", looks[2]);
         Assert.Contains("text: Not enough gold.", looks[3]);
         Assert.Contains("gold 0", looks[3]);
         Assert.Contains("skills: flamepurr level 1 in slot 1\n", looks[3]);
         Assert.Contains("scenes: MainWorldMap (active: MainWorldMap)\n", looks[4]);
-        Assert.Contains("player: position (-2.67, -2.67)", looks[4]);
+        Assert.Contains("player: position (-10.29, 2.1)", looks[4]);
     }
 
     [Fact]
