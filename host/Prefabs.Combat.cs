@@ -9,7 +9,9 @@ public static partial class Prefabs
     // An attack: what CombatManager_v2 overlaps with the hit boxes of the mask's side when the attack hits.
     public static Attack AttackArea(GameObject parent, float radius, Attack.Mask mask)
     {
-        var attack = Area(parent, "Attack", "Default", radius).gameObject.AddComponent<Attack>();
+        var area = Area(parent, "Attack", "Default", radius);
+        var attack = area.gameObject.AddComponent<Attack>();
+        attack.collider = area;
         attack.mask = mask;
         return attack;
     }

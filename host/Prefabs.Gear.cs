@@ -36,7 +36,9 @@ public static partial class Prefabs
     // A panel that appears, then opens (the animation events OnAppeared and OnOpened): the chest, the learnt skill's orb.
     static GameObject OpeningWindow(string name, System.Type script)
     {
-        var go = Window(name, typeof(Animator), script);
+        var go = Prefab(name, With(Panel, typeof(Animator), script));
+        Wire(go.GetComponent(script), "animator", go.GetComponent<Animator>());
+        Fill(go);
         var c = new AnimatorController();
         c.AddState("Empty", 1f, true);
         c.AddState("Appear", 0.5f, false, "Closed").AddEvent(0.5f, "OnAppeared");

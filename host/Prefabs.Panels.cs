@@ -20,6 +20,14 @@ public static partial class Prefabs
         var paper = ((Component)Field(item, "panel")).transform;
         foreach (var part in new[] { "title", "questLevel", "questLevelLocked", "questLevelLabel" })
             ((Component)Field(item, part)).transform.SetParent(paper, false);
+        // Its reward label and the gold and exp groups with their texts sit in the reward group a completed quest hides.
+        var reward = ((GameObject)Field(item, "rewardGroup")).transform;
+        ((Component)Field(item, "rewardLevelLabel")).transform.SetParent(reward, false);
+        foreach (var (group, text) in new[] { ("goldGroup", "gold"), ("expGroup", "exp") })
+        {
+            ((GameObject)Field(item, group)).transform.SetParent(reward, false);
+            ((Component)Field(item, text)).transform.SetParent(((GameObject)Field(item, group)).transform, false);
+        }
     }
 
     static object Field(object target, string name) =>

@@ -38,9 +38,19 @@ public static partial class Prefabs
         var combatGroup = Child(hud, "m_CombatGroupTransform", typeof(CanvasGroup));
         Child(combatGroup, "CombatStats");
         Wire(hudScript, "m_CombatGroupTransform", combatGroup.transform);
+        Wire(hudScript, "m_CombatStatsGroup", combatGroup.GetComponent<CanvasGroup>());
         CombatHud(hud);
         SystemHud(hud);
         Fill(hud);
+        // Its groups: the level emblem (level, emblem button, the xp bar's group) and the side quest's title in the top left
+        // corner, the level-up stats by the player, the inventory button and the gold counter top right, the minimap and
+        // fly buttons bottom right.
+        Into(hud, "m_LevelUpCanvasGroup", "m_LevelUpProgressBar");
+        Into(hud, "m_LevelEmblemGroup", "m_LevelText", "m_LevelUpEmblem", "m_LevelUpCanvasGroup");
+        Into(hud, "m_TopLeftGroup", "m_LevelEmblemGroup", "SideQuestTitle");
+        Into(hud, "m_LevelStatsGroup", "m_StatHp", "m_StatAtk", "m_StatMag");
+        Into(hud, "m_TopRightGroup", "m_InventoryButton", "GoldCounter");
+        Into(hud, "m_BottomRightGroup", "m_MinimapButton", "m_FlyingButton");
         Wire(gui, "m_WorldMapHudPrefab", hud);
 
         var inventory = Prefab("InventoryWindow", typeof(RectTransform), typeof(CanvasGroup), typeof(InventoryWindow));

@@ -48,6 +48,7 @@ public static partial class Scenes
         var driver = go.AddComponent<T>();
         Label(go, "Caption", title);
         Fill(go);
+        if (go.transform.Find("bottomCenterGroup") != null) Into(go, "bottomCenterGroup", "buttonHint");
         Observable.Timer(TimeSpan.FromSeconds(length)).Subscribe(_ => end(driver)).AddTo(driver);
     }
 

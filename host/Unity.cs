@@ -68,7 +68,7 @@ public static class Unity
         typeof(Selectable).IsAssignableFrom(type) ? Child(parent, name, typeof(Image), type) : Child(parent, name, type);
 
     // Each unset serialized reference of the game's components to a component or object gets a child object
-    // named after the field holding that component (a component the object itself has for its own type).
+    // named after the field holding that component.
     public static void Fill(GameObject go, int depth = 0)
     {
         if (depth > 8) return;
@@ -87,9 +87,15 @@ public static class Unity
                     else if (typeof(Transform).IsAssignableFrom(type))
                         f.SetValue(c, Child(go, f.Name, typeof(RectTransform)).transform);
                     else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
-                        f.SetValue(c, go.GetComponent(type) ?? Widget(go, f.Name, type).GetComponent(type));
+                        f.SetValue(c, Widget(go, f.Name, type).GetComponent(type));
                 }
         }
         foreach (Transform child in go.transform) Fill(child.gameObject, depth + 1);
+    }
+
+    // Parts the filler made (children named after their fields) moved into the group that holds them in the prefab.
+    public static void Into(GameObject go, string group, params string[] parts)
+    {
+        foreach (var part in parts) go.transform.Find(part).SetParent(go.transform.Find(group), false);
     }
 }

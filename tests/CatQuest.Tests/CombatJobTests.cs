@@ -20,7 +20,7 @@ public class CombatJobTests
     {
         using var host = new HostRun();
         var looks = Looks(host, [.. ToField, "wait 0.5", "press attack", "wait 0.2", "look", .. Fight, .. Fight, .. Sweep, "look",
-            "wait 15", .. Fight, .. Sweep, "wait 20", .. Fight, .. Sweep[..7], "look"]);
+            "wait 15", .. Fight, .. Sweep, "wait 20", .. Fight, .. Sweep[..7], "look", "wait 4", "look"]);
         Assert.Contains("enemy: ratty level 1 hp 10/20", looks[1]);
         Assert.Contains("world text: 10\n", looks[1]);
         Assert.Matches(@"enemy hp bar: [1-9]?\d%\n", looks[1]);
@@ -31,6 +31,8 @@ public class CombatJobTests
         Assert.Contains("text: +5\ntext: +1\ntext: +1\n", looks[3]);
         Assert.Contains("world text: Level up!\nworld text: 2\n", looks[3]);
         Assert.Contains("\"level\": 2", File.ReadAllText(host.Saved("save.dat")));
+        // The xp bar and the stats fade out; the HUD's level emblem stays.
+        Assert.Contains("text: 2\nplayer:", looks[4]);
         Assert.DoesNotContain("Exception", string.Concat(looks));
     }
 

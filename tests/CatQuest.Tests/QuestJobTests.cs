@@ -42,17 +42,22 @@ public class QuestJobTests
         Assert.Equal("text: Clear the Cave", output.SkipWhile(l => l != "> press yes").First(l => l.StartsWith("text:")));
         Assert.Contains("\"sideQuestId\": \"SideQuest_001\"", File.ReadAllText(host.Saved("save.dat")));
 
-        // Continue at the board: abandon (saved), accept again, clear the cave at (0,-3), read its message, take the reward.
+        // Continue at the board: abandon (saved), accept again, clear the cave at (0,-3), read its message, take the reward,
+        // then out of the cave and back to the board.
         string[] again = ["move 0 -1 0.6", "move 0 1 0.6", "wait 1", "press interact", "wait 2"];
         output = Run(host, ToTitleAgain, ["click Continue", "wait 6"], again, ["look", "press enter", "wait 1", "press yes", "wait 6", "look"],
             again, ["click Clear the Cave", "wait 1", "press yes", "wait 2", "move 0 -1 3.02", "wait 1", "press interact", "wait 4", "move 0 1 1.1"], Fight(12),
-            ["wait 1", "look", "press enter", "wait 6", "look"]);
+            ["wait 1", "look", "press enter", "wait 6", "look", "move 0 -1 1.7", "press interact", "wait 3", "move 0 1 2.9", "press interact", "wait 2", "look"]);
         Assert.Contains("text: Abandon quest", output);
         Assert.Contains("text: The cave is quiet now.", output);
         Assert.Contains("scenes: MainWorldMap, Cave_01 (active: Cave_01)", output);
         Assert.Equal("quest: MainQuest_012 \"The Last Stand\" step 8 AllBlock", output.Last(l => l.StartsWith("quest:")));
         string save = File.ReadAllText(host.Saved("save.dat"));
         Assert.Contains("\"id\": \"SideQuest_001\"", save);
+        // The completed quest shows no reward.
+        var board = output.Skip(output.ToList().LastIndexOf("> look")).ToList();
+        Assert.Contains("text: Complete!", board);
+        Assert.DoesNotContain("text: Reward", board);
     }
 
     [Fact]

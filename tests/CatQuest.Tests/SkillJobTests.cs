@@ -25,7 +25,8 @@ public class SkillJobTests
         var looks = host.Run([.. ToWorldMap, .. ToRattys, .. quests, "look", "move -0.9 -0.44 3.3", "wait 0.5", .. ToTheMage, "press yes", "wait 4", "look",
             .. equip, .. Leave, "move 0.93 -0.36 3.7", "wait 2", "look", "press skill2", "wait 0.4", "look"]).Replace("\r", "").Split("> look\n");
         Assert.Contains("gold 200", looks[1]);
-        Assert.Contains("scenes: MainWorldMap, ArcaneTemple (active: ArcaneTemple)\ntext: This is Healing Paw.", looks[2]);
+        // The altar keeps its button (the price) while the mage speaks.
+        Assert.Contains("scenes: MainWorldMap, ArcaneTemple (active: ArcaneTemple)\ntext: 100\ntext: This is Healing Paw.", looks[2]);
         Assert.Contains("text: Learn Healing Paw for 100 gold?", looks[3]);
         Assert.Contains("text: Learn this spell?\ntext: It costs 100 gold.", looks[4]);
         Assert.Contains("text: Healing Paw\ntext: 1\n", looks[5]);

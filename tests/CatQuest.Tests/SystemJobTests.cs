@@ -38,8 +38,8 @@ public class SystemJobTests
         using var host = new HostRun();
         string output = host.Run([.. ToWorldMap, "move 0 1 1.4", "press interact", "wait 1", "press down", "wait 0.2", "press enter", "wait 1",
             "press yes", "wait 1", "look", "scene Cave_01", "wait 3", "look"]).Replace("\r", "");
-        Assert.Contains("text: Clear the Cave\ntext: 1\ntext: 0\nplayer", output);
-        Assert.Contains("sounds: cave 1\nscenes: MainWorldMap, Cave_01 (active: Cave_01)\ntext: Lv.2\ntext: Clear the Cave", output);
+        Assert.Contains("text: 1\ntext: Clear the Cave\nplayer", output);
+        Assert.Contains("sounds: cave 1\nscenes: MainWorldMap, Cave_01 (active: Cave_01)\ntext: 1\ntext: Clear the Cave\ntext: Lv.2\n", output);
     }
 
     // The title's Settings entry opens the same settings; a mute silences the music at once; each setting is saved.

@@ -47,10 +47,11 @@ public class WorldMapJobTests
     public void J11_J35_TheMinimapZoomsOutAndPausesTheWorldAndTheCameraFollowsAndShakes()
     {
         using var host = new HostRun();
-        var looks = Looks(host, "press minimap", "wait 1", "move 1 0 0.5", "look world", "press minimap", "wait 1", "look world",
+        var looks = Looks(host, "press minimap", "wait 1", "move 1 0 0.5", "look world", "click m_MinimapButton", "wait 1", "look world",
             "move 1 0 0.5", "press skill1", "wait 0.1", "look world");
         Assert.Contains("player: position (0, 0)", looks[1]);
         Assert.Contains("camera: (0, 0, -20) fov 60 paused minimap\n", looks[1]);
+        // Closed with the HUD's minimap button, which stays while the minimap is open.
         Assert.Contains("camera: (0, 0, -3.5) fov 60\n", looks[2]);
         // The camera stands over the player and a cast shakes it with GameValues' strong shake.
         Assert.Matches(@"player: position \((\d\.\d+), 0\)[^$]*camera: \(\1, 0, -3\.5\) fov 60 shake 0\.3\n", looks[3]);
@@ -68,10 +69,11 @@ public class WorldMapJobTests
         // MainQuest_012's unlock block, played to the story's end and continued at the catnap (-2, 0).
         host.Run(Story);
         looks = host.Run([.. ToTitleAgain, "click Continue", "wait 13", "move 0 -1 5", "look world", "press fly", "wait 0.2", "look world",
-            "wait 1", "look world", "press fly", "wait 1", "look world", "move 0 1 4", "move 1 0 3.8", "look world"]).Replace("\r", "").Split("> look world\n");
+            "wait 1", "look world", "click m_FlyingButton", "wait 1", "look world", "move 0 1 4", "move 1 0 3.8", "look world"]).Replace("\r", "").Split("> look world\n");
         Assert.Matches(@"player: position \(-2, -10\.\d+\)", looks[1]);
         Assert.Contains("animation: TakeOff layer PlayerMoverFlying unlocks All", looks[2]);
         Assert.Contains("animation: Fly layer PlayerMoverFlying", looks[3]);
+        // Landed with the HUD's fly button, which stays while flying.
         Assert.Contains("animation: Idle layer PlayerMover ", looks[4]);
         Assert.Contains("button: world_chest_gold UI_inspect_button\n", looks[5]);
     }
