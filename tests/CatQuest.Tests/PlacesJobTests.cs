@@ -64,7 +64,7 @@ public class PlacesJobTests
         Assert.Contains("gold 110 ", looks[3]);
         Assert.Contains("gold 10 ", looks[4]);
         // the gold counter, typed from 110 down to 10
-        Assert.Contains("(active: Kitcat_smithy)\ntext: 10\n", looks[5]);
+        Assert.Contains("(active: Kitcat_smithy)\n" + Fps + "text: 2\ntext: 10\n", looks[5]);
         Assert.Contains("text: Not enough gold.", looks[6]);
         Assert.Contains("gold 10 ", looks[6]);
         Assert.Contains("\"gold\": 10,", File.ReadAllText(host.Saved("save.dat")));
