@@ -13,10 +13,10 @@ public static partial class Boot
 {
     // Rewired's input manager data: action id, name, map categories (2 world map, 3 inventory, 4 UI, 5 minimap,
     // 8 confirmation, 10 system menu, 11 skill equip).
-    static readonly (int id, string name, int[] categories)[] Actions =
+    public static readonly (int id, string name, int[] categories)[] Actions =
     {
         (0, "horizontal", [2]), (1, "vertical", [2]), (2, "attack", [2]), (12, "skill1", [2]), (13, "skill2", [2]),
-        (14, "skill3", [2]), (15, "skill4", [2]), (16, "interact", [2]), (17, "inventory", [2, 3]), (18, "minimap", [2, 5]),
+        (14, "skill3", [2]), (15, "skill4", [2]), (16, "Interact", [2]), (17, "inventory", [2, 3]), (18, "minimap", [2, 5]),
         (22, "enter", [4]), (23, "up", [4]), (24, "right", [4]), (25, "down", [4]), (26, "left", [4]), (27, "cancel", [4]),
         (29, "pageleft", [4]), (30, "pageright", [4]), (31, "pageleft2", [4]), (32, "pageright2", [4]),
         (33, "yes", [8]), (34, "no", [8]), (36, "dash", [2]), (37, "systemup", [10]), (38, "systemdown", [10]),

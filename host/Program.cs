@@ -85,7 +85,8 @@ public static class Program
     static int Action(string name)
     {
         if (int.TryParse(name, out int id)) return id;
-        id = ReInput.GetActionId(name.ToLowerInvariant());
+        id = Array.FindIndex(Boot.Actions, a => string.Equals(a.name, name, StringComparison.OrdinalIgnoreCase));
+        if (id >= 0) id = Boot.Actions[id].id;
         if (id < 0) throw new ArgumentException(name);
         return id;
     }
