@@ -62,15 +62,17 @@ public class SkillJobTests
     }
 
     [Fact]
-    public void J17_ACastSpendsItsManaAndItsFireHurtsTheEnemiesInReach()
+    public void J17_J41_ACastSpendsItsManaAndItsFireHurtsTheEnemiesInReach()
     {
-        using var host = new HostRun();
+        using var host = new HostRun { Options = "--platform WindowsPlayer" };
         var looks = host.Run([.. ToWorldMap, .. ToRattys, "look", "press skill1", "wait 0.3", "look"]).Replace("\r", "").Split("> look\n");
         Assert.Contains("mana 10/10", looks[1]);
         Assert.DoesNotContain("hp 5/20", looks[1]);
         // magic 10 x 150 % on each ratty in reach
         Assert.Contains("mana 8/10", looks[2]);
         Assert.Equal(2, looks[2].Split("enemy: ratty level 1 hp 5/20").Length - 1);
+        // J41: on Windows the cast lights the keyboard with its skill's animation.
+        Assert.Contains("keyboard: SkillFlamepurr_Keyboard.chroma", looks[2]);
         Assert.DoesNotContain("Exception", looks[2]);
     }
 
