@@ -94,6 +94,9 @@ public static partial class Boot
         Wire(game, "m_WorldCamera", camera.GetComponent<Camera>());
         Wire(game, "m_CameraController", camera.GetComponent<CameraController>());
         Wire(camera.GetComponent<CameraController>(), "m_Camera", camera.GetComponent<Camera>());
+        var shake = camera.GetComponent<ProCamera2DShake>();
+        shake.shakePresets.Add(new ProCamera2DShake.Preset { duration = 0.5f, strength = new Vector2(0.2f, 0.2f), vibrato = 15 });
+        shake.constantPresets.Add(new ProCamera2DShake.Preset { strength = new Vector2(0.05f, 0.05f), vibrato = 10 });
 
         var player = Player(go);
         camera.GetComponent<ProCamera2D>().CameraTargets.Add(player.transform);

@@ -141,7 +141,8 @@ public static partial class Look
         var shake = Com.LuisPedroFonseca.ProCamera2D.ProCamera2DShake.Instance;
         var player = Game.instance.player;
         Console.WriteLine("camera: " + F(Game.instance.worldCamera.transform.position) + " fov " + Game.instance.worldCamera.fieldOfView
-            + (shake.IsShaking ? " shake " + shake.LastStrength.x.ToString(Inv) : "") + (Game.instance.IsPaused ? " paused" : "")
+            + (shake.IsShaking ? " shake " + shake.LastStrength.x.ToString(Inv) : "")
+            + (shake.IsConstantShaking ? " constant shake " + shake.LastConstantStrength.x.ToString(Inv) : "") + (Game.instance.IsPaused ? " paused" : "")
             + (Game.instance.gameData.system.IsMinimapOpened ? " minimap" : ""));
         var lines = new[] { "button", "markers", "tracker", "nearby", "looks" };
         var parts = Array.ConvertAll(lines, _ => new List<string>());

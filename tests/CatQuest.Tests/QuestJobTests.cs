@@ -37,9 +37,13 @@ public class QuestJobTests
     public void J26_ASideQuestIsAcceptedAtTheTownAbandonedFromItsBoardThenCompletedInItsCave()
     {
         using var host = new HostRun();
-        var output = Run(host, ToWorldMap, FirstQuest, ToChapter12, ToTown, ["look", "click Clear the Cave", "wait 1", "look", "press yes", "wait 2", "look"]);
+        var output = Run(host, ToWorldMap, FirstQuest, ToChapter12[..8], ["look world"], ToChapter12[8..], ToTown,
+            ["look world", "click Clear the Cave", "wait 1", "look", "press yes", "wait 2", "look"]);
+        // MainQuest_012's camera blocks: the ground shakes through its dialog, then stops.
+        Assert.EndsWith(" constant shake 0.05 paused", output.First(l => l.StartsWith("camera:")));
+        Assert.DoesNotContain("shake", output.Last(l => l.StartsWith("camera:")));
         Assert.Contains("text: Accept this quest?", output);
-        Assert.Equal("text: Clear the Cave", output.SkipWhile(l => l != "> press yes").First(l => l.StartsWith("text:")));
+        Assert.Equal("text: Clear the Cave", output.Skip(output.ToList().LastIndexOf("> press yes")).First(l => l.StartsWith("text:")));
         Assert.Contains("\"sideQuestId\": \"SideQuest_001\"", File.ReadAllText(host.Saved("save.dat")));
 
         // Continue at the board: abandon (saved), accept again, clear the cave at (0,-3), read its message, take the reward.

@@ -48,12 +48,13 @@ public class WorldMapJobTests
     {
         using var host = new HostRun();
         var looks = Looks(host, "press minimap", "wait 1", "move 1 0 0.5", "look world", "press minimap", "wait 1", "look world",
-            "move 1 0 0.5", "press skill1", "wait 0.1", "look world");
+            "move 1 0 0.5", "press skill1", "wait 0.1", "look world", "wait 0.3", "look world");
         Assert.Contains("player: position (0, 0)", looks[1]);
         Assert.Contains("camera: (0, 0, -20) fov 60 paused minimap\n", looks[1]);
         Assert.Contains("camera: (0, 0, -3.5) fov 60\n", looks[2]);
-        // The camera stands over the player and a cast shakes it with GameValues' strong shake.
-        Assert.Matches(@"player: position \((\d\.\d+), 0\)[^$]*camera: \(\1, 0, -3\.5\) fov 60 shake 0\.3\n", looks[3]);
+        // A cast shakes the camera off the player with GameValues' strong shake; after its 0.3 s the camera stands over the player.
+        Assert.Matches(@"player: position \((\d\.\d+), 0\)[^$]*camera: \((?!\1, 0,)-?\d[.\d]*, -?\d[.\d]*, -3\.5\) fov 60 shake 0\.3\n", looks[3]);
+        Assert.Matches(@"player: position \((\d\.\d+), 0\)[^$]*camera: \(\1, 0, -3\.5\) fov 60\n", looks[4]);
     }
 
     [Fact]
