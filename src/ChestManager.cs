@@ -94,13 +94,14 @@ public class ChestManager : MonoBehaviour
             CombatTextSystem.current.ShowText(CombatTextSystem.TextType.GOLD, "+" + resourceItem.amount, trigger.transform.position);
         }
 
+        // A bought chest stays in the shop; the Mew game's reward chests are not kept in the save.
+        if (worldChest && sceneType != SceneType.MewGameEnd)
+            Game.instance.gameData.player.meta.chestsCollected.Add(new CollectionData { id = trigger.triggerId, timestamp = DateTime.Now });
         stream.Publish(new ChestEvent { type = ChestEvent.EventType.OPENED, trigger = trigger });
         stream.Publish(new SaveEvent { type = SaveEvent.EventType.FORCE_PLAYER_PROGRESS });
 
-        // A bought chest stays in the shop; the Mew game's reward chests are not kept in the save.
         if (worldChest) {
             if (sceneType != SceneType.MewGameEnd) {
-                Game.instance.gameData.player.meta.chestsCollected.Add(new CollectionData { id = trigger.triggerId, timestamp = DateTime.Now });
                 stream.Publish(new SaveEvent { type = SaveEvent.EventType.CHEST_COLLECTED });
             }
             trigger.OnExit();
