@@ -97,6 +97,9 @@ public static partial class Boot
         var shake = camera.GetComponent<ProCamera2DShake>();
         shake.shakePresets.Add(new ProCamera2DShake.Preset { duration = 0.5f, strength = new Vector2(0.2f, 0.2f), vibrato = 15 });
         shake.constantPresets.Add(new ProCamera2DShake.Preset { strength = new Vector2(0.05f, 0.05f), vibrato = 10 });
+        // The wind and the dust stay with the camera in caves too (their scripts stop and start them).
+        Child(camera, "WindStreaks", typeof(ParticleSystem), typeof(WindStreaks));
+        Child(camera, "DustParticles", typeof(ParticleSystem), typeof(DustParticles));
 
         var player = Player(go);
         camera.GetComponent<ProCamera2D>().CameraTargets.Add(player.transform);

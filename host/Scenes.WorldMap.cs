@@ -25,7 +25,7 @@ public static partial class Scenes
         WorldMapLooks(settings.transform.parent.gameObject);
     }
 
-    // The looks: wandering cats, clouds, sparkles, wind, dust, a tree, a roof, a sign, the lake's shore and its sound.
+    // The looks: wandering cats, clouds, sparkles, a tree, a roof, a sign, the lake's shore and its sound.
     // The world grid's cells are 6.67 x 6.25 from (0, 0) towards +x and -y: the *_far objects sit two rows down.
     static void WorldMapLooks(GameObject root)
     {
@@ -47,8 +47,6 @@ public static partial class Scenes
         var wm = sparkles.GetComponent<WaterSparkleManager>();
         (wm.moveDistance, wm.moveDuration, wm.minCooldown, wm.maxCooldown, wm.tFade, wm.minScaleFactor) = (0.5f, 1f, 0.5f, 1f, 0.2f, 0.5f);
         Child(sparkles, "sparkle_01", typeof(SpriteRenderer)).transform.position = new Vector3(-2f, -10f, 0f);
-        Child(root, "WindStreaks", typeof(ParticleSystem), typeof(WindStreaks));
-        Child(root, "DustParticles", typeof(ParticleSystem), typeof(DustParticles));
         var tree = Child(root, "tree_01", typeof(EdgeCollider2D), typeof(TreeShakeTrigger), typeof(SpriteRenderer));
         tree.transform.position = new Vector3(0f, -4.5f, 0f);
         tree.GetComponent<SpriteRenderer>().sortingLayerName = SortingLayerNames.WorldAssets;

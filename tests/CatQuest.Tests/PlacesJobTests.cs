@@ -17,17 +17,19 @@ public class PlacesJobTests
     public void J19_ClearingTheCaveShowsCompleteCreditsItAndTheExitLeadsBackToItsDoor()
     {
         using var host = new HostRun();
-        // Cleared, then its chest opened: the cave's marker goes.
+        // Cleared, then its chest opened: the cave's marker goes; the dust plays in the cave without the wind, outside both.
         var looks = host.Run([.. ToWorldMap, .. ToCave, "look world", "move 0 1 0.8", .. Repeat(4, "press attack", "wait 0.6"), "look world",
             "move 0.69 -0.724 1.85", "wait 0.5", "press interact", "wait 2", "press enter", "wait 2", "press enter", "wait 1",
             "move -0.939 -0.344 1.3", "wait 0.5", "press interact", "wait 3", "look world"]).Replace("\r", "").Split("> look world\n");
         Assert.Contains("scenes: MainWorldMap, Cave_01 (active: Cave_01)\n", looks[1]);
         Assert.Contains("text: Catnip Cave\ntext: Cave\n", looks[1]);
+        Assert.Contains("looks: sound cave, DustParticles playing\n", looks[1]);
         Assert.Contains("text: Complete!", looks[2]);
         Assert.DoesNotContain("enemy: ratty", looks[2]);
         Assert.Contains("scenes: MainWorldMap (active: MainWorldMap)", looks[3]);
         Assert.Contains("player: position (0, -3.15)", looks[3]);
         Assert.Contains("markers: town_01_trigger, monument_01_trigger, temple_trigger\n", looks[3]);
+        Assert.Contains("WindStreaks playing, DustParticles playing", looks[3]);
         Assert.Contains("\"id\": \"cave_01_trigger\"", File.ReadAllText(host.Saved("save.dat")));
     }
 

@@ -22,7 +22,7 @@ public class WorldMapJobTests
         Assert.Contains("player: position (0, 0.0", looks[3]);
         // J38: the shore's ambience plays while the player is on it, the sign shows near it, the wind blows.
         Assert.Contains("sign_01 hidden", looks[1]);
-        Assert.Matches("looks: .*WindStreaks playing.*sign_01 shown.*sound sfx_forest_ambience", looks[2]);
+        Assert.Matches("looks: .*sign_01 shown.*sound sfx_forest_ambience.*WindStreaks playing", looks[2]);
         Assert.DoesNotContain("sfx_forest_ambience", looks[3].Split("looks:")[1]);
         Assert.DoesNotContain("Exception", string.Concat(looks));
     }
