@@ -28,7 +28,7 @@ public static partial class Scenes
         WorldMapLooks(settings.transform.parent.gameObject);
     }
 
-    // The looks: wandering cats, clouds, sparkles, wind, dust, a tree, a roof, a sign, the lake's shore and its sound.
+    // The looks: wandering cats, clouds, sparkles, a tree, a roof, a sign, the lake's shore and its sound.
     // The world grid's cells are 6.67 x 6.25 from (0, 0) towards +x and -y: the *_far objects sit two rows down.
     static void WorldMapLooks(GameObject root)
     {
@@ -50,8 +50,6 @@ public static partial class Scenes
         var wm = sparkles.GetComponent<WaterSparkleManager>();
         (wm.moveDistance, wm.moveDuration, wm.minCooldown, wm.maxCooldown, wm.tFade, wm.minScaleFactor) = (0.5f, 1f, 0.5f, 1f, 0.2f, 0.5f);
         Child(sparkles, "sparkle_01", typeof(SpriteRenderer)).transform.position = new Vector3(-2f, -10f, 0f);
-        Child(root, "WindStreaks", typeof(ParticleSystem), typeof(WindStreaks));
-        Child(root, "DustParticles", typeof(ParticleSystem), typeof(DustParticles));
         var tree = Child(root, "tree_01", typeof(EdgeCollider2D), typeof(TreeShakeTrigger), typeof(SpriteRenderer));
         tree.transform.position = new Vector3(0f, -4.5f, 0f);
         tree.GetComponent<SpriteRenderer>().sortingLayerName = SortingLayerNames.WorldAssets;
@@ -144,7 +142,8 @@ public static partial class Look
         var shake = Com.LuisPedroFonseca.ProCamera2D.ProCamera2DShake.Instance;
         var player = Game.instance.player;
         Console.WriteLine("camera: " + F(Game.instance.worldCamera.transform.position) + " fov " + Game.instance.worldCamera.fieldOfView
-            + (shake.IsShaking ? " shake " + shake.LastStrength.x.ToString(Inv) : "") + (Game.instance.IsPaused ? " paused" : "")
+            + (shake.IsShaking ? " shake " + shake.LastStrength.x.ToString(Inv) : "")
+            + (shake.IsConstantShaking ? " constant shake " + shake.LastConstantStrength.x.ToString(Inv) : "") + (Game.instance.IsPaused ? " paused" : "")
             + (Game.instance.gameData.system.IsMinimapOpened ? " minimap" : ""));
         var lines = new[] { "button", "markers", "tracker", "nearby", "looks" };
         var parts = Array.ConvertAll(lines, _ => new List<string>());

@@ -22,7 +22,7 @@ public class WorldMapJobTests
         Assert.Contains("player: position (0, 0.0", looks[3]);
         // J38: the shore's ambience plays while the player is on it, the sign shows near it, the wind blows.
         Assert.Contains("sign_01 hidden", looks[1]);
-        Assert.Matches("looks: .*WindStreaks playing.*sign_01 shown.*sound sfx_forest_ambience", looks[2]);
+        Assert.Matches("looks: .*sign_01 shown.*sound sfx_forest_ambience.*WindStreaks playing", looks[2]);
         Assert.DoesNotContain("sfx_forest_ambience", looks[3].Split("looks:")[1]);
         Assert.DoesNotContain("Exception", string.Concat(looks));
     }
@@ -52,13 +52,14 @@ public class WorldMapJobTests
     {
         using var host = new HostRun();
         var looks = Looks(host, "press minimap", "wait 1", "move 1 0 0.5", "look world", "click m_MinimapButton", "wait 1", "look world",
-            "move 1 0 0.5", "press skill1", "wait 0.1", "look world");
+            "move 1 0 0.5", "press skill1", "wait 0.1", "look world", "wait 0.3", "look world");
         Assert.Contains("player: position (0, 0)", looks[1]);
         Assert.Contains("camera: (0, 0, -20) fov 60 paused minimap\n", looks[1]);
         // Closed with the HUD's minimap button, which stays while the minimap is open.
         Assert.Contains("camera: (0, 0, -3.5) fov 60\n", looks[2]);
-        // The camera stands over the player and a cast shakes it with GameValues' strong shake.
-        Assert.Matches(@"player: position \((\d\.\d+), 0\)[^$]*camera: \(\1, 0, -3\.5\) fov 60 shake 0\.3\n", looks[3]);
+        // A cast shakes the camera off the player with GameValues' strong shake; after its 0.3 s the camera stands over the player.
+        Assert.Matches(@"player: position \((\d\.\d+), 0\)[^$]*camera: \((?!\1, 0,)-?\d[.\d]*, -?\d[.\d]*, -3\.5\) fov 60 shake 0\.3\n", looks[3]);
+        Assert.Matches(@"player: position \((\d\.\d+), 0\)[^$]*camera: \(\1, 0, -3\.5\) fov 60\n", looks[4]);
     }
 
     [Fact]
