@@ -43,7 +43,9 @@ public class QuestJobTests
         Assert.EndsWith(" constant shake 0.05 paused", output.First(l => l.StartsWith("camera:")));
         Assert.DoesNotContain("shake", output.Last(l => l.StartsWith("camera:")));
         Assert.Contains("text: Accept this quest?", output);
-        Assert.Equal("text: Clear the Cave", output.Skip(output.ToList().LastIndexOf("> press yes")).First(l => l.StartsWith("text:") && l + "\n" != Fps));
+        var accepted = output.Skip(output.ToList().LastIndexOf("> press yes")).ToList();
+        Assert.Contains("text: Clear the Cave", accepted);
+        Assert.DoesNotContain("text: Accept this quest?", accepted);
         Assert.Contains("\"sideQuestId\": \"SideQuest_001\"", File.ReadAllText(host.Saved("save.dat")));
 
         // Continue at the board: abandon (saved), accept again, clear the cave at (0,-3), read its message, take the reward,
