@@ -13,7 +13,7 @@ public static partial class Animators
     {
         var c = new AnimatorController();
         c.AddState("Idle", 1f, true);
-        c.AddState("Run", 0.5f, true);
+        c.AddState("Run", 0.5f, true).AddEvent(0f, "Footstep").AddEvent(0.25f, "Footstep");
         c.AddState("Attack", 0.4f, false, "Idle", On(CombatAnimation.Attack, 0.5f)).AddEvent(0.1f, "Slash");
         c.AddState("Hit", 0.3f, false, "Idle", On(CombatAnimation.Hit));
         c.AddState("Die", 1f, false, null, On(CombatAnimation.Death));

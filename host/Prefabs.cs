@@ -190,8 +190,17 @@ public static partial class Prefabs
     public static void Vfx(VFXSystem vfx)
     {
         foreach (var name in new[] { "Basic Attack", "Dying" }) vfx.vfxPrefabs.Add(Effect(name));
+        Wire(vfx, "trailInfos", Array.ConvertAll(new[] { "Dust", "WaterSplash" }, name => new VFXSystem.VFXInfo { id = name, prefab = Trail(name) }));
         SkillVfx(vfx);
         CombatVfx(vfx);
+    }
+
+    // A footstep's trail (VFXSystem.VFXTrail order): plays its "vfx" once when PlayTrail triggers it.
+    static GameObject Trail(string name)
+    {
+        var go = Effect(name);
+        go.GetComponentInChildren<Animator>().runtimeAnimatorController = Animators.Vfx(0.3f, null);
+        return go;
     }
 
     static GameObject Effect(string name)

@@ -154,6 +154,8 @@ public static partial class Look
             if (go.GetComponent<HideSpriteTrigger>() != null || go.GetComponent<ShowSpriteTrigger>() != null || go.GetComponent<CloudRenderer>() != null)
                 parts[4].Add(go.name + " " + (go.GetComponentInChildren<SpriteRenderer>().color.a > 0.5f ? "shown" : "hidden"));
             if (go.GetComponent<ParticleSystem>() is ParticleSystem ps && ps.isPlaying) parts[4].Add(go.name + " playing");
+            if (go.transform.parent?.name == "VFX Trails" && go.GetComponentInChildren<Animator>().enabled && !parts[4].Contains(go.name.Replace("(Clone)", " trail")))
+                parts[4].Add(go.name.Replace("(Clone)", " trail"));
             foreach (var a in go.GetComponents<AudioSource>()) if (a.isPlaying && a.loop) parts[4].Add("sound " + a.clip?.name);
         }
         for (int i = 0; i < lines.Length; i++) Console.WriteLine(lines[i] + ": " + string.Join(", ", parts[i]));

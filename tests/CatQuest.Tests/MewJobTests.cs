@@ -33,7 +33,7 @@ public class MewJobTests
             "move 0 1 0.7", "wait 1", "press interact", "wait 3", "press enter", "wait 3", "press enter", "wait 3", "look", "move 0 -1 1.4", "wait 1", "press interact", "wait 4", "look"]);
         Assert.Contains("gold 300 xp 0", output);
         Assert.Contains("scenes: MainWorldMap, Cave_01, MewGameEnd (active: MewGameEnd)", output);
-        Assert.Contains("gold 1510 xp 470", output);
+        Assert.Contains("gold 1510 xp 450", output);
         Assert.Contains("Mew Blade level 1", output);
         Assert.Contains("scenes: Title (active: Title)", output);
         Assert.False(File.Exists(host.Saved("mewsave.dat")));

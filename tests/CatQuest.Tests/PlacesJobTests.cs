@@ -8,9 +8,9 @@ public class PlacesJobTests
 {
     static readonly string[] ToCave = { "move 0 -1 1.5", "wait 0.5", "press interact", "wait 3" };
     static readonly string[] OpenCaveChest = { "move 1 0 0.95", "wait 0.5", "press interact", "wait 2", "press enter", "wait 2" };
-    // The first quest's two rattys, its story read to the end: 210 gold, at (3.75, 0.57).
-    static readonly string[] EarnGold = ["move 1 0 1.5", "wait 2", .. Repeat(5, "press attack", "wait 0.6"), "wait 3", .. Repeat(18, "press enter", "wait 1")];
-    static readonly string[] ToSmithyChest = { "move -0.295 0.955 1.21", "wait 0.5", "press interact", "wait 3", "move 0.7071 0.7071 1.347", "wait 0.5" };
+    // The first quest's two rattys, its story read to the end: 200 gold, at (5.29, 0.59).
+    static readonly string[] EarnGold = ["move 1 0 2.2", "wait 1", .. Repeat(5, "press attack", "wait 0.6"), "wait 3", .. Repeat(18, "press enter", "wait 1")];
+    static readonly string[] ToSmithyChest = { "move -0.689 0.725 1.58", "wait 0.5", "press interact", "wait 3", "move 0.7071 0.7071 1.347", "wait 0.5" };
     static readonly string[] BuyChest = { "press interact", "wait 2", "press enter", "wait 1", "press yes", "wait 2", "press enter", "wait 2" };
 
     [Fact]
@@ -63,14 +63,14 @@ public class PlacesJobTests
             "press yes", "wait 2", "press enter", "wait 2", "look", "press enter", "wait 2", .. BuyChest, "look", "press enter", "wait 2", "press interact", "wait 2",
             "press enter", "wait 1", "look"]).Replace("\r", "").Split("> look\n");
         Assert.Contains("scenes: MainWorldMap, Kitcat_smithy (active: Kitcat_smithy)", looks[1]);
-        Assert.Contains("gold 210 ", looks[1]);
+        Assert.Contains("gold 200 ", looks[1]);
         Assert.Contains("text: Buy this chest?\ntext: It costs 100 gold.\n", looks[2]);
         Assert.Matches("text: (Wooden Sword|Cloth Tunic)\n", looks[3]);
-        Assert.Contains("gold 110 ", looks[3]);
-        Assert.Contains("gold 10 ", looks[4]);
+        Assert.Contains("gold 100 ", looks[3]);
+        Assert.Contains("gold 0 ", looks[4]);
         Assert.Contains("text: Not enough gold.", looks[5]);
-        Assert.Contains("gold 10 ", looks[5]);
-        Assert.Contains("\"gold\": 10,", File.ReadAllText(host.Saved("save.dat")));
+        Assert.Contains("gold 0 ", looks[5]);
+        Assert.Contains("\"gold\": 0,", File.ReadAllText(host.Saved("save.dat")));
     }
 
     [Fact]
@@ -83,10 +83,10 @@ public class PlacesJobTests
             "press interact", "wait 3", .. OpenCaveChest, "look"]).Replace("\r", "").Split("> look\n");
         Assert.Contains("text: Lv 1\ntext: Lv 1\ntext: Lv 1\n", looks[1]);
         Assert.Contains("text: Cloth Tunic\ntext: Lv.1\n", looks[1]);
-        Assert.Contains("gear: Leather Cap level 1, Cloth Tunic level 1 (worn), Wooden Sword level 1; attack 11 magic 11 defence 3 hp 65", looks[2]);
+        Assert.Contains("gear: Leather Cap level 1, Wooden Sword level 1, Cloth Tunic level 1 (worn); attack 11 magic 11 defence 3 hp 65", looks[2]);
         Assert.Contains("player sprites: head_default, body_cloth_tunic", looks[2]);
         // Three chests of two items: one comes twice and goes up a level.
-        Assert.Matches("gear: Leather Cap level 1, Cloth Tunic level [12] \\(worn\\), Wooden Sword level [12];", looks[3]);
+        Assert.Matches("gear: Leather Cap level 1, Wooden Sword level [12], Cloth Tunic level [12] \\(worn\\);", looks[3]);
         Assert.Contains(" level 2", looks[3]);
         string save = File.ReadAllText(host.Saved("save.dat")).Replace("\r", "");
         Assert.Contains("\"level\": 2", save);

@@ -22,8 +22,8 @@ static class Script
     public static readonly string[] StoryEnd = { "wait 1", "press interact", "wait 5", "move -0.45 1 0.95", "wait 2", "move 0.51 -0.86 2.55", "wait 1", "press interact", "wait 4",
         "look", "press enter", "wait 2", "press enter", "wait 2", "look", "press enter", "wait 3", "press enter", "wait 3", "press enter", "wait 3", "press enter", "wait 4", "look" };
     // A new game played through the data's main quests to the story's end.
-    public static readonly string[] Story = [.. ToWorldMap, "move 1 0 1.5", "wait 1", "move 1 0.5 0.5", "hold attack 2", "hold attack 2", "hold attack 2",
-        .. ToStep8, "move -1 -0.12 2.8", .. StoryEnd];
+    public static readonly string[] Story = [.. ToWorldMap, "move 1 0 2.2", "wait 1", "hold attack 2", "hold attack 2", "hold attack 2",
+        .. ToStep8, "move -1 -0.013 3.17", .. StoryEnd];
 
     public static string[] Repeat(int n, params string[] commands) => Enumerable.Repeat(commands, n).SelectMany(c => c).ToArray();
 }

@@ -20,9 +20,11 @@ public class WorldMapJobTests
         Assert.Contains("wnpc_near, wnpc_far, cloud_near, cloud_far, sparkle_01", looks[2]);
         Assert.DoesNotContain("wnpc_far", looks[3]);
         Assert.Contains("player: position (0, 0.0", looks[3]);
-        // J38: the shore's ambience plays while the player is on it, the sign shows near it, the wind blows.
+        // J38: the shore's ambience plays while the player is on it, the sign shows near it, the wind blows;
+        // J08, J34: the run's footsteps sound and leave dust.
         Assert.Contains("sign_01 hidden", looks[1]);
-        Assert.Matches("looks: .*sign_01 shown.*sound sfx_forest_ambience.*WindStreaks playing", looks[2]);
+        Assert.Matches("looks: .*sign_01 shown.*sound sfx_forest_ambience.*WindStreaks playing.*Dust trail", looks[2]);
+        Assert.Matches("sounds: .*sfx_footstep", looks[2]);
         Assert.DoesNotContain("sfx_forest_ambience", looks[3].Split("looks:")[1]);
         Assert.DoesNotContain("Exception", string.Concat(looks));
     }
@@ -71,6 +73,8 @@ public class WorldMapJobTests
         looks = host.Run([.. ToTitleAgain, "click Continue", "wait 13", "move 0 -1 5", "look world", "press fly", "wait 0.2", "look world",
             "wait 1", "look world", "press fly", "wait 1", "look world", "move 0 1 4", "move 1 0 3.8", "look world"]).Replace("\r", "").Split("> look world\n");
         Assert.Matches(@"player: position \(-2, -10\.\d+\)", looks[1]);
+        Assert.Matches("sounds: .*sfx_water_splash", looks[1]);
+        Assert.Contains("WaterSplash trail", looks[1]);
         Assert.Contains("animation: TakeOff layer PlayerMoverFlying unlocks All", looks[2]);
         Assert.Contains("animation: Fly layer PlayerMoverFlying", looks[3]);
         Assert.Contains("animation: Idle layer PlayerMover ", looks[4]);
@@ -82,10 +86,10 @@ public class WorldMapJobTests
     {
         using var host = new HostRun();
         // Hit by the field's rattys, a nap at (-2, 0), killed by the rattys, then killed in the cave.
-        var looks = Looks(host, "move -0.6 1 2.8", "wait 1", "look world", "move 0.6 -1 2.8", "move -1 0 0.8", "press interact", "wait 0.5",
+        var looks = Looks(host, "move -0.6 1 2.8", "wait 1.5", "look world", "move 0.6 -1 2.8", "move -1 0 0.8", "press interact", "wait 0.5",
             "look world", "wait 1", "look world", "wait 1", "move -0.6 1 2.8", "wait 9", "look world", "wait 5", "look world",
-            "wait 1", "move 0.55 -0.83 1.6", "press interact", "wait 3", "move 0 1 1", "wait 12", "look world", "wait 4", "look world");
-        Assert.Contains("hp 40/50", looks[1]);
+            "wait 1", "move 0.55 -0.83 1.6", "press interact", "wait 3", "move 0 1 1", "wait 10", "look world", "wait 4", "look world");
+        Assert.Contains("hp 45/50", looks[1]);
         Assert.Contains("animation: Die layer PlayerMover unlocks Skills, Meta checkpoint (-2, 0, 0)", looks[2]);
         Assert.Contains("text: Game Saved", looks[3]);
         Assert.Contains("hp 50/50", looks[3]);
