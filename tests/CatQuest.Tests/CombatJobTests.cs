@@ -6,7 +6,7 @@ using static Script;
 // start, the cat mage (field_mage_spawner) down-right.
 public class CombatJobTests
 {
-    static readonly string[] ToField = { "move -0.6 0.8 2.2" };
+    static readonly string[] ToField = { "move -0.6 0.8 2.8" };
     static readonly string[] Fight = { "press attack", "wait 0.5", "press attack", "wait 0.5", "press attack", "wait 0.5", "press attack", "wait 2" };
     // Rows 0.84 apart over about 2.5 x 2.5 around the fight, back to where it started: the orbs are picked up.
     static readonly string[] Sweep = { "move -1 0 0.6", "move 0 1 0.6", "move 1 0 1.2", "move 0 -1 0.4", "move -1 0 1.2", "move 0 -1 0.4",
@@ -19,8 +19,8 @@ public class CombatJobTests
     public void J14_HitsKillTheRattysWhoseOrbsGiveGoldAndXpUntilTheLevelRises()
     {
         using var host = new HostRun();
-        var looks = Looks(host, [.. ToField, "wait 0.5", "press attack", "wait 0.2", "look", .. Fight, .. Fight, .. Sweep, "look",
-            "wait 15", .. Fight, .. Sweep, "wait 20", .. Fight, .. Sweep[..7], "look", "wait 4", "look"]);
+        var looks = Looks(host, [.. ToField, "wait 0.5", "press attack", "wait 0.2", "look", .. Fight, .. Fight, "move 0.97 -0.23 0.95", .. Sweep, "look",
+            "wait 15", .. Fight, .. Sweep, "wait 20", "move 1 0 0.8", .. Fight, "wait 1", "look", "wait 4", "look"]);
         Assert.Contains("enemy: ratty level 1 hp 10/20", looks[1]);
         Assert.Contains("world text: 10\n", looks[1]);
         Assert.Matches(@"enemy hp bar: [1-9]?\d%\n", looks[1]);
@@ -54,11 +54,11 @@ public class CombatJobTests
     public void J16_ADashDuringARattysTellRollsThroughItsHitUnharmed()
     {
         using var host = new HostRun();
-        var looks = Looks(host, [.. ToField, "wait 1", "look", "press dash", "wait 0.35", "look", "wait 1", "look"]);
-        Assert.Contains("player: position (-2.79, 3.72) level 1 hp 50/50", looks[1]);
+        var looks = Looks(host, [.. ToField, "wait 1.2", "look", "press dash", "wait 0.35", "look", "wait 1.3", "look"]);
+        Assert.Contains("player: position (-3.53, 4.7) level 1 hp 50/50", looks[1]);
         Assert.Contains("enemy tell: ", looks[1]);
-        // 0.4 (dashDistance) toward the rattys, still in their reach, and their hit passes through.
-        Assert.Contains("player: position (-3.02, 3.96) level 1 hp 50/50", looks[2]);
-        Assert.Contains("player: position (-3.02, 3.96) level 1 hp 45/50", looks[3]);
+        // 0.4 (dashDistance) toward the rattys, still in their reach, and their hits pass through; their next ones land.
+        Assert.Contains("player: position (-3.77, 5.02) level 1 hp 50/50", looks[2]);
+        Assert.Contains("player: position (-3.77, 5.02) level 1 hp 35/50", looks[3]);
     }
 }
