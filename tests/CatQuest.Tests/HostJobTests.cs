@@ -36,7 +36,7 @@ public class HostJobTests
         string output = host.Run([.. ToTitle, .. NewGame, "look", .. ReadDialog, "look"]);
         Assert.Contains("scenes: MainWorldMap (active: MainWorldMap)\ntext: Wake up, hero!", output);
         Assert.Contains("quest: MainQuest_001_PC \"The Dragonblood\" step 0 DialogBlock", output);
-        Assert.Contains("quest: MainQuest_001_PC \"The Dragonblood\" step 3 GOTO mq001_goto_trigger", output);
+        Assert.Contains("quest: MainQuest_001_PC \"The Dragonblood\" step 4 GOTO mq001_goto_trigger", output);
         Assert.Contains("\"mainQuestId\": \"MainQuest_001_PC\"", File.ReadAllText(host.Saved("save.dat")));
         Assert.DoesNotContain("Exception", output);
     }
@@ -45,14 +45,17 @@ public class HostJobTests
     public void J05_ContinueStandsAtTheSavedCheckpointAndATamperedSaveIsRefused()
     {
         using var host = new HostRun();
-        host.Run([.. ToWorldMap, "move -1 0 0.9", "press interact", "wait 3"]);
+        host.Run(ToWorldMap);
+        string[] toContinue = [.. ToTitleAgain, "click Continue", "wait 3", "look"];
+        // The save of the first spell loads back as it was: the skill stays, unlocked and equipped, not paid back as gold.
+        string output = host.Run([.. toContinue, "wait 5", "move -1 0 0.9", "press interact", "wait 3"]);
+        Assert.Contains("player: position (0, 0) level 1 hp 50/50 mana 10/10 gold 0 xp 0\nskills: flamepurr level 1 in slot 1\n", output.Replace("\r", ""));
         string save = File.ReadAllText(host.Saved("save.dat"));
         Assert.Contains("\"x\": -2", save);
-        string[] toContinue = [.. ToTitleAgain, "click Continue", "wait 3", "look"];
-        string output = host.Run(toContinue);
+        output = host.Run(toContinue);
         Assert.Contains("scenes: MainWorldMap", output);
         Assert.Contains("player: position (-2, 0) level 1 hp 50/50 mana 10/10 gold 0 xp 0", output);
-        Assert.Contains("step 3 GOTO mq001_goto_trigger", output);
+        Assert.Contains("step 4 GOTO mq001_goto_trigger", output);
 
         File.WriteAllText(host.Saved("save.dat"), save.Replace("\"gold\": 0", "\"gold\": 999"));
         output = host.Run(toContinue);

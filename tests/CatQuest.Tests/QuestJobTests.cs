@@ -23,11 +23,11 @@ public class QuestJobTests
     {
         using var host = new HostRun();
         var output = Run(host, ToWorldMap, ["look"], FirstQuest[..2], ["look"], FirstQuest[2..], ["look", "press enter", "wait 2", "look", "wait 4", "look"]);
-        Assert.Contains("quest: MainQuest_001_PC \"The Dragonblood\" step 3 GOTO mq001_goto_trigger", output);
-        Assert.Contains("quest: MainQuest_001_PC \"The Dragonblood\" step 4 SPAWNER mq001_spawner", output);
+        Assert.Contains("quest: MainQuest_001_PC \"The Dragonblood\" step 4 GOTO mq001_goto_trigger", output);
+        Assert.Contains("quest: MainQuest_001_PC \"The Dragonblood\" step 5 SPAWNER mq001_spawner", output);
         Assert.Contains("text: The road is safe again.", output);
         Assert.Contains(output, l => l.StartsWith("player:") && l.Contains("level 2 hp 55/55"));
-        Assert.Contains("quest: MainQuest_001_PC \"The Dragonblood\" step 5 MessageBlock (complete)", output);
+        Assert.Contains("quest: MainQuest_001_PC \"The Dragonblood\" step 6 MessageBlock (complete)", output);
         Assert.Equal("quest: MainQuest_002 \"The Mage's Gift\" step 0 DialogBlock", output.Last(l => l.StartsWith("quest:")));
         string save = File.ReadAllText(host.Saved("save.dat"));
         Assert.Contains("\"questsCompleted\": [\n        {\n            \"id\": \"MainQuest_001_PC\"", save.Replace("\r", ""));
