@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using UniRx;
 using UnityEngine;
 
@@ -41,6 +42,14 @@ public class Title : MonoBehaviour
             m_MobileMenu.OnSettingsSelect += Settings;
             m_MobileMenu.Init();
         }
+        StartCoroutine(Music());
+    }
+
+    // The title's music: the prologue's plays on; after a quit or a demo end, whose LateReset stops every sound, it starts again.
+    private IEnumerator Music()
+    {
+        while (Game.instance.sceneManager.IsInTransition) yield return null;
+        Game.instance.audioManager.PlayMusic(SoundEffect.OverworldMusic);
     }
 
     private void OnDestroy()

@@ -69,7 +69,8 @@ public class HostJobTests
     {
         using var host = new HostRun();
         string output = host.Run([.. ToWorldMap, "scene DemoEnd", "wait 1", "click Return to Title", "wait 3", "look", .. NewGame, "look"]);
-        Assert.Contains("scenes: Title (active: Title)\ntext: New Game", output);
+        // The title has its music again after LateReset stopped every sound.
+        Assert.Contains("sounds: overworld 1\nscenes: Title (active: Title)\ntext: New Game", output.Replace("\r", ""));
         Assert.EndsWith("text: Wake up, hero! / You carry the mark of the Dragonblood.\nplayer: position (0, 0) level 1 hp 50/50 mana 10/10 gold 0 xp 0\nquest: MainQuest_001_PC \"The Dragonblood\" step 0 DialogBlock\n", output.Replace("\r", ""));
         Assert.DoesNotContain("Exception", output);
     }
