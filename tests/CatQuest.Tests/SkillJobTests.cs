@@ -5,8 +5,8 @@ using static Script;
 // Skill jobs (issue 10): cast a skill, the skill loadout, the Arcane Temple. Flamepurr (2 mana) is given in slot 1.
 public class SkillJobTests
 {
-    // To the quest's goto trigger at (3, 0): its two rattys come at the player.
-    static readonly string[] ToRattys = { "move 1 0 1.5", "wait 2" };
+    // Past the quest's goto trigger at (3, 0) to its two rattys.
+    static readonly string[] ToRattys = { "move 1 0 2.2", "wait 1" };
 
     // At a world map's temple trigger: into the Arcane Temple (start (0, -2)), up to the temple's altar (healing paw's at (0, 1),
     // lightnyan's at (-2, 1)), the mage's two lines, then the price.
@@ -23,8 +23,8 @@ public class SkillJobTests
         string[] quests = ["press skill1", "wait 5", .. Repeat(8, "press enter", "wait 3")];
         string[] equip = { "press enter", "wait 3", "press right", "wait 0.3", "press right",
             "wait 0.3", "press enter", "wait 0.5", "press equipskill2", "wait 0.5", "look", "press inventory", "wait 1" };
-        var looks = host.Run([.. ToWorldMap, .. ToRattys, .. quests, "look", "move -0.9 -0.44 3.3", "wait 0.5", .. ToTheMage("move 0 1 1.3"), "press yes", "wait 4", "look",
-            .. equip, .. Leave("move 0 -1 2"), "move 0.93 -0.36 3.7", "wait 1.2", "look", "press skill2", "wait 0.4", "look"]).Replace("\r", "").Split("> look\n");
+        var looks = host.Run([.. ToWorldMap, .. ToRattys, .. quests, "look", "move -0.931 -0.365 3.9", "wait 0.5", .. ToTheMage("move 0 1 1.3"), "press yes", "wait 4", "look",
+            .. equip, .. Leave("move 0 -1 2"), "move 0.93 -0.36 3.7", "wait 1.6", "look", "press skill2", "wait 0.4", "look"]).Replace("\r", "").Split("> look\n");
         Assert.Contains("gold 200", looks[1]);
         // The altar keeps its button (the price) while the mage speaks.
         Assert.Contains("scenes: MainWorldMap, ArcaneTemple (active: ArcaneTemple)\n" + Fps + "text: 100\ntext: This is Healing Paw.", looks[2]);
@@ -37,7 +37,7 @@ public class SkillJobTests
         Assert.Contains("text: Healing Paw\ntext: Heals you.\ntext: +20\n", looks[6]);
         Assert.Contains("healing_paw level 1 in slot 2", looks[6]);
         Assert.Contains("scenes: MainWorldMap (active: MainWorldMap)\n", looks[7]);
-        Assert.Contains("player: position (-3.08, -3.04)", looks[7]);
+        Assert.Contains("player: position (-3.07, -3.04)", looks[7]);
         // hurt by the cat mage, then healed
         Assert.Contains("mana 10/10", looks[8]);
         Assert.DoesNotContain("hp 55/55", looks[8]);
