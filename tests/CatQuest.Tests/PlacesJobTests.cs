@@ -8,9 +8,9 @@ public class PlacesJobTests
 {
     static readonly string[] ToCave = { "move 0 -1 1.5", "wait 0.5", "press interact", "wait 3" };
     static readonly string[] OpenCaveChest = { "move 1 0 0.95", "wait 0.5", "press interact", "wait 2", "press enter", "wait 2" };
-    // The first quest's two rattys, its story read to the end: 210 gold, at (3.75, 0.57).
-    static readonly string[] EarnGold = ["move 1 0 1.5", "wait 2", .. Repeat(5, "press attack", "wait 0.6"), "wait 3", .. Repeat(18, "press enter", "wait 1")];
-    static readonly string[] ToSmithyChest = { "move -0.295 0.955 1.21", "wait 0.5", "press interact", "wait 3", "move 0.7071 0.7071 1.347", "wait 0.5" };
+    // The first quest's two rattys, its story read to the end: 210 gold, at (5.21, 0.24).
+    static readonly string[] EarnGold = ["move 1 0 2.2", "wait 1", .. Repeat(5, "press attack", "wait 0.6"), "wait 3", .. Repeat(18, "press enter", "wait 1")];
+    static readonly string[] ToSmithyChest = { "move -0.625 0.781 1.68", "wait 0.5", "press interact", "wait 3", "move 0.7071 0.7071 1.347", "wait 0.5" };
     static readonly string[] BuyChest = { "press interact", "wait 2", "press enter", "wait 1", "press yes", "wait 2", "press enter", "wait 2" };
 
     [Fact]
@@ -83,15 +83,15 @@ public class PlacesJobTests
             "press inventory", "wait 1", "press sort", "wait 0.5", "press right", "wait 0.5", "look", "click equipButton", "wait 0.5", "look",
             "press inventory", "wait 1", "move -0.5547 -0.8321 1.717", "wait 0.5", "press interact", "wait 3", "move -0.447 -0.894 3.19", "wait 0.5",
             "press interact", "wait 3", .. OpenCaveChest, "look"]).Replace("\r", "").Split("> look\n");
-        Assert.Contains("text: Lv 1\ntext: Lv 1\ntext: Lv 1\n", looks[1]);
-        Assert.Contains("text: Cloth Tunic\ntext: Lv.1\n", looks[1]);
-        Assert.Contains("gear: Leather Cap level 1, Cloth Tunic level 1 (worn), Wooden Sword level 1; attack 11 magic 11 defence 3 hp 65", looks[2]);
+        // Two chests, the same item twice: it goes up a level.
+        Assert.Contains("text: Lv 2\ntext: Lv 1\n", looks[1]);
+        Assert.Contains("text: Cloth Tunic\ntext: Lv.2\n", looks[1]);
+        Assert.Contains("gear: Leather Cap level 1, Cloth Tunic level 2 (worn); attack 11 magic 11 defence 4 hp 66", looks[2]);
         Assert.Contains("player sprites: head_default, body_cloth_tunic", looks[2]);
-        // Three chests of two items: one comes twice and goes up a level.
-        Assert.Matches("gear: Leather Cap level 1, Cloth Tunic level [12] \\(worn\\), Wooden Sword level [12];", looks[3]);
-        Assert.Contains(" level 2", looks[3]);
+        // The cave's chest, the same again: the worn piece goes up once more.
+        Assert.Contains("gear: Leather Cap level 1, Cloth Tunic level 3 (worn);", looks[3]);
         string save = File.ReadAllText(host.Saved("save.dat")).Replace("\r", "");
-        Assert.Contains("\"level\": 2", save);
+        Assert.Contains("\"level\": 3", save);
         Assert.Contains("\"equipmentEquipped\": [\n        -1,\n        5,", save);
     }
 }
