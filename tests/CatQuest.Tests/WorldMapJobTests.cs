@@ -73,9 +73,10 @@ public class WorldMapJobTests
         Assert.Contains("button: world_chest_gold UI_no_key_button\n", looks[1]);
         Assert.Matches(@"player: position \(1\.\d+, -8\.0\d\)", looks[2]);
         Assert.Contains("animation: Idle layer PlayerMover unlocks Skills, Meta ", looks[2]);
-        // MainQuest_012's unlock block, played to the story's end and continued at the catnap (-2, 0).
-        host.Run(Story);
-        looks = host.Run([.. ToTitleAgain, "click Continue", "wait 13", "move 0 -1 5", "look world", "press fly", "wait 0.2", "look world",
+        // MainQuest_012's unlock block, played to the story's end (a new game's walks) and continued at the catnap (-2, 0).
+        using var story = new HostRun();
+        story.Run(Story);
+        looks = story.Run([.. ToTitleAgain, "click Continue", "wait 13", "move 0 -1 5", "look world", "press fly", "wait 0.2", "look world",
             "wait 1", "look world", "click m_FlyingButton", "wait 1", "look world", "move 0 1 4", "move 1 0 3.8", "look world"]).Replace("\r", "").Split("> look world\n");
         Assert.Matches(@"player: position \(-2, -10\.\d+\)", looks[1]);
         Assert.Matches("sounds: .*sfx_water_splash", looks[1]);
