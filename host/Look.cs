@@ -88,17 +88,17 @@ public static partial class Look
         }
     }
 
-    // The active object of that name, or the one showing that text.
+    // What a player's click finds: the shown object showing that text, or else the shown object of that name.
     public static GameObject Find(string name)
     {
-        GameObject byText = null;
+        GameObject byName = null;
         foreach (var go in Objects())
         {
-            if (!go.activeInHierarchy) continue;
-            if (go.name == name) return go;
+            if (!go.activeInHierarchy || Hidden(go.transform)) continue;
             var tmp = go.GetComponent<TMP_Text>();
-            if (byText == null && tmp != null && tmp.text == name) byText = go;
+            if (tmp != null && tmp.enabled && tmp.text == name) return go;
+            if (byName == null && go.name == name) byName = go;
         }
-        return byText;
+        return byName;
     }
 }

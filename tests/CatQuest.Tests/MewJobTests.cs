@@ -30,7 +30,8 @@ public class MewJobTests
         Assert.Contains("\"livesLeft\": 9", File.ReadAllText(host.Saved("mewsave.dat")));
 
         output = host.Run([.. ToTitleAgain, "press pageright", "wait 1", "click Continue Mew Game", "wait 13", "look", .. ToStep8[2..], "move -1 0 0.95", .. StoryEnd,
-            "move 0 1 0.7", "wait 1", "press interact", "wait 3", "press enter", "wait 3", "press enter", "wait 3", "look", "move 0 -1 1.4", "wait 1", "press interact", "wait 4", "look"]);
+            "move 0 1 0.7", "wait 1", "press interact", "wait 3", "press enter", "wait 3", "press enter", "wait 3", "look", "move 0 -1 1.4", "wait 1", "press interact", "wait 4", "look",
+            "click New Game +", "wait 1", "look"]);
         Assert.Contains("gold 300 xp 0", output);
         Assert.Contains("scenes: MainWorldMap, Cave_01, MewGameEnd (active: MewGameEnd)", output);
         Assert.Contains("gold 1510 xp 470", output);
@@ -38,6 +39,8 @@ public class MewJobTests
         Assert.Contains("scenes: Title (active: Title)", output);
         Assert.False(File.Exists(host.Saved("mewsave.dat")));
         Assert.Contains("\"gold\": 1510", File.ReadAllText(host.Saved("save.dat")));
+        // The unlocked title's New Game + opens its panel, whose hidden option of that name a click does not find.
+        Assert.Contains("text: <color=#0092af>New Game +</color>", output);
     }
 
     // A release build ignores the debug keys.
