@@ -41,6 +41,14 @@ public static partial class Scenes
         return t;
     }
 
+    // A label bound to a string key (LocalizationManager's bindings): it follows the language.
+    static TextMeshProUGUI Label(GameObject parent, string name, string text, string key)
+    {
+        var t = Label(parent, name, text);
+        LocalizationManager.instance.Bind(t, key, FontType.Primary);
+        return t;
+    }
+
     // A cutscene: its driver on a canvas, and the timeline's end signal after the cutscene's length.
     static void Cutscene<T>(string title, float length, Action<T> end) where T : MonoBehaviour
     {
@@ -69,8 +77,8 @@ public static partial class Scenes
     {
         var go = Canvas("DemoEnd");
         var end = go.AddComponent<DemoEnd>();
-        Wire(end, "buyNowText", Label(go, "Buy Now", "Buy Now"));
-        Wire(end, "returnToTitleText", Label(go, "Return to Title", "Return to Title"));
+        Wire(end, "buyNowText", Label(go, "Buy Now", "Buy Now", "DEMOEND_BUY_NOW"));
+        Wire(end, "returnToTitleText", Label(go, "Return to Title", "Return to Title", "DEMOEND_RETURN_TO_TITLE"));
         Fill(go);
     }
 
@@ -84,8 +92,8 @@ public static partial class Scenes
         var mew = Child(menu, "mewRectTransform");
         Wire(console, "normalRectTransform", normal.transform);
         Wire(console, "mewRectTransform", mew.transform);
-        Wire(console, "texts", new List<TextMeshProUGUI> { Label(normal, "New Game", "New Game"), Label(normal, "Continue", "Continue"), Label(normal, "Settings", "Settings") });
-        Wire(console, "mewGameTexts", new List<TextMeshProUGUI> { Label(mew, "Mew New Game", "Mew Game"), Label(mew, "Mew Continue", "Continue Mew Game"), Label(mew, "Mew Settings", "Settings") });
+        Wire(console, "texts", new List<TextMeshProUGUI> { Label(normal, "New Game", "New Game", StringKey.TITLESCENE_01), Label(normal, "Continue", "Continue", "TITLESCENE_02"), Label(normal, "Settings", "Settings", "SYS_SETTINGS") });
+        Wire(console, "mewGameTexts", new List<TextMeshProUGUI> { Label(mew, "Mew New Game", "Mew Game", StringKey.MEW_TITLE), Label(mew, "Mew Continue", "Continue Mew Game", "TITLESCENE_03"), Label(mew, "Mew Settings", "Settings", "SYS_SETTINGS") });
         Wire(console, "HGroupDividerPrefab", Prefab("Divider", typeof(RectTransform), typeof(Image)));
         Wire(title, "m_ConsoleMenu", console);
 
@@ -98,10 +106,15 @@ public static partial class Scenes
         Wire(title, "m_ConfirmationPanel", confirm);
         Wire(title, "m_MewConfirmationPanel", mewConfirm);
         Wire(title, "m_SettingsPanel", Panel<SystemPanel>(go, Prefabs.SystemMenu("SettingsPanel", true)));
+        // The plain option's name lies on its panel, so a click on the name reaches the option.
+        var plain = Child(newGame.gameObject, "New Game Option", typeof(NewGamePanelOption));
+        var plainPanel = Child(plain, "panel", typeof(Image));
+        Wire(plain.GetComponent<NewGamePanelOption>(), "panel", plainPanel.GetComponent<Image>());
+        Wire(plain.GetComponent<NewGamePanelOption>(), "optionName", Label(plainPanel, "optionName", "New Game", "TITLESCENE_04"));
         Wire(newGame, "listItems", new List<NewGamePanelOption>
         {
             Child(newGame.gameObject, "New Game +", typeof(NewGamePanelOption)).GetComponent<NewGamePanelOption>(),
-            Child(newGame.gameObject, "New Game Option", typeof(NewGamePanelOption)).GetComponent<NewGamePanelOption>(),
+            plain.GetComponent<NewGamePanelOption>(),
         });
         MewPanel(mewGame);
         Wire(mewConfirm, "modifierIcons", Array.ConvertAll(new int[5], i => Child(mewConfirm.gameObject, "Icon" + i, typeof(Image)).GetComponent<Image>()));

@@ -27,8 +27,10 @@ public class SystemJobTests
         Assert.Contains("Language\tfr", prefs);
         Assert.Contains("MusicVolume\t0.8", prefs);
 
-        output = host.Run([.. ToTitleAgain, "look"]);
-        Assert.Contains("sounds: overworld 0.8\nscenes: Title (active: Title)\ntext: Nouvelle partie", output.Replace("\r", ""));
+        // The title's labels are bound to string keys: French, then English once the language is switched there.
+        output = host.Run([.. ToTitleAgain, "look", "click Settings", "wait 1", "click Language", "wait 1", "click Back", "wait 1", "look"]).Replace("\r", "");
+        Assert.Contains("sounds: overworld 0.8\nscenes: Title (active: Title)\ntext: Nouvelle partie\ntext: Continuer\ntext: Options\n", output);
+        Assert.Contains("scenes: Title (active: Title)\ntext: New Game\ntext: Continue\ntext: Settings\n", output);
     }
 
     // The HUD shows the side quest taken at the town board; in a cave the music changes and the counter shows the cave's level.
