@@ -1,6 +1,6 @@
 // The world map's places and ambience (issue 8): triggers other jobs walk to, and the world's looks.
 // Positions (player starts at 0,0): town_01_trigger (0,3), cave_01_trigger (0,-3), monument_01_trigger (3,-3),
-// temple_trigger (-3,-3), kitcat_trigger (3,3), world_chest_gold (6,-2), world_chest_coins (-6,-2);
+// temple_trigger (-3,-3), kitcat_trigger (3,3), world_chest_gold (6,-2), world_chest_coins (-6,-2), watchtower_01_trigger (6,3);
 // from Scenes.cs: catnap_trigger (-2,0), mq001_goto_trigger (3,0), mq012_goto_trigger (-3,2).
 // South: tree (0,-4.5), roof (0,-5.5), sign (0,-7), the shore's ambience (y -6.8..-7.6), a land boundary (y -8.1..-9.1)
 // and the lake below it (walkable with WaterWalking, or flying).
@@ -22,6 +22,9 @@ public static partial class Scenes
         Trigger<KitCatTrigger>(settings, "kitcat_trigger", new Vector3(3f, 3f, 0f));
         WorldChest(settings, "world_chest_gold", ChestType.Gold, "chest_gold", new Vector3(6f, -2f, 0f));
         WorldChest(settings, "world_chest_coins", ChestType.Invisible, "chest_coins", new Vector3(-6f, -2f, 0f));
+        var watchtower = Trigger<MessageTrigger>(settings, "watchtower_01_trigger", new Vector3(6f, 3f, 0f));
+        watchtower.messageTriggerId = "watchtower_01";
+        watchtower.metaType = MetaType.WatchTower;
         WorldMapLooks(settings.transform.parent.gameObject);
     }
 

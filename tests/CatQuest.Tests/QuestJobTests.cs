@@ -56,13 +56,20 @@ public class QuestJobTests
     }
 
     [Fact]
-    public void J27_AMonumentShowsItsMessageAndTheVisitIsSaved()
+    public void J27_AWatchtowerAndAMonumentShowTheirMessagesAndOnlyTheMonumentsVisitIsSaved()
     {
         using var host = new HostRun();
-        var output = Run(host, ToWorldMap, ["move 0 -1 1.43", "move 1 0 1.43", "wait 1", "press interact", "wait 2", "look", "press enter", "wait 2", "look"]);
+        // The watchtower at (6,3): a talk button and an info marker, its message, no visit record; back to the start.
+        var output = Run(host, ToWorldMap, ["move 1 0.5 3", "wait 1", "look world", "press interact", "wait 2", "look world", "press enter", "wait 2",
+            "move -1 -0.5 3"], ["move 0 -1 1.43", "move 1 0 1.43", "wait 1", "press interact", "wait 2", "look", "press enter", "wait 2", "look"]);
         Assert.Equal("text: An old monument.", output.SkipWhile(l => l != "> look").First(l => l.StartsWith("text:")));
         Assert.DoesNotContain("text: An old monument.", output.Skip(output.ToList().LastIndexOf("> look")));
-        Assert.Contains("\"id\": \"monument_01_trigger\"", File.ReadAllText(host.Saved("save.dat")));
+        Assert.Contains("button: watchtower_01_trigger UI_talk_button", output);
+        Assert.Contains(output, l => l.StartsWith("markers:") && l.EndsWith("watchtower_01_trigger"));
+        Assert.Contains("text: From the watchtower you see all of Felingard.", output);
+        string save = File.ReadAllText(host.Saved("save.dat"));
+        Assert.Contains("\"id\": \"monument_01_trigger\"", save);
+        Assert.DoesNotContain("watchtower", save);
     }
 
     [Fact]

@@ -33,12 +33,12 @@ public class WorldMapJobTests
         using var host = new HostRun();
         var looks = Looks(host, "look world", "move 1 -1 2.02", "look world", "press interact", "wait 1", "look world", "press enter", "wait 1",
             "move -1 1 2.02", "look world", "move -1 -1 2.02", "look world", "press interact", "wait 3", "look world");
-        Assert.Contains("button: \nmarkers: town_01_trigger, cave_01_trigger, monument_01_trigger, temple_trigger\ntracker: 0\n", looks[1]);
+        Assert.Contains("button: \nmarkers: town_01_trigger, cave_01_trigger, monument_01_trigger, temple_trigger, watchtower_01_trigger\ntracker: 0\n", looks[1]);
         Assert.Contains("button: monument_01_trigger UI_inspect_button\n", looks[2]);
         Assert.Matches("tracker: 1[78][0-9]\n", looks[2]);
         Assert.Contains("text: An old monument.", looks[3]);
         // Back at the start: the button is gone, the visited monument's marker too.
-        Assert.Contains("button: \nmarkers: town_01_trigger, cave_01_trigger, temple_trigger\n", looks[4]);
+        Assert.Contains("button: \nmarkers: town_01_trigger, cave_01_trigger, temple_trigger, watchtower_01_trigger\n", looks[4]);
         Assert.Contains("button: temple_trigger UI_enter_button\n", looks[5]);
         Assert.Contains("scenes: MainWorldMap, ArcaneTemple (active: ArcaneTemple)", looks[6]);
     }
