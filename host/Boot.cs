@@ -160,6 +160,7 @@ public static partial class Boot
     static void GameData(GameData data)
     {
         var p = data.player;
+        p.progression.level.Value = 1;
         p.combat.baseAttackSpeed.Value = 100;
         p.combat.baseAttackTime.Value = 0.5f;
         p.combat.defenceRegenTime.Value = 1;

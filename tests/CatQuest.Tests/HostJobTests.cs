@@ -11,9 +11,11 @@ public class HostJobTests
     public void J01_J41_J48_BootBuildsTheGameAndWritesThePlayerFile()
     {
         using var host = new HostRun { Options = "--platform WindowsPlayer" };
-        string output = host.Run("wait 1", "look");
+        string output = host.Run("wait 0.1", "look");
         Assert.Contains("[Gardaro] ==DumpDeviceInfo==", output);
         Assert.Contains("scenes: Cutscene_Gardaro", output);
+        // The cat starts at level 1 (GameData's inspector value): no level-up during the logo.
+        Assert.DoesNotContain("sfx_level_up", output);
         Assert.Contains(Fps + "player: position (-1000, 0)", output.Replace("\r", ""));
         Assert.Contains("keyboard: RazerGreen_Keyboard.chroma", output);
         Assert.True(File.Exists(host.Saved("player.dat")));
