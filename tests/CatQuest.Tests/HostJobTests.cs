@@ -11,7 +11,7 @@ public class HostJobTests
     public void J01_J41_J48_BootBuildsTheGameAndWritesThePlayerFile()
     {
         using var host = new HostRun { Options = "--platform WindowsPlayer" };
-        string output = host.Run("wait 0.1", "look");
+        string output = host.Run("wait 0.1", "look", "wait 0.9", "look");
         Assert.Contains("[Gardaro] ==DumpDeviceInfo==", output);
         Assert.Contains("scenes: Cutscene_Gardaro", output);
         // The cat starts at level 1 (GameData's inspector value): no level-up during the logo.

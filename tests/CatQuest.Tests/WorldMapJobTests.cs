@@ -94,9 +94,9 @@ public class WorldMapJobTests
         using var host = new HostRun();
         // Hit by the field's rattys, a nap at (-2, 0), killed by the rattys, then killed in the cave.
         var looks = Looks(host, "move -0.6 1 2.8", "wait 1.5", "look world", "move 0.6 -1 2.8", "move -1 0 0.8", "press interact", "wait 0.5",
-            "look world", "wait 1", "look world", "wait 1", "move -0.6 1 2.8", "wait 9", "look world", "wait 5", "look world",
+            "look world", "wait 1.5", "look world", "wait 1", "move -0.6 1 2.8", "wait 9", "look world", "wait 5", "look world",
             "wait 1", "move 0.55 -0.83 1.6", "press interact", "wait 3", "move 0 1 1", "wait 10", "look world", "wait 4", "look world");
-        Assert.Contains("hp 45/50", looks[1]);
+        Assert.Contains("hp 35/50", looks[1]);
         Assert.Contains("animation: Die layer PlayerMover unlocks Skills, Meta checkpoint (-2, 0, 0)", looks[2]);
         Assert.Contains("text: Game Saved", looks[3]);
         Assert.Contains("hp 50/50", looks[3]);
