@@ -39,11 +39,11 @@ public class MewJobTests
             "click New Game +", "wait 1", "look"]);
         Assert.Contains("gold 300 xp 0", output);
         Assert.Contains("scenes: MainWorldMap, Cave_01, MewGameEnd (active: MewGameEnd)", output);
-        Assert.Contains("gold 1510 xp 450", output);
+        Assert.Contains("gold 1500 xp 450", output);
         Assert.Contains("Mew Blade level 1", output);
         Assert.Contains("scenes: Title (active: Title)", output);
         Assert.False(File.Exists(host.Saved("mewsave.dat")));
-        Assert.Contains("\"gold\": 1510", File.ReadAllText(host.Saved("save.dat")));
+        Assert.Contains("\"gold\": 1500", File.ReadAllText(host.Saved("save.dat")));
         // The unlocked title's New Game + opens its panel, whose hidden option of that name a click does not find.
         Assert.Contains("text: <color=#0092af>New Game +</color>", output);
     }

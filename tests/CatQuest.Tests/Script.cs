@@ -23,7 +23,7 @@ static class Script
         "look", "press enter", "wait 2", "press enter", "wait 2", "look", "press enter", "wait 3", "press enter", "wait 3", "press enter", "wait 3", "press enter", "wait 4", "look" };
     // A new game played through the data's main quests to the story's end.
     public static readonly string[] Story = [.. ToWorldMap, "move 1 0 1.5", "wait 1", "move 1 0.4 0.5", "hold attack 2", "hold attack 2", "hold attack 2",
-        .. ToStep8, "move -1 -0.046 3.25", .. StoryEnd];
+        .. ToStep8, "move -1 -0.028 2.8", .. StoryEnd];
 
     // The boot overlay's frame counter, shown after the scenes' texts and before the GUI's.
     public const string Fps = "text: 16.7 ms (60 fps)\n";
