@@ -18,8 +18,8 @@ public class PlacesJobTests
     {
         using var host = new HostRun();
         // Cleared, then its chest opened: the cave's marker goes; the dust plays in the cave without the wind, outside both.
-        var looks = host.Run([.. ToWorldMap, .. ToCave, "look world", "move 0 1 0.8", .. Repeat(4, "press attack", "wait 0.6"), "look world",
-            "move 0.69 -0.724 1.85", "wait 0.5", "press interact", "wait 2", "press enter", "wait 2", "press enter", "wait 1",
+        var looks = host.Run([.. ToWorldMap, .. ToCave, "look world", "move 0 1 0.8", .. Repeat(6, "press attack", "wait 0.6"), "look world",
+            "move 0.715 -0.699 1.85", "wait 0.5", "press interact", "wait 2", "press enter", "wait 2", "press enter", "wait 1",
             "move -0.939 -0.344 1.3", "wait 0.5", "press interact", "wait 3", "look world"]).Replace("\r", "").Split("> look world\n");
         Assert.Contains("scenes: MainWorldMap, Cave_01 (active: Cave_01)\n", looks[1]);
         Assert.Contains("text: Catnip Cave\ntext: Cave\n", looks[1]);
@@ -81,7 +81,7 @@ public class PlacesJobTests
         using var host = new HostRun();
         var looks = host.Run([.. ToWorldMap, .. EarnGold, .. ToSmithyChest, .. BuyChest, "press enter", "wait 2", .. BuyChest, "press enter", "wait 2",
             "press inventory", "wait 1", "press sort", "wait 0.5", "press right", "wait 0.5", "look", "click equipButton", "wait 0.5", "look",
-            "press inventory", "wait 1", "move -0.5547 -0.8321 1.717", "wait 0.5", "press interact", "wait 3", "move -0.447 -0.894 3.19", "wait 0.5",
+            "press inventory", "wait 1", "move -0.5547 -0.8321 1.717", "wait 0.5", "press interact", "wait 3", "move -0.447 -0.894 3.19", "wait 0.6",
             "press interact", "wait 3", .. OpenCaveChest, "look"]).Replace("\r", "").Split("> look\n");
         // Two chests, the same item twice: it goes up a level.
         Assert.Contains("text: Lv 2\ntext: Lv 1\n", looks[1]);
