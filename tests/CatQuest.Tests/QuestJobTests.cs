@@ -11,8 +11,8 @@ public class QuestJobTests
     static readonly string[] FirstQuest = ["move 1 0 1.43", "wait 1", "move 1 0.5 1", .. Fight(16), "wait 1"];
     // The message read, the reward shown, then MainQuest_002 (dialog, item) and MainQuest_012's opening, to its objectives.
     static readonly string[] ToChapter12 = { "press enter", "wait 6", "press enter", "wait 2", "press enter", "wait 2", "press enter", "wait 8", "press enter", "wait 2", "press enter", "wait 3" };
-    // From about (5.22, 0.96), where the fight ends, to the town at (0,3) and its board.
-    static readonly string[] ToTown = { "move -1 0 2.52", "move 0 1 1", "wait 1", "press interact", "wait 2" };
+    // From about (4.14, 0.3), where the fight ends, to the town at (0,3) and its board.
+    static readonly string[] ToTown = { "move -1 0 2", "move 0 1 1.25", "wait 1", "press interact", "wait 2" };
 
     static string[] Fight(int hits) => Repeat(hits, "press attack", "wait 0.3");
 
@@ -53,7 +53,7 @@ public class QuestJobTests
         string[] again = ["move 0 -1 0.6", "move 0 1 0.5", "wait 1", "press interact", "wait 2"];
         output = Run(host, ToTitleAgain, ["click Continue", "wait 6"], again, ["look", "press enter", "wait 1", "press yes", "wait 6", "look"],
             again, ["click Clear the Cave", "wait 1", "press yes", "wait 2", "move 0 -1 3.02", "wait 1", "press interact", "wait 4", "move 0 1 1.1"], Fight(12),
-            ["wait 1", "look", "press enter", "wait 6", "look", "move 0.192 -0.981 2", "press interact", "wait 3", "move 0 1 2.9", "press interact", "wait 2", "look"]);
+            ["wait 1", "look", "press enter", "wait 6", "look", "move 0.029 -1 2.31", "press interact", "wait 3", "move 0 1 2.9", "press interact", "wait 2", "look"]);
         Assert.Contains("text: Abandon quest", output);
         Assert.Contains("text: The cave is quiet now.", output);
         Assert.Contains("scenes: MainWorldMap, Cave_01 (active: Cave_01)", output);
