@@ -6,7 +6,7 @@ using static Script;
 // start, the cat mage (field_mage_spawner) down-right.
 public class CombatJobTests
 {
-    static readonly string[] ToField = { "move -0.6 0.8 2.8" };
+    static readonly string[] ToField = { "move -0.6 0.8 2.4" };
     static readonly string[] Fight = { "press attack", "wait 0.5", "press attack", "wait 0.5", "press attack", "wait 0.5", "press attack", "wait 2" };
     // Rows 0.84 apart over about 2.5 x 2.5 around the fight, back to where it started: the orbs are picked up.
     static readonly string[] Sweep = { "move -1 0 0.6", "move 0 1 0.6", "move 1 0 1.2", "move 0 -1 0.4", "move -1 0 1.2", "move 0 -1 0.4",
@@ -40,12 +40,12 @@ public class CombatJobTests
     public void J15_TheCatMageNoticesChasesAndHitsWithATellAndCastsItsTrap()
     {
         using var host = new HostRun();
-        var looks = Looks(host, "move 0.64 -0.77 3", "wait 0.5", "look", "wait 1", "look");
+        var looks = Looks(host, "move 0.675 -0.737 3.4", "wait 0.3", "look", "wait 1.2", "look");
         Assert.Contains("enemy: cat_mage level 1 hp 30/30", looks[1]);
         Assert.Contains("enemy tell: ", looks[1]);
         Assert.Contains("enemy hp bar: 100%", looks[1]);
         // Its melee hit (attack 6) and a tick of its cattrap_enemy (magic 8).
-        Assert.Contains("player: position (4.03, -4.84) level 1 hp 40/50", looks[2]);
+        Assert.Contains("player: position (4.85, -5.29) level 1 hp 40/50", looks[2]);
         Assert.Contains("world text: -6\nworld text: -4\n", looks[2]);
         Assert.Contains("player hp bar: 80%", looks[2]);
     }
@@ -54,11 +54,11 @@ public class CombatJobTests
     public void J16_ADashDuringARattysTellRollsThroughItsHitUnharmed()
     {
         using var host = new HostRun();
-        var looks = Looks(host, [.. ToField, "wait 1.2", "look", "press dash", "wait 0.35", "look", "wait 1.3", "look"]);
-        Assert.Contains("player: position (-3.53, 4.7) level 1 hp 50/50", looks[1]);
+        var looks = Looks(host, [.. ToField, "wait 0.5", "look", "press dash", "wait 0.35", "look", "wait 1.3", "look"]);
+        Assert.Contains("player: position (-3.04, 4.06) level 1 hp 50/50", looks[1]);
         Assert.Contains("enemy tell: ", looks[1]);
-        // 0.4 (dashDistance) toward the rattys, still in their reach, and their hits pass through; their next ones land.
-        Assert.Contains("player: position (-3.77, 5.02) level 1 hp 50/50", looks[2]);
-        Assert.Contains("player: position (-3.77, 5.02) level 1 hp 35/50", looks[3]);
+        // 0.4 (dashDistance) toward the rattys, still in their reach, and their hits pass through; a next one lands.
+        Assert.Contains("player: position (-3.28, 4.38) level 1 hp 50/50", looks[2]);
+        Assert.Contains("player: position (-3.28, 4.38) level 1 hp 45/50", looks[3]);
     }
 }
