@@ -19,12 +19,12 @@ public class CombatJobTests
     public void J14_HitsKillTheRattysWhoseOrbsGiveGoldAndXpUntilTheLevelRises()
     {
         using var host = new HostRun();
-        var looks = Looks(host, [.. ToField, "wait 0.5", "press attack", "wait 0.2", "look", .. Fight, .. Fight, "move 0.97 -0.23 0.95", .. Sweep, "look",
-            "wait 15", .. Fight, .. Sweep, "wait 20", "move 1 0 0.8", .. Fight, "wait 1", "look", "wait 4", "look"]);
+        var looks = Looks(host, [.. ToField, "wait 0.5", "press attack", "wait 0.2", "look", .. Fight, "move -0.59 -0.81 0.76", "wait 1", .. Sweep, "look",
+            "wait 18", .. Fight, .. Sweep, "wait 20", "move 0 -1 0.1", .. Fight, "move 0.18 0.98 0.25", "wait 1", "look", "wait 4", "look"]);
         Assert.Contains("enemy: ratty level 1 hp 10/20", looks[1]);
         Assert.Contains("world text: 10\n", looks[1]);
         Assert.Matches(@"enemy hp bar: [1-9]?\d%\n", looks[1]);
-        Assert.Contains("level 1 hp 30/50 mana 10/10 gold 30 xp 30\n", looks[2]);
+        Assert.Contains("level 1 hp 35/50 mana 10/10 gold 30 xp 30\n", looks[2]);
         Assert.DoesNotContain("orb:", looks[2]);
         // The fifth ratty's xp orb: 50 xp is level 2 (ExpToNextLevel(1)), with level 2's stats; the game saves it.
         Assert.Contains("level 2 hp 55/55 mana 10/10 gold 50 xp 0\n", looks[3]);
