@@ -19,25 +19,25 @@ public class SkillJobTests
     public void J12_TheMageTeachesHealingPawForGoldThenItIsEquippedAndHeals()
     {
         using var host = new HostRun();
-        // The first quest (the two rattys burnt) and the next ones' dialogs: 200 gold.
+        // The first quest (the two rattys burnt, their gold picked up) and the next ones' dialogs: 220 gold.
         string[] quests = ["press skill1", "wait 5", .. Repeat(8, "press enter", "wait 3")];
         string[] equip = { "press enter", "wait 3", "press right", "wait 0.3", "press right",
             "wait 0.3", "press enter", "wait 0.5", "press equipskill2", "wait 0.5", "look", "press inventory", "wait 1" };
         var looks = host.Run([.. ToWorldMap, .. ToRattys, .. quests, "look", "move -0.931 -0.365 3.9", "wait 0.5", .. ToTheMage("move 0 1 1.3"), "press yes", "wait 4", "look",
             .. equip, .. Leave("move 0 -1 2"), "move 0.93 -0.36 3.7", "wait 1.6", "look", "press skill2", "wait 0.4", "look"]).Replace("\r", "").Split("> look\n");
-        Assert.Contains("gold 200", looks[1]);
+        Assert.Contains("gold 220", looks[1]);
         // The altar keeps its button (the price) while the mage speaks.
         Assert.Contains("scenes: MainWorldMap, ArcaneTemple (active: ArcaneTemple)\n" + Fps + "text: 100\ntext: This is Healing Paw.", looks[2]);
         Assert.Contains("text: Learn Healing Paw for 100 gold?", looks[3]);
         Assert.Contains("text: Learn this spell?\ntext: It costs 100 gold.", looks[4]);
         Assert.Contains("text: Healing Paw\ntext: 1\n", looks[5]);
-        Assert.Contains("gold 100", looks[5]);
+        Assert.Contains("gold 120", looks[5]);
         Assert.Contains("skills: flamepurr level 1 in slot 1, healing_paw level 1\n", looks[5]);
         Assert.Contains("\"id\": \"healing_paw\",\n            \"level\": 1", File.ReadAllText(host.Saved("save.dat")).Replace("\r", ""));
         Assert.Contains("text: Healing Paw\ntext: Heals you.\ntext: +20\n", looks[6]);
         Assert.Contains("healing_paw level 1 in slot 2", looks[6]);
         Assert.Contains("scenes: MainWorldMap (active: MainWorldMap)\n", looks[7]);
-        Assert.Contains("player: position (-3.07, -3.04)", looks[7]);
+        Assert.Contains("player: position (-3, -3)", looks[7]);
         // hurt by the cat mage, then healed
         Assert.Contains("mana 10/10", looks[8]);
         Assert.DoesNotContain("hp 55/55", looks[8]);
