@@ -85,9 +85,7 @@ public static class Program
     static int Action(string name)
     {
         if (int.TryParse(name, out int id)) return id;
-        id = Array.FindIndex(Boot.Actions, a => string.Equals(a.name, name, StringComparison.OrdinalIgnoreCase));
-        if (id >= 0) id = Boot.Actions[id].id;
-        if (id < 0) throw new ArgumentException(name);
-        return id;
+        foreach (var a in Boot.Actions) if (string.Equals(a.name, name, StringComparison.OrdinalIgnoreCase)) return a.id;
+        throw new ArgumentException(name);
     }
 }
