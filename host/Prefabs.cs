@@ -243,27 +243,20 @@ public static partial class Prefabs
         return list;
     }
 
-    // VFXSystem's prefab lists: each effect an animated sprite.
+    // VFXSystem's prefab lists: each effect an animated sprite; the trails in VFXSystem.VFXTrail order.
     public static void Vfx(VFXSystem vfx)
     {
-        foreach (var name in new[] { "Basic Attack", "Dying" }) vfx.vfxPrefabs.Add(Effect(name));
-        Wire(vfx, "trailInfos", Array.ConvertAll(new[] { "Dust", "WaterSplash" }, name => new VFXSystem.VFXInfo { id = name, prefab = Trail(name) }));
+        foreach (var name in new[] { "Basic Attack", "Dying" }) vfx.vfxPrefabs.Add(OneShot(name));
+        Wire(vfx, "trailInfos", Array.ConvertAll(new[] { "Dust", "WaterSplash" }, name => new VFXSystem.VFXInfo { id = name, prefab = OneShot(name) }));
         SkillVfx(vfx);
         CombatVfx(vfx);
     }
 
-    // A footstep's trail (VFXSystem.VFXTrail order): plays its "vfx" once when PlayTrail triggers it.
-    static GameObject Trail(string name)
-    {
-        var go = Effect(name);
-        go.GetComponentInChildren<Animator>().runtimeAnimatorController = Animators.Vfx(0.3f, null);
-        return go;
-    }
-
-    static GameObject Effect(string name)
+    // A hit's, a death's or a footstep's effect: plays its "vfx" once when "play" triggers it.
+    static GameObject OneShot(string name)
     {
         var go = Prefab(name);
-        Child(go, "Sprite", typeof(SpriteRenderer), typeof(Animator));
+        Child(go, "Sprite", typeof(SpriteRenderer), typeof(Animator)).GetComponent<Animator>().runtimeAnimatorController = Animators.Vfx(0.3f, null);
         return go;
     }
 }

@@ -24,7 +24,7 @@ public static partial class Scenes
         SceneManager.RegisterSceneBuilder("Cutscene_Intro", s => Cutscene<Cutscene_Intro>("Intro", 12f, c => c.OnCutsceneEnd()));
         SceneManager.RegisterSceneBuilder("MainWorldMap", s => MainWorldMap());
         SceneManager.RegisterSceneBuilder("DemoEnd", s => DemoEnd());
-        SceneManager.RegisterSceneBuilder("TimedDemoEnd", s => Cutscene<TimedDemoEnd>("Thanks for playing!", 2f, c => c.OnTitleAppeared()));
+        SceneManager.RegisterSceneBuilder("TimedDemoEnd", s => Cutscene<TimedDemoEnd>("Thanks for playing!", 2f, c => c.OnTitleAppeared(), "TimedDemoEnd"));
         RegisterExtra();
         StoryScenes();
         SceneManager.RegisterSceneBuilder("MewGameEnd", s => MewGameEnd());
@@ -49,12 +49,14 @@ public static partial class Scenes
         return t;
     }
 
-    // A cutscene: its driver on a canvas, and the timeline's end signal after the cutscene's length.
-    static void Cutscene<T>(string title, float length, Action<T> end) where T : MonoBehaviour
+    // A cutscene: its driver on a canvas, its caption (bound to its string key if it has one), and the timeline's end
+    // signal after the cutscene's length.
+    static void Cutscene<T>(string title, float length, Action<T> end, string key = null) where T : MonoBehaviour
     {
         var go = Canvas("Cutscene");
         var driver = go.AddComponent<T>();
-        Label(go, "Caption", title);
+        if (key == null) Label(go, "Caption", title);
+        else Label(go, "Caption", title, key);
         Fill(go);
         if (go.transform.Find("bottomCenterGroup") != null) Into(go, "bottomCenterGroup", "buttonHint");
         Observable.Timer(TimeSpan.FromSeconds(length)).Subscribe(_ => end(driver)).AddTo(driver);
@@ -95,8 +97,16 @@ public static partial class Scenes
         var mew = Child(menu, "mewRectTransform");
         Wire(console, "normalRectTransform", normal.transform);
         Wire(console, "mewRectTransform", mew.transform);
-        Wire(console, "texts", new List<TextMeshProUGUI> { Label(normal, "New Game", "New Game", StringKey.TITLESCENE_01), Label(normal, "Continue", "Continue", "TITLESCENE_02"), Label(normal, "Settings", "Settings", "SYS_SETTINGS") });
-        Wire(console, "mewGameTexts", new List<TextMeshProUGUI> { Label(mew, "Mew New Game", "Mew Game", StringKey.MEW_TITLE), Label(mew, "Mew Continue", "Continue Mew Game", "TITLESCENE_03"), Label(mew, "Mew Settings", "Settings", "SYS_SETTINGS") });
+        var texts = new List<TextMeshProUGUI> { Label(normal, "New Game", "New Game", StringKey.TITLESCENE_01), Label(normal, "Continue", "Continue", "TITLESCENE_02") };
+        var mewTexts = new List<TextMeshProUGUI> { Label(mew, "Mew New Game", "Mew Game", StringKey.MEW_TITLE), Label(mew, "Mew Continue", "Continue Mew Game", "TITLESCENE_03") };
+        // Settings is a third entry of the console menu only: the mobile menu's Select handles two.
+        if (!phone)
+        {
+            texts.Add(Label(normal, "Settings", "Settings", "SYS_SETTINGS"));
+            mewTexts.Add(Label(mew, "Mew Settings", "Settings", "SYS_SETTINGS"));
+        }
+        Wire(console, "texts", texts);
+        Wire(console, "mewGameTexts", mewTexts);
         Wire(console, "HGroupDividerPrefab", Prefab("Divider", typeof(RectTransform), typeof(Image)));
         Wire(title, phone ? "m_MobileMenu" : "m_ConsoleMenu", console);
 

@@ -64,9 +64,10 @@ public static class Unity
         throw new MissingFieldException(target.GetType().Name, field);
     }
 
-    // A child with that component; a button's child also has its image.
+    // A child with that component; a button's child also has its image, an icon button's its image and Button.
     public static GameObject Widget(GameObject parent, string name, Type type) =>
-        typeof(Selectable).IsAssignableFrom(type) ? Child(parent, name, typeof(Image), type) : Child(parent, name, type);
+        typeof(Selectable).IsAssignableFrom(type) ? Child(parent, name, typeof(Image), type) :
+        typeof(IconButton).IsAssignableFrom(type) ? Child(parent, name, typeof(Image), typeof(Button), type) : Child(parent, name, type);
 
     // Each unset serialized reference of the game's components to a component or object gets a child object
     // named after the field holding that component.

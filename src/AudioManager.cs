@@ -128,6 +128,7 @@ public class AudioManager : MonoBehaviour {
     source.Play();
 
     if (currentAmbienceHandle != null) {
+      StopMusic(new AudioHandle { source = currentAmbienceHandle.source, info = currentAmbienceHandle.info });
       currentAmbienceHandle.source = source;
       currentAmbienceHandle.info = info;
     } else {

@@ -21,7 +21,7 @@ public class MewJobTests
         Assert.Contains("\"mainQuestIndex\": 19", File.ReadAllText(host.Saved("save.dat")));
         Assert.Contains("\"unlocks\": 1", File.ReadAllText(host.Saved("player.dat")));
 
-        output = host.Run([.. ToTitleAgain, "press pageright", "wait 1", "click Mew Game", "wait 1", "click Level One", "click Nine Lives", "look",
+        output = host.Run([.. ToTitleAgain, "click rightArrow", "wait 1", "click Mew Game", "wait 1", "click Level One", "click Nine Lives", "look",
             "press enter", "wait 1", "press yes", "wait 13", "press enter", "wait 2", "move 1 0 1.5", "wait 3", "look", "press enter", "wait 3"]);
         Assert.Contains("text: New Game +", output);
         Assert.Contains("text: Mew Blade\ntext: Modifiers x <size=60>2</size>", output);
@@ -29,9 +29,11 @@ public class MewJobTests
         Assert.Contains("quest: MainQuest_001_Mew \"A New Life\" step 2 GOTO mq001_goto_trigger (complete)", output);
         Assert.Contains("\"livesLeft\": 9", File.ReadAllText(host.Saved("mewsave.dat")));
 
-        // J03 on a phone: the title holds the mobile menu, which opens on the Mew page after the Mew save.
+        // J03 on a phone: the title holds the mobile menu, which opens on the Mew page after the Mew save; its arrow turns it back.
         host.Options = "--platform Android";
-        Assert.Contains("title: Mew page", host.Run([.. ToTitleAgain, "look"]));
+        var looks = host.Run([.. ToTitleAgain, "look", "click leftArrow", "wait 1", "look"]).Split("> look");
+        Assert.Contains("title: Mew page", looks[1]);
+        Assert.DoesNotContain("title: Mew page", looks[2]);
         host.Options = "";
 
         output = host.Run([.. ToTitleAgain, "press pageright", "wait 1", "click Continue Mew Game", "wait 13", "look", .. ToStep8[2..], "move -1 0 0.95", .. StoryEnd,

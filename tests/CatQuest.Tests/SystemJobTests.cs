@@ -106,8 +106,8 @@ public class SystemJobTests
     public void J44_TimedDemoEndReturnsToTitle()
     {
         using var host = new HostRun();
-        string output = host.Run([.. ToTitle, "scene TimedDemoEnd", "wait 3", "look", "wait 6", "look"]).Replace("\r", "");
-        Assert.Contains("scenes: Title, TimedDemoEnd (active: TimedDemoEnd)", output);
-        Assert.EndsWith("scenes: Title (active: Title)\ntext: New Game\ntext: Continue\ntext: Settings\n" + Fps + "player: position (-1000, 0) level 1 hp 50/50 mana 10/10 gold 0 xp 0\n", output);
+        string output = host.Run(["wait 4", "click Français", .. ToTitle[2..], "scene TimedDemoEnd", "wait 3", "look", "wait 6", "look"]).Replace("\r", "");
+        Assert.Contains("scenes: Title, TimedDemoEnd (active: TimedDemoEnd)\ntext: Merci d'avoir joué !", output);
+        Assert.EndsWith("scenes: Title (active: Title)\ntext: Nouvelle partie\ntext: Continuer\ntext: Options\n" + Fps + "player: position (-1000, 0) level 1 hp 50/50 mana 10/10 gold 0 xp 0\n", output);
     }
 }

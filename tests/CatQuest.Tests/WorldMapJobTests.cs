@@ -13,7 +13,8 @@ public class WorldMapJobTests
     public void J08_J38_WalkingSouthSwitchesTheFarRowOnAndBackOffAndTheLooksRun()
     {
         using var host = new HostRun();
-        var looks = Looks(host, "look world", "move 0 -1 3.4", "look world", "move 0 1 3.4", "look world");
+        var looks = Looks(host, "look world", "move 0 -1 3.4", "look world", "move 0 1 3.4", "look world",
+            "move 0 -1 1.35", "press interact", "wait 3", "look world", "move 0 -1 0.5", "wait 0.5", "press interact", "wait 3", "look world");
         Assert.Contains("wnpc_near, cloud_near, sparkle_01", looks[1]);
         Assert.DoesNotContain("wnpc_far", looks[1]);
         Assert.Contains("player: position (0, -7.05)", looks[2]);
@@ -26,6 +27,9 @@ public class WorldMapJobTests
         Assert.Matches("looks: .*sign_01 shown.*sound sfx_forest_ambience.*WindStreaks playing.*Dust trail", looks[2]);
         Assert.Matches("sounds: .*sfx_footstep", looks[2]);
         Assert.DoesNotContain("sfx_forest_ambience", looks[3].Split("looks:")[1]);
+        // J34: past the shore one ambience plays at a time: the cave's music alone, then the world map's ambience once.
+        Assert.Contains("sounds: cave 1\n", looks[4]);
+        Assert.Contains("sounds: amb_overworld 1, overworld 1\n", looks[5]);
         Assert.DoesNotContain("Exception", string.Concat(looks));
     }
 
