@@ -27,6 +27,8 @@ public class InventoryEquipWidget : InventoryItemWidget
     public override void Initialize(InventoryItemData data)
     {
         base.Initialize(data);
+		if (data == null)
+			return;
 
 		var eq = Game.instance.equipmentManager.GetEquipment(data.typeId);
 		EquipData sd = eq.staticData;

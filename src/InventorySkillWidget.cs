@@ -35,6 +35,8 @@ public class InventorySkillWidget : InventoryItemWidget
     public override void Initialize(InventoryItemData data)
     {
         base.Initialize(data);
+        if (data == null)
+            return;
 
         var skillManager = Game.instance.skillManager;
         var s = skillManager.GetSkill(data.id);
