@@ -29,7 +29,7 @@ public class SkillDetailView : MonoBehaviour {
         ).Subscribe(e => 
         {
             UpdateSlots();
-        });
+        }).AddTo(this);
 
     }
 
@@ -48,7 +48,7 @@ public class SkillDetailView : MonoBehaviour {
                     slots[i].transform.position = mobileSlotTransforms[i].transform.position;
                 }
             }
-        });
+        }).AddTo(this);
 
         for (int i = 0; i < slots.Length; i++) {
             slots[i].OnSelect += OnSelect;
@@ -62,30 +62,30 @@ public class SkillDetailView : MonoBehaviour {
                 selectedSkill = a.skill;
                 EnableEquipMode();
             }
-        });
+        }).AddTo(this);
 
         Game.gameStream.EventsOfType<PlayerAction>().Where(a => a.type == PlayerAction.ActionType.CLOSE_INVENTORY).Subscribe(a => 
         {
             selectedSkill = null;
             DisableEquipMode();
-        });
+        }).AddTo(this);
 
         Game.gameStream.EventsOfType<SkillEvent>().Where(e => e.type == SkillEvent.EventType.EQUIPPED).Subscribe(a => 
         {
             selectedSkill = null;
             DisableEquipMode();
-        });
+        }).AddTo(this);
 
         Game.gameStream.EventsOfType<SkillAction>().Where(a => a.type == SkillAction.ActionType.INVENTORY_EQUIP_SLOT).Subscribe(a => 
         {
             Game.gameStream.Publish(new SkillAction(){type = SkillAction.ActionType.EQUIP, skill = this.selectedSkill, slot = a.slot});
-        });
+        }).AddTo(this);
 
         Game.gameStream.EventsOfType<SkillAction>().Where(a => a.type == SkillAction.ActionType.INVENTORY_EQUIP_CANCEL).Subscribe(a => 
         {
             selectedSkill = null;
             DisableEquipMode();
-        });
+        }).AddTo(this);
 
 
         UpdateSlots();

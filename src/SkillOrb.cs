@@ -32,7 +32,7 @@ public class SkillOrb : MonoBehaviour {
         stream.EventsOfType<SkillEvent>()
               .Where(e => e.type == SkillEvent.EventType.RAGE_GENERATED
                           || e.type == SkillEvent.EventType.USED)
-              .Subscribe(e => { UpdateButtonRage(); });
+              .Subscribe(e => { UpdateButtonRage(); }).AddTo(this);
     }
 
     public void UpdateButton(Skill skill) {

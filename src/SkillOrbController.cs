@@ -49,6 +49,10 @@ public class SkillOrbController : MonoBehaviour {
         }
     }
 
+    void OnDestroy() {
+        TouchKit.removeGestureRecognizer(recognizer);
+    }
+
     void SwapPages(int direction) {
         var skills = Game.instance.gameData.player.skills.equipped;
 

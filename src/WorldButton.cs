@@ -58,7 +58,7 @@ public class WorldButton : MonoBehaviour {
             cg.interactable = !v;
             cg.blocksRaycasts = !v;
             cg.DOFade(v ? 0f : 1f, 0.3f);
-        });
+        }).AddTo(this);
 
         button.OnPointerEnterAsObservable().Subscribe(e => {
             var color = Game.instance.staticGameData.values.tints.buttonHighlightTint;
@@ -88,14 +88,14 @@ public class WorldButton : MonoBehaviour {
             .SubscribeWithState(this, (e, wb) => {
                 var canEnter = Game.instance.HasFeatureControlFlag(FeatureControls.Triggers) && !Game.instance.gameData.player.combat.isInCombat.Value;
                 wb.ShowButton(trigger, canEnter);
-            });
+            }).AddTo(this);
 
         Game.instance.gameData.player.combat.isInCombat.Subscribe(v => {
             if(gameObject.activeInHierarchy) {
                 ShowButton(trigger, !v);
             }
             hint.gameObject.SetActive(!v);
-        });
+        }).AddTo(this);
     }
 
 	public void ShowButtonAnimated(GameTrigger trigger, bool canEnter) {

@@ -32,7 +32,7 @@ public class WorldMapHUD_GoldCounter : MonoBehaviour
 
         Game.instance.gameData.player.currency.gold
             .Where(v => Game.instance.sceneManager.currentScene.type == SceneType.KitCat || Game.instance.sceneManager.currentScene.type == SceneType.Temple)
-            .Subscribe(v => this.m_IconText.SetTextAnimated(v.ToString(), 0.25f, this.m_TextColor, this.m_TextColor));
+            .Subscribe(v => this.m_IconText.SetTextAnimated(v.ToString(), 0.25f, this.m_TextColor, this.m_TextColor)).AddTo(this);
 
         Game.gameStream.EventsOfType<SceneEvent>()
             .Where(e => e.type == SceneEvent.EventType.Entered)
@@ -52,7 +52,7 @@ public class WorldMapHUD_GoldCounter : MonoBehaviour
                         this.m_IconText.gameObject.SetActive(false);
                         this.m_LevelText.gameObject.SetActive(false);
                     });
-            });
+            }).AddTo(this);
 
         Game.gameStream.EventsOfType<SceneEvent>()
             .Where(e => e.type == SceneEvent.EventType.Entered)
@@ -73,7 +73,7 @@ public class WorldMapHUD_GoldCounter : MonoBehaviour
                     this.m_IconText.gameObject.SetActive(false);
                     this.m_LevelText.gameObject.SetActive(false);
                 });
-            });
+            }).AddTo(this);
 
         Game.gameStream.EventsOfType<MewGameEvent>()
             .Where(e => e.type == MewGameEvent.EventType.EnterEndScene)
@@ -81,7 +81,7 @@ public class WorldMapHUD_GoldCounter : MonoBehaviour
             {
                 this.m_IconText.gameObject.SetActive(false);
                 this.m_LevelText.gameObject.SetActive(false);
-            });
+            }).AddTo(this);
 
         Game.gameStream.EventsOfType<SystemEvent>()
             .Where(e => e.type == SystemEvent.EventType.RESET)
@@ -89,6 +89,6 @@ public class WorldMapHUD_GoldCounter : MonoBehaviour
             {
                 this.m_IconText.gameObject.SetActive(false);
                 this.m_LevelText.gameObject.SetActive(false);
-            });
+            }).AddTo(this);
     }
 }

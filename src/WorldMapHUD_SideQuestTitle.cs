@@ -20,6 +20,6 @@ public class WorldMapHUD_SideQuestTitle : MonoBehaviour
             {
                 this.title.text = Game.instance.gameData.player.quest.currentSideQuest.title.ToString();
             }
-        });
+        }).AddTo(this);
     }
 }

@@ -51,6 +51,11 @@ namespace Prime31.TouchKit
         }
 
         public static void addGestureRecognizer(TKAbstractGestureRecognizer recognizer) => instance.gestureRecognizers.Add(recognizer);
+
+        public static void removeGestureRecognizer(TKAbstractGestureRecognizer recognizer)
+        {
+            if (_instance != null) _instance.gestureRecognizers.Remove(recognizer);
+        }
     }
 
     public abstract partial class TKAbstractGestureRecognizer
