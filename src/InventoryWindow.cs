@@ -391,7 +391,7 @@ public class InventoryWindow : MonoBehaviour {
         tuples.Sort(tupleComparer);
 
         var page_index = m_PageIndexes[(int)m_CurrentTabType];
-        m_MaxPageIndexes[(int)m_CurrentTabType] = tuples.Count / 12;
+        m_MaxPageIndexes[(int)m_CurrentTabType] = (tuples.Count - 1) / 12;
 
         for (var i = 0; i < tuples.Count; i++) {
             if (i >= page_index * 12 && i < (page_index + 1) * 12) {
@@ -415,7 +415,7 @@ public class InventoryWindow : MonoBehaviour {
                     select x;
 
         int pageIndex = m_PageIndexes[(int)m_CurrentTabType];
-        m_MaxPageIndexes[(int)m_CurrentTabType] = query.Count() / 12;
+        m_MaxPageIndexes[(int)m_CurrentTabType] = (query.Count() - 1) / 12;
 
         query = query.Where((item, index) => {
             return (pageIndex * 12 <= index) && (index < (pageIndex + 1) * 12);

@@ -27,7 +27,7 @@ public class SkillOrbController : MonoBehaviour {
         recognizer.boundaryFrame = touchRect;
         recognizer.gestureRecognizedEvent += obj => {
             int direction = obj.completedSwipeDirection == TKSwipeDirection.Left ? 1 : -1;
-            var nidx = Mathf.Clamp(pageIndex + direction, 0, skills.Count / MAX_ORBS_PER_PAGE);
+            var nidx = Mathf.Clamp(pageIndex + direction, 0, (skills.Count - 1) / MAX_ORBS_PER_PAGE);
             if (nidx != pageIndex) {
                 pageIndex = nidx;
                 SwapPages(direction);
