@@ -15,7 +15,7 @@ public class PlayerManaBar : MonoBehaviour
     {
         CombatData combat = Game.instance.gameData.player.combat;
 
-        Observable.Merge(new[]{ combat.currentMana })
+        Observable.Merge(new[]{ combat.currentMana, combat.maxMana })
         .Subscribe(mana =>
             {
                 UpdateManaBar(combat.currentMana.Value, Game.instance.gameData.player.combat.maxMana.Value);

@@ -320,7 +320,7 @@ namespace CatQuest.UI {
 					playerData.progression.lastLevel = level;
 				}
 				else {
-					m_LevelUpProgressBar.UpdateBar(v, Formula.ExpToNextLevel(playerData.progression.level.Value), true);
+					m_LevelUpProgressBar.UpdateBar(v, MewGameManager.Instance.IsModifierActive(MewGameModifiers.NakedCat) ? Formula.MewExpToNextLevel(playerData.progression.level.Value) : Formula.ExpToNextLevel(playerData.progression.level.Value), true);
 					m_LevelUpCanvasGroup.alpha = 0f;
 				}
 			});
@@ -746,6 +746,7 @@ namespace CatQuest.UI {
 
 		private void Reset() {
 			subs.Clear();
+			objectiveTrackerPool.Reset();
 			m_LevelStatsGroup.alpha = 0f;
 		}
 
