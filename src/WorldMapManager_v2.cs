@@ -310,7 +310,7 @@ public class WorldMapManager_v2 : MonoBehaviour
 				    marker.sprite.SetAlpha(1);
 			    }
 		    }
-	    });
+	    }).AddTo(subs);
 	    
 	    // hide visited markers
 	    monumentsVisited.ObserveAdd().Subscribe(e => {
@@ -323,7 +323,7 @@ public class WorldMapManager_v2 : MonoBehaviour
 				    marker.gameObject.SetActive(false);
 			    });
 		    }
-	    });
+	    }).AddTo(subs);
 	    
 	    // reiniting meta markers after a reset
 	    cavesCompleted.ObserveReset().Subscribe(e => {
@@ -338,7 +338,7 @@ public class WorldMapManager_v2 : MonoBehaviour
 				    marker.SetChestsCollected(false);
 			    }
 		    }
-	    });
+	    }).AddTo(subs);
 	    // Markers for Caves
 	    cavesCompleted.ObserveAdd().Subscribe(e => {
 		    if (metaTriggers.TryGetValue(e.Value.id, out var gameTrigger))
@@ -364,7 +364,7 @@ public class WorldMapManager_v2 : MonoBehaviour
 				    marker.SetChestsCollected(allChestsFound);
 			    }
 		    }
-	    });
+	    }).AddTo(subs);
 	    // Chests in caves
 	    stream.EventsOfType<ChestEvent>().Where(e => e.type == ChestEvent.EventType.OPENED)
 		    .Subscribe(e => {
@@ -404,7 +404,7 @@ public class WorldMapManager_v2 : MonoBehaviour
 				    }
 			    }
 		    }
-	    });
+	    }).AddTo(subs);
 	    
 	    // Markers for Skills
 	    // reiniting meta markers after a reset
@@ -420,7 +420,7 @@ public class WorldMapManager_v2 : MonoBehaviour
 				    marker.sprite.SetAlpha(1);
 			    }
 		    }
-	    });
+	    }).AddTo(subs);
 	    
 	    // show markers for Skills
 	    Game.instance.gameData.player.skills.obtained.ObserveAdd().Subscribe(e => {
@@ -437,7 +437,7 @@ public class WorldMapManager_v2 : MonoBehaviour
 				    });
 			    }
 		    }
-	    });
+	    }).AddTo(subs);
 	    
 	    // create the meta markers
 	    for (int i = 0; i < info.gameTriggers.Length; i++)
@@ -514,7 +514,7 @@ public class WorldMapManager_v2 : MonoBehaviour
 					    break;
 				    }
 			    }
-		    });
+		    }).AddTo(subs);
 	    
 	    // hide other meta markers if skill obtained
 	    stream.EventsOfType<SkillEvent>().Where(e => e.type == SkillEvent.EventType.OBTAINED).Subscribe(e => {
@@ -529,7 +529,7 @@ public class WorldMapManager_v2 : MonoBehaviour
 				    break;
 			    }
 		    }
-	    });
+	    }).AddTo(subs);
 	    
 	    IsMetaMarkersInit = true;
     
@@ -548,7 +548,7 @@ public class WorldMapManager_v2 : MonoBehaviour
 				    }
 			    }
 		    }
-	    });
+	    }).AddTo(subs);
     }
 
 	public void EnterSubscene(string sceneId, Action callback = null)
@@ -577,15 +577,17 @@ public class WorldMapManager_v2 : MonoBehaviour
 			Game.instance.player.TeleportTo(Game.instance.gameData.player.worldmap.lastPosition.Value);
 
 			// 3. if no ENTER arrives shortly after the player is placed, force an EXIT
+			var entered = false;
 			stream.EventsOfType<WorldMapTriggerEvent>()
 				.Where(e => e.type == WorldMapTriggerEvent.EventType.ENTER)
 				.Take(1)
 				.Take(TimeSpan.FromSeconds(0.25f))
 				.Subscribe(e =>
 				{
+					entered = true;
 				}, () =>
 				{
-					stream.Publish(new WorldMapTriggerEvent { type = WorldMapTriggerEvent.EventType.EXIT });
+					if (!entered) stream.Publish(new WorldMapTriggerEvent { type = WorldMapTriggerEvent.EventType.EXIT });
 				});
 
 			callback?.Invoke();

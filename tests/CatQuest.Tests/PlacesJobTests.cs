@@ -28,6 +28,7 @@ public class PlacesJobTests
         Assert.DoesNotContain("enemy: ratty", looks[2]);
         Assert.Contains("scenes: MainWorldMap (active: MainWorldMap)", looks[3]);
         Assert.Contains("player: position (0, -3.15)", looks[3]);
+        Assert.Contains("button: cave_01_trigger UI_enter_button\n", looks[3]);
         Assert.Contains("markers: town_01_trigger, monument_01_trigger, temple_trigger, temple_lightnyan_trigger, ", looks[3]);
         Assert.Contains("WindStreaks playing, DustParticles playing", looks[3]);
         Assert.Contains("\"id\": \"cave_01_trigger\"", File.ReadAllText(host.Saved("save.dat")));
