@@ -99,6 +99,7 @@ public class Quest : DatabaseEntry
 
     public void StartAt(int index)
     {
+        this.index = index;
         currentBlock.Start();
 
         Game.gameStream.Publish(new QuestEvent
