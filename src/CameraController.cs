@@ -33,7 +33,7 @@ public class CameraController : MonoBehaviour
     private ScreenOverlay overlay;
     [SerializeField]
     private Texture2D overlay2;
-	public Camera worldCamera => m_Camera ?? Camera.main;
+	public Camera worldCamera => m_Camera != null ? m_Camera : Camera.main;
 
     public void Initialize()
     {

@@ -8,7 +8,7 @@ public class RTCameraFix : MonoBehaviour {
         var cam = GetComponent<Camera>();
         if (cam.targetTexture) {
             var v = cam.targetTexture.texelSize;
-            cam.aspect = (v.x / v.y);
+            cam.aspect = (v.y / v.x);
         }
     }
 }
