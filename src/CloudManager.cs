@@ -62,7 +62,7 @@ public class CloudManager : MonoBehaviour
                         {
                             Game.instance.gameData.world.grid.AddElement(clouds[i]);
                         }
-                    });
+                    }).AddTo(this);
                 
             }).AddTo(this);
     }

@@ -161,7 +161,8 @@ public class ObjectiveBlock : LogicBlock
                                                                              questId = questId,
                                                                              triggerId = triggerId
                                                                          });
-                                                  });
+                                                  })
+                                       .AddTo(sub);
                                })
                     .AddTo(sub);
 
@@ -231,7 +232,8 @@ public class ObjectiveBlock : LogicBlock
                                                                              questId = questId,
                                                                              triggerId = triggerId
                                                                          });
-                                                  });
+                                                  })
+                                       .AddTo(sub);
                                })
                     .AddTo(sub);
                 break;

@@ -43,14 +43,14 @@ public class Spirit : MonoBehaviour
                 {
                     renderers[i].sortingOrder = Formula.GetSortingOrder(cachedTransform.position.y);
                 }
-            });
+            }).AddTo(this);
     }
     void Start()
     {
         Game.instance.gameData.system.IsAnimationPaused
             .Subscribe(v => {
                 animator.speed = v ? 0 : 1;
-            });
+            }).AddTo(this);
     }
     #endregion
 

@@ -76,7 +76,7 @@ public class SubsceneBlock : LogicBlock
     {
         if (isInSubscene)
         {
-            for (var i = 0; i <= index; i++)
+            for (var i = 0; i <= index && i < sequence.Length; i++)
             {
                 sequence[i].Reset();
             }
@@ -160,7 +160,8 @@ public class SubsceneBlock : LogicBlock
                         currentBlock.Start();
 
                         Game.instance.sceneManager.BeforeSceneDeactivate += OnBeforeSceneDeactivate;
-                    });
+                    })
+                    .AddTo(sub);
             })
             .AddTo(sub);
 
