@@ -9,6 +9,7 @@ public class QuestObject : MonoBehaviour {
     private float fadeTime = 0.5f;
 
     private SpriteRenderer[] renderers;
+    private IDisposable hideTimer;
 
     public bool isActive {
         get {
@@ -36,6 +37,7 @@ public class QuestObject : MonoBehaviour {
     }
 
     public void Show() {
+        hideTimer?.Dispose();
         gameObject.SetActive(true);
         for (var i = 0; i < renderers.Length; i++) {
             var r = renderers[i];
@@ -55,7 +57,7 @@ public class QuestObject : MonoBehaviour {
             r.SetAlpha(1);
             r.DOFade(0, fadeTime);
         }
-        Observable.Timer(TimeSpan.FromSeconds(fadeTime)).Subscribe(_ => {
+        hideTimer = Observable.Timer(TimeSpan.FromSeconds(fadeTime)).Subscribe(_ => {
             gameObject.SetActive(false);
             Game.gameStream.Publish(new QuestEvent() { type = QuestEvent.EventType.OBJECT_HIDDEN });
         }).AddTo(this);
