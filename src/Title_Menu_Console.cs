@@ -304,7 +304,7 @@ public class Title_Menu_Console : TitleMenuBase
         {
           _pageIndex = 1 - _pageIndex;
 
-          if (_pageIndex == 1 && _selectionIndex == 1 && !Game.instance.saveManager.HasSavedGame())
+          if (_selectionIndex == 1 && !(_pageIndex == 1 ? Game.instance.saveManager.HasSavedMewGame() : Game.instance.saveManager.HasSavedGame()))
           {
             _selectionIndex = 0;
           }
@@ -320,7 +320,7 @@ public class Title_Menu_Console : TitleMenuBase
         {
           _pageIndex = 1 - _pageIndex;
 
-          if (_pageIndex == 0 && _selectionIndex == 1 && !Game.instance.saveManager.HasSavedMewGame())
+          if (_selectionIndex == 1 && !(_pageIndex == 1 ? Game.instance.saveManager.HasSavedMewGame() : Game.instance.saveManager.HasSavedGame()))
           {
             _selectionIndex = 0;
           }

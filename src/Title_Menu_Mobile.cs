@@ -325,7 +325,7 @@ public class Title_Menu_Mobile : TitleMenuBase
     {
         _pageIndex = 1 - _pageIndex;
 
-        if (_pageIndex == 1 && _selectionIndex == 1 && Game.instance.saveManager.HasSavedGame() == false)
+        if (_selectionIndex == 1 && (_pageIndex == 1 ? Game.instance.saveManager.HasSavedMewGame() : Game.instance.saveManager.HasSavedGame()) == false)
         {
             _selectionIndex = 0;
         }
@@ -339,7 +339,7 @@ public class Title_Menu_Mobile : TitleMenuBase
     {
         _pageIndex = 1 - _pageIndex;
 
-        if (_pageIndex == 0 && _selectionIndex == 1 && Game.instance.saveManager.HasSavedMewGame() == false)
+        if (_selectionIndex == 1 && (_pageIndex == 1 ? Game.instance.saveManager.HasSavedMewGame() : Game.instance.saveManager.HasSavedGame()) == false)
         {
             _selectionIndex = 0;
         }

@@ -48,6 +48,10 @@ public class MewJobTests
         Assert.Contains("\"gold\": 1500", File.ReadAllText(host.Saved("save.dat")));
         // The unlocked title's New Game + opens its panel, whose hidden option of that name a click does not find.
         Assert.Contains("text: <color=#0092af>New Game +</color>", output);
+
+        // The pad's Continue, turned to the Mew page that has no save, falls back to Mew Game, which enter opens.
+        output = host.Run(["connect xbox", .. ToTitleAgain, "press pageleft", "wait 1", "press enter", "wait 1", "look"]);
+        Assert.Contains("text: Level One", output);
     }
 
     // A release build ignores the debug keys.
