@@ -133,7 +133,7 @@ public class SystemPanel : UIPanel
             case Option.WindowMode: settings.IsFullScreen = !settings.IsFullScreen; break;
             case Option.Resolution:
                 var resolutions = Screen.resolutions;
-                int r = Array.FindIndex(resolutions, x => x.width == settings.Resolution.width && x.height == settings.Resolution.height);
+                int r = Array.FindLastIndex(resolutions, x => x.width == settings.Resolution.width && x.height == settings.Resolution.height);
                 settings.Resolution = resolutions[(r + 1) % resolutions.Length];
                 break;
             case Option.Language:

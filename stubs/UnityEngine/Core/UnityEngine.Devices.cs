@@ -45,10 +45,13 @@ namespace UnityEngine
         public static float dpi => 96f;
         public static bool fullScreen { get; set; } = true;
         public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
+        // The display's modes by size, then refresh rate: each size at two rates, as desktop displays report them.
         public static Resolution[] resolutions => new[]
         {
             new Resolution { width = 1280, height = 720, refreshRate = 60 },
+            new Resolution { width = 1280, height = 720, refreshRate = 144 },
             new Resolution { width = 1920, height = 1080, refreshRate = 60 },
+            new Resolution { width = 1920, height = 1080, refreshRate = 144 },
         };
         public static Rect safeArea => new Rect(0f, 0f, width, height);
 
