@@ -1183,6 +1183,7 @@ public class PanelSystem : MonoBehaviour
             if (fadePanelSeq != null && fadePanelSeq.IsActive() && fadePanelSeq.IsPlaying())
             {
                 fadePanelSeq.Kill();
+                stack--; // its pop will not run
 
                 fadePanelSeq = null;
             }
@@ -1349,6 +1350,11 @@ public class PanelSystem : MonoBehaviour
     {
         var stream = Game.gameStream;
 
+        if (nonModalPanelSeq != null && nonModalPanelSeq.IsActive())
+        {
+            nonModalPanelSeq.Complete(true);
+        }
+
         // show
         panel.SetActive(true);
         panel.GetComponent<Canvas>().sortingOrder = (stack + 1) * 10;
@@ -1360,11 +1366,6 @@ public class PanelSystem : MonoBehaviour
         canvasGroup.alpha = 0f;
 
         canvasGroup.interactable = false;
-
-        if (nonModalPanelSeq != null && nonModalPanelSeq.IsActive())
-        {
-            nonModalPanelSeq.Kill(false);
-        }
 
         var seq = DOTween.Sequence();
 

@@ -108,6 +108,9 @@ namespace DG.Tweening
             Goto(duration * loops);
         }
 
+        // withCallbacks: a sequence's own callbacks fire on the way to its end (here they always do).
+        public void Complete(bool withCallbacks) => Complete();
+
         public bool IsActive() => active;
         public bool IsPlaying() => active && playing;
 
