@@ -99,6 +99,8 @@ public class MessagePanel : MonoBehaviour
 		this.message.font = LocalizationManager.instance.GetPrimaryFont(LocalizationManager.instance.currentLanguage);
 		this.message.alignment = TextAlignmentOptions.Center;
 		this.message.text = message;
+		this.message.DOKill();
+		this.message.maxVisibleCharacters = 99999;
 		ended = true;
 		Game.gameStream.Publish(new PanelSystemEvent
 		{

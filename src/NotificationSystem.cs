@@ -36,7 +36,7 @@ public class NotificationSystem : MonoBehaviour
 
     void Update()
     {
-        if (Input.GetMouseButtonDown(0)) {
+        if (Debug.isDebugBuild && Input.GetMouseButtonDown(0)) {
             this.Shownotification();
         }
     }
