@@ -58,7 +58,7 @@ public class AnimatedButton : MonoBehaviour {
     }
 
     protected virtual void Update() {
-        if (!string.IsNullOrEmpty(action) && isEnabled) {
+        if (!string.IsNullOrEmpty(action) && isEnabled && (player.GetButton(action) || player.GetButtonUp(action))) {
             button.gameObject.transform.localScale = player.GetButton(action) ? pressedScale : normalScale;
         }
     }

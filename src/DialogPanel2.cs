@@ -57,7 +57,7 @@ public class DialogPanel2 : MonoBehaviour {
 	void Start() {
 		Game.gameStream.EventsOfType<SystemEvent>()
 			.Where(e => e.type == SystemEvent.EventType.RESET)
-			.Subscribe(Reset);
+			.Subscribe(Reset).AddTo(this);
 	}
 
 	void Update() {

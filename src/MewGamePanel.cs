@@ -249,6 +249,7 @@ public class MewGamePanel : UIPanel {
 		if ( pendingConfirmation ) {
 			return;
 		}
+		pendingConfirmation = true;
 		titleScript.ShowMewConfirmationPanel( LocalizationManager.instance.GetString( StringKey.MEW_TITLE ), modifiers, LocalizationManager.instance.GetString( StringKey.GNR_CONFIRMATION ), () => {
 			StartGame();
 		}, () => {

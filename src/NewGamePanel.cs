@@ -148,6 +148,7 @@ public class NewGamePanel : UIPanel
 	    private void ShowStartGameConfirmation(bool plus)
         {
             if (pendingConfirmation) return;
+            pendingConfirmation = true;
 
             var name = LocalizationManager.instance.GetString(StringKey.TITLESCENE_01);
             var nameStr = plus ? $"{name} +" : name;

@@ -66,7 +66,7 @@ public class TownPanel : MonoBehaviour {
         });
 
         Game.instance.gameData.player.quest.isOnSideQuest.Subscribe(
-                 isOnSideQuest => { UpdatePanel(isOnSideQuest); }); 
+                 isOnSideQuest => { UpdatePanel(isOnSideQuest); }).AddTo(this); 
 
         backgroundButton.OnClickAsObservable().Subscribe(_ => {
             AbandonQuest();
@@ -77,13 +77,13 @@ public class TownPanel : MonoBehaviour {
             .Where(e => e.type == Evt.EventType.CONFIRMATION_WINDOW_OPENED)
             .Subscribe(e => {
             backgroundButton.gameObject.transform.localScale = Vector3.one;
-        });
+        }).AddTo(this);
 
         stream.EventsOfType<Evt>()
             .Where(e => e.type == Evt.EventType.CONFIRMATION_WINDOW_CLOSED)
             .Subscribe(e => {
                 backgroundButton.gameObject.transform.localScale = Vector3.one;
-        });
+        }).AddTo(this);
 
         SetupGamepadEvents();
     }
@@ -199,7 +199,7 @@ public class TownPanel : MonoBehaviour {
                 default:
                     break;
             }
-        });
+        }).AddTo(this);
     }
 
     private void UpdateSelection(bool scroll = true) {
@@ -288,6 +288,7 @@ public class TownPanel : MonoBehaviour {
             return;
         }
 
+        item.SetSelected(false);
         selectionIndex = -1;
         UpdateSelection(false);
     }
