@@ -138,6 +138,7 @@ public class Enemy : MonoBehaviour, ICombatEntity, ICombatAnimationHandler, IWor
                 if (tell != null)
                 {
                     VFXSystem.current.ReturnTell(tell);
+                    tell = null;
                 }
 
                 {
@@ -549,6 +550,7 @@ public class Enemy : MonoBehaviour, ICombatEntity, ICombatAnimationHandler, IWor
         if (tell != null)
         {
             VFXSystem.current.ReturnTell(tell);
+            tell = null;
         }
 
         if (cell != null)
