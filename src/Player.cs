@@ -524,12 +524,11 @@ public class Player : MonoBehaviour, ICombatEntity, ICombatAnimationHandler
             if (v >= nextLevelXp
                 && currentLevel < Game.instance.staticGameData.values.playerStats.levelCap)
             {
-                progression.level.Value += 1;
-                progression.xp.Value = v - nextLevelXp;
-                int newLevel = progression.level.Value;
                 int oldHealth = playerData.combat.hp.baseValue;
                 int oldAttack = playerData.combat.attack.baseValue;
                 int oldMagic = playerData.combat.magic.baseValue;
+                progression.level.Value += 1;
+                int newLevel = progression.level.Value;
 
                 GameValues.PlayerStats playerStats = Game.instance.staticGameData.values.playerStats;
                 int newHealth = Formula.GetStatValue(
@@ -568,6 +567,7 @@ public class Player : MonoBehaviour, ICombatEntity, ICombatAnimationHandler
 					}
                 });
 
+                progression.xp.Value = v - nextLevelXp;
                 Game.gameStream.Publish(new SaveEvent { type = SaveEvent.EventType.LEVELED_UP });
             }
         });

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Steamworks;
+using UniRx;
 using UnityEngine;
 using Xunit;
 using static Script;
@@ -87,7 +89,11 @@ public class SteamAchievementJobTests
         UnityEngine.Random.InitState(0); // as in a fresh process: the walks below are tuned to the host's runs
         Boot.Start();
         Game.instance.gameObject.AddComponent<GBSocialManager>();
-        Play(Story);
+        var levelUps = new List<(int, int, int)>();
+        using (Game.gameStream.EventsOfType<PlayerEvent>().Where(e => e.type == PlayerEvent.EventType.LEVELED_UP)
+            .Subscribe(e => levelUps.Add((e.levelUpInfo.newLevel, e.levelUpInfo.oldHealth, e.levelUpInfo.newHealth))))
+            Play(Story);
+        Assert.Equal(new[] { (2, 50, 55), (3, 55, 61) }, levelUps); // each level-up tells the health before it
         Assert.True(ChromaSDK.UnityNativeChromaSDK.IsPlaying("RazerGreen_Keyboard.chroma"));
         Assert.False(Application.quitRequested);
         Assert.True(SteamUserStats.GetStat("player_level", out int level) && level == 3);
