@@ -23,14 +23,16 @@ public class CombatManager_v2 : MonoBehaviour
             .Subscribe(e =>
             {
                 gameData.player.combat.isInCombat.Value = true;
-            });
+            })
+            .AddTo(this);
 
         combatEvents
             .Where(e => e.type == CombatEvent.EventType.EXIT)
             .Subscribe(e =>
             {
                 gameData.player.combat.isInCombat.Value = false;
-            });
+            })
+            .AddTo(this);
 
         combatEvents
             .Where(e => e.type == CombatEvent.EventType.ATTACK)

@@ -99,7 +99,7 @@ public class CombatTextSystem : MonoBehaviour {
                     {
                         ShowText( TextType.HEALING, numberFormat , ce.summary.target.health , ce.target.GetHitbox().transform.position );
                     }
-               });
+               }).AddTo(this);
         
         //Handle damage numbers being shown whenever she's used a skill
         events.Where(e => e.type == CombatEvent.EventType.SKILL_RESOLVED)
@@ -126,7 +126,7 @@ public class CombatTextSystem : MonoBehaviour {
                    {
                        ShowText( TextType.HEALING, numberFormat, ce.summary.target.health, ce.target.GetHitbox().transform.position );
                    }
-               });
+               }).AddTo(this);
 
         //Handle damage numbers being shown above pet
         Observable.Merge(events.Where(e => e.type == CombatEvent.EventType.ATTACK_RESOLVED), events.Where(e => e.type == CombatEvent.EventType.SKILL_RESOLVED))
@@ -143,7 +143,7 @@ public class CombatTextSystem : MonoBehaviour {
                    {
                        ShowText( TextType.HEALING, numberFormat, ce.summary.target.health, ce.target.GetHitbox().transform.position );
                    }
-               });
+               }).AddTo(this);
     }
 
 

@@ -37,13 +37,13 @@ public class EnemyTell : MonoBehaviour
                 for (int i = 0; i < renderers.Length; i++) {
                     renderers[i].enabled = false;
                 }
-            });
+            }).AddTo(this);
         Game.gameStream.EventsOfType<PlayerAction>()
             .Where(a => a.type == PlayerAction.ActionType.CLOSE_MINIMAP)
             .Subscribe(a => {
                 for (int i = 0; i < renderers.Length; i++) {
                     renderers[i].enabled = true;
                 }
-            });
+            }).AddTo(this);
     }
 }

@@ -25,18 +25,18 @@ public class LevelUpVFX : MonoBehaviour
                 {
                     levelUpVfx.SetActive(false);
                 });                
-        });
+        }).AddTo(this);
 
         Game.instance.gameData.player.worldmap.position.Subscribe(v => 
         {
             transform.position = v;
             Formula.SortRenderers(renderers, v, 0);
-        });
+        }).AddTo(this);
 
         Game.gameStream.EventsOfType<SystemEvent>().Where(e => e.type == SystemEvent.EventType.RESET).Subscribe(e => 
         {
             Reset();
-        });
+        }).AddTo(this);
 
     }
 

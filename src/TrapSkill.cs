@@ -28,7 +28,7 @@ public class TrapSkill : MonoBehaviour {
 
         Game.instance.gameData.system.IsAnimationPaused.Subscribe(v => {
             animator.speed = v ? 0 : 1;
-        });
+        }).AddTo(this);
 
         sortPartsTransforms = new Transform[sortParts.Length];
         for (var i = 0; i < sortParts.Length; i++) {
@@ -41,7 +41,7 @@ public class TrapSkill : MonoBehaviour {
             return e.type == PlayerEvent.EventType.DIE;
         }).Subscribe(e => {
             Deactivate();
-        });
+        }).AddTo(this);
     }
 
     public void StartTrap() {
