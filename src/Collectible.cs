@@ -53,7 +53,7 @@ public class Collectible : MonoBehaviour, IWorldGridCellElement
         cachedTransform.DOKill();
         if (cell != null) cell.RemoveElement(this);
         spawner = null;
-        animator.enabled = false;
+        if (animator != null) animator.enabled = false;
         gameObject.SetActive(false);
     }
 

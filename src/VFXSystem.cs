@@ -134,7 +134,7 @@ public class VFXSystem : MonoBehaviour
                             cachedCollectible.Add(obj, collectible);
 
                             // Collectibles by default do not have animation
-                            collectible.animator.enabled = false;
+                            if (collectible.animator != null) collectible.animator.enabled = false;
                         },
                         IsActive = obj =>
                         {

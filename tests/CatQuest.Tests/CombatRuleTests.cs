@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 // Damage: a melee hit (CombatManager_v2) and a damage skill (EffectManager): buff and resistance scale it,
-// defence absorbs first, and a hit always does at least 1.
+// defence absorbs first, and a hit always does at least 1. A collected orb goes back to its pool hidden.
 public class CombatRuleTests
 {
     class Fighter : ICombatEntity
@@ -76,5 +76,15 @@ public class CombatRuleTests
         }
         Assert.Equal(-4, summary.target.defence);    // ceil(30 * 1.4 * 1.1 * 0.5) = 24: 4 to defence, 20 to health
         Assert.Equal(-20, summary.target.health);
+    }
+
+    [Fact]
+    public void AnOrbWithoutAnAnimatorIsHiddenWhenItGoesBackToItsPool()
+    {
+        var orb = new GameObject("orb", typeof(CircleCollider2D), typeof(Collectible)).GetComponent<Collectible>();
+        orb.Show();
+        orb.Reset();
+        Assert.False(orb.isActive);
+        Assert.False(orb.gameObject.activeSelf);
     }
 }
