@@ -133,6 +133,7 @@ public class CharacterCustomizer : MonoBehaviour
 				if (!m_BoneMap.TryGetValue(bone.name, out t))
 				{
 					Debug.LogWarning("Missing bone = " + bone.name);
+					list.Add(bone);
 					continue;
 				}
 

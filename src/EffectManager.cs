@@ -249,7 +249,7 @@ public class EffectManager : MonoBehaviour {
         int count = persistentEffects.Count;
         for (int i = 0; i < count; ++i) {
             var timer = persistentEffects[i];
-            if (timer.target == target) {
+            if (timer.target == target && !expiredEffects.Contains(timer)) {
                 expiredEffects.Add(timer);
             }
         }
@@ -260,7 +260,7 @@ public class EffectManager : MonoBehaviour {
         int count = persistentEffects.Count;
         for (int i = 0; i < count; ++i) {
             var timer = persistentEffects[i];
-            expiredEffects.Add(timer);
+            if (!expiredEffects.Contains(timer)) expiredEffects.Add(timer);
         }
 
         // reset modifiers and remove from pending list

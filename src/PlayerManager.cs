@@ -155,7 +155,7 @@ public class PlayerManager : MonoBehaviour
 
         while (c.currentHealth.Value < c.hp.Value || c.currentMana.Value < maxMana) {
 
-            if (heal > 0) {
+            if (heal > 0 && c.currentHealth.Value < c.hp.Value) {
                 Game.instance.audioManager.PlayEffect(SoundEffect.CatnapHeal);
                 CombatTextSystem.current.ShowText(CombatTextSystem.TextType.HEALING, string.Format("+{0}", heal), Game.instance.player.GetHitbox().transform.position, 1);
                 c.currentHealth.Value = Mathf.Min(c.currentHealth.Value + heal, c.hp.Value);
