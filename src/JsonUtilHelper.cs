@@ -36,14 +36,14 @@ public class JsonUtilHelper {
                     double num;
                     bool hasNonNumeric = !double.TryParse(obj[i].ToString(), out num);
                     if (hasNonNumeric){
-                        string jsonStr = JsonUtility.ToJson(obj[i]);
+                        string jsonStr = obj[i] is bool ? obj[i].ToString().ToLower() : obj[i] is Enum ? Convert.ToInt64(obj[i]).ToString() : JsonUtility.ToJson(obj[i]);
                         Debug.Log (jsonStr);
                         jsonArr[i] = jsonStr;
                     } else {
                         jsonArr[i] = obj[i].ToString();
                     }
             	}  else {
-                    jsonArr[i] = '"' + obj[i].ToString() + '"';
+                    jsonArr[i] = obj[i] is string ? '"' + obj[i].ToString().Replace("\\", "\\\\").Replace("\"", "\\\"") + '"' : JsonUtility.ToJson(obj[i]);
                 }
             }
             jsonArrayStr = "[" + string.Join(",",jsonArr) +"]";

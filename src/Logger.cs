@@ -7,7 +7,7 @@ public class Logger : ILogHandler
     private FileStream m_FileStream;
     private StreamWriter m_StreamWriter;
 
-    private ILogger m_DefaultLogger = Debug.unityLogger;
+    private ILogHandler m_DefaultLogger = Debug.unityLogger.logHandler;
 
 
     private static Logger _instance = new Logger();

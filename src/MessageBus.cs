@@ -42,6 +42,7 @@ public class GameStream
             subjects.Add(e.GetType(), subject);
         }
         subject.OnNext(e);
+        this.subject.OnNext(e);
     }
 
     public void Dispose()

@@ -24,7 +24,7 @@ public class SingletonMonoBehaviour<T> : MonoBehaviour where T : SingletonMonoBe
 
     private void Awake()
     {
-        if (m_instance != null)
+        if (m_instance != null && m_instance != this)
         {
             DestroyImmediate(this.gameObject);
         }
