@@ -76,9 +76,9 @@ public class SaveUtil
 				Debug.LogWarning("SaveUtil - Validation error");
 				return null;
 			}
+			SaveUtil.Patch(saveObject);
 			if (onSuccess != null)
 			{
-				SaveUtil.Patch(saveObject);
 				onSuccess(saveObject);
 			}
 			return saveObject;
@@ -312,9 +312,9 @@ public class SaveUtil
 		}
 		if (playerSaveObject != null)
 		{
+			playerSaveObject.Patch();
 			if (onSuccess != null)
 			{
-				playerSaveObject.Patch();
 				onSuccess(playerSaveObject);
 			}
 			return playerSaveObject;

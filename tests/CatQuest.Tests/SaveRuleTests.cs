@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Security.Cryptography;
+using System.Text;
 using Xunit;
 
 // SaveUtil: a save carries a salted hash; loading checks it and refuses a changed, unreadable or missing file.
@@ -34,6 +36,18 @@ public class SaveRuleTests : IDisposable
         Assert.Equal(1234, loaded.gold);
         Assert.Equal(4f, loaded.checkpoint.y);
         Assert.Equal("MainQuest_002", loaded.mainQuestId);
+    }
+
+    [Fact]
+    public void AnOlderSaveLoadsPatchedAlsoWithoutACallback()
+    {
+        var old = new SaveObjectV3 { version = 3, level = 7 };
+        old.hash = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(UnityEngine.JsonUtility.ToJson(old, true) + "00"))).ToLowerInvariant();
+        old.salt = "00";
+        File.WriteAllText(File_, UnityEngine.JsonUtility.ToJson(old, true));
+        var loaded = SaveUtil.Load(File_);
+        Assert.Equal(4, loaded.version);
+        Assert.Equal(7, loaded.level);
     }
 
     [Fact]

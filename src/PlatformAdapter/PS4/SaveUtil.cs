@@ -47,12 +47,13 @@ namespace PlatformAdapter.PS4 {
             }
 
             if (so != null) {
+                Patch(so);
                 if (onSuccess != null) {
-                    Patch(so);
                     onSuccess(so);
                 }
                 return so;
             }
+            if (onFailure != null) onFailure(new global::SaveUtil.LoadError(global::SaveUtil.LoadError.ErrorType.NoFileFoundError, "No saved file found."));
             return null;
         }
 
@@ -79,8 +80,8 @@ namespace PlatformAdapter.PS4 {
             }
 
             if (so != null) {
+                so.Patch();
                 if (onSuccess != null) {
-                    so.Patch();
                     onSuccess(so);
                 }
                 return so;
