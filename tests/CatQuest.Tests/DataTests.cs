@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using CatQuest.Data.Static;
@@ -37,6 +39,18 @@ public class DataTests
         EquipData.Load("Data/CSV/equipments");
         foreach (var id in new[] { 0, 1, 2, 70, 71, 72 })
             Assert.NotNull(EquipData.Get(id));
+    }
+
+    // A part without its type columns loads, its type and sprite under Invalid.
+    [Fact]
+    public void AnEquipmentRowWithEmptyTypesLoads()
+    {
+        string file = Path.Combine(AppContext.BaseDirectory, "Resources", "Data", "CSV", "equipments_untyped.csv");
+        File.WriteAllText(file, "part_id,part_name,part_type,sprite_type,sprite_name,health,damage,magic,armor\n90,bare,,,bare_sprite,1,0,0,0\n");
+        EquipData.Load("Data/CSV/equipments_untyped");
+        File.Delete(file);
+        Assert.Equal(EquipData.PartType.Invalid, EquipData.Get(90).partType);
+        Assert.Equal("bare_sprite", EquipData.Get(90).GetSpriteName(EquipData.PartRenderType.Invalid));
     }
 
     [Fact]

@@ -167,7 +167,7 @@ namespace CatQuest.Data
             {   
                 if (string.IsNullOrEmpty(value))
                 {
-                    return (T)(object)255;
+                    return (T)Enum.ToObject(typeof(T), 255);
                 }
                 return (T)Enum.Parse(typeof(T), value, true);
             }
