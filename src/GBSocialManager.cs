@@ -182,6 +182,7 @@ public class GBSocialManager : MonoBehaviour
 		for (int i = 0; i < authCallbacks.Count; i++) {
             authCallbacks[i].Invoke(success);
 		}
+		authCallbacks.Clear();
     }
 
     private void OnAchievementsLoaded(IAchievement[] achievements)

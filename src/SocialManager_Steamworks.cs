@@ -428,10 +428,15 @@ public class SteamworksPlatform : MonoBehaviour, ISocialPlatform {
         for (var i = 0; i < Instance.mAchievements.Length; i++)
         {
             ach = Instance.mAchievements[i];
-            if (ach.id == achId)
+            if (ach != null && ach.id == achId)
             {
                 break;
             }
+            ach = null;
+        }
+
+        if (ach == null || ach.fProgressStat == null) {
+            return;
         }
 
         SteamUserStats.SetStat(ach.fProgressStat.id, (float)progress);
@@ -448,10 +453,15 @@ public class SteamworksPlatform : MonoBehaviour, ISocialPlatform {
         for (var i = 0; i < Instance.mAchievements.Length; i++)
         {
             ach = Instance.mAchievements[i];
-            if (ach.id == achId)
+            if (ach != null && ach.id == achId)
             {
                 break;
             }
+            ach = null;
+        }
+
+        if (ach == null || ach.iProgressStat == null) {
+            return;
         }
 
         SteamUserStats.SetStat(ach.iProgressStat.id, (int)progress);

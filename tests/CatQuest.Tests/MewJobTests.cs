@@ -94,6 +94,10 @@ public class SteamAchievementJobTests
         Assert.True(SteamUserStats.GetStat("mainquests_completed", out int quests) && quests == 3);
         Assert.True(SteamUserStats.GetStat("skills_learned", out int skills) && skills == 2);
         Assert.True(SteamUserStats.GetAchievement("com.thegardaro.catquest.mew_03", out bool levelOne) && !levelOne);
+        // Progress for an achievement past the list's empty slot, one without progress stats, changes nothing.
+        GBSocialManager.instance.ReportProgress(AchievementId.MewLevelOne, 50);
+        GBSocialManager.instance.ReportUIntProgress(AchievementId.MewLevelOne, 1, 1);
+        Assert.True(SteamUserStats.GetStat("skills_learned", out skills) && skills == 2);
 
         Play(["press enter", "wait 2", "press enter", "wait 2", "scene DemoEnd", "wait 1", "click Return to Title", "wait 3", "press pageright", "wait 1", "click Mew Game", "wait 1",
             "click Level One", "press enter", "wait 1", "press yes", "wait 13", "press enter", "wait 2", "move 1 0 1.5", "wait 3", "press enter", "wait 3",
