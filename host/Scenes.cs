@@ -130,7 +130,7 @@ public static partial class Scenes
             plain.GetComponent<NewGamePanelOption>(),
         });
         MewPanel(mewGame);
-        Wire(mewConfirm, "modifierIcons", Array.ConvertAll(new int[5], i => Child(mewConfirm.gameObject, "Icon" + i, typeof(Image)).GetComponent<Image>()));
+        Wire(mewConfirm, "modifierIcons", Array.ConvertAll(new[] { 0, 1, 2, 3, 4 }, i => Child(mewConfirm.gameObject, "Icon" + i, typeof(Image)).GetComponent<Image>()));
         Wire(newGame, "titleScript", title);
         Wire(mewGame, "titleScript", title);
         Fill(go);

@@ -371,13 +371,13 @@ public class InputHandler : MonoBehaviour
     private void OnControllerConnected(ControllerStatusChangedEventArgs e)
     {
         Debug.Log("DEBUG! InputHandler controller connected!");
-        HasController.Value = false;
+        HasController.Value = GetHasController();
         bool hasJoystick = player.controllers.joystickCount > 0;
         if (hasJoystick)
         {
             controller = player.controllers.Joysticks[0];
             UpdateInputMaps();
-            HasController.Value = true;
+            HasController.Value = GetHasController();
         }
         UpdateInputMaps();
     }
@@ -385,7 +385,7 @@ public class InputHandler : MonoBehaviour
     private void OnControllerDisconnected(ControllerStatusChangedEventArgs e)
     {
         Debug.Log("DEBUG! InputHandler controller disconnected!");
-        HasController.Value = player.controllers.joystickCount > 0;
+        HasController.Value = GetHasController();
         UpdateInputMaps();
     }
 

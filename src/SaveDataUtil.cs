@@ -18,7 +18,7 @@ public class SaveDataUtil {
   
         try {
             if(appendTimestamp) {
-                FILE_PATH += DateTime.Now.ToString("yyyyMMddhhmmss");
+                FILE_PATH += DateTime.Now.ToString("yyyyMMddHHmmss");
             }
             FILE_PATH += SAVE_FILE_EXT;
             

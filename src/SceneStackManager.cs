@@ -382,6 +382,10 @@ public class SceneStackManager : MonoBehaviour
 		case SceneType.Menu:
 		case SceneType.Cutscene:
 			Game.instance.Deactivate();
+			foreach (GameObject gameObject in scene.GetRootGameObjects())
+			{
+				gameObject.SetActive(true);
+			}
 			break;
 		default:
 		{

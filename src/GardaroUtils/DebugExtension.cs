@@ -14,7 +14,7 @@ namespace GardaroUtils
             for (int i = 1; i <= 16; i++) {
                 float angle = i * Mathf.PI / 8f;
                 Vector3 next = position + right * Mathf.Cos(angle) + forward * Mathf.Sin(angle);
-                Debug.DrawLine(last, next, color);
+                Debug.DrawLine(last, next, color, duration, depthTest);
                 last = next;
             }
         }
