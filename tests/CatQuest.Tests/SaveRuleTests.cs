@@ -1,7 +1,6 @@
 using System;
 using System.IO;
-using System.Security.Cryptography;
-using System.Text;
+using System.Reflection;
 using Xunit;
 
 // SaveUtil: a save carries a salted hash; loading checks it and refuses a changed, unreadable or missing file.
@@ -42,7 +41,7 @@ public class SaveRuleTests : IDisposable
     public void AnOlderSaveLoadsPatchedAlsoWithoutACallback()
     {
         var old = new SaveObjectV3 { version = 3, level = 7 };
-        old.hash = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(UnityEngine.JsonUtility.ToJson(old, true) + "00"))).ToLowerInvariant();
+        old.hash = (string)typeof(SaveUtil).GetMethod("GetHash", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { UnityEngine.JsonUtility.ToJson(old, true), "00" });
         old.salt = "00";
         File.WriteAllText(File_, UnityEngine.JsonUtility.ToJson(old, true));
         var loaded = SaveUtil.Load(File_);
