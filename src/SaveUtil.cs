@@ -96,13 +96,13 @@ public class SaveUtil
 
 	public static bool HasSaveFile(string filename)
 	{
-		string filename2 = Path.Combine(SaveUtil.GetPersistentDataPath(), filename);
+		string path = Path.Combine(SaveUtil.GetPersistentDataPath(), filename);
 		bool hasSaveFile = false;
-		SaveUtil.Load(filename2, delegate (SaveObject so)
+		SaveUtil.Load(path, delegate (SaveObject so)
 		{
 			hasSaveFile = true;
-			bool flag = so.mew.isMewGame && MewGameManager.Instance.IsModifierEnabled((MewGameModifiers)so.mew.modifiers, MewGameModifiers.NineLives);
-			if (flag && so.mew.livesLeft <= 0)
+			bool isNineLivesMewGame = so.mew.isMewGame && MewGameManager.Instance.IsModifierEnabled((MewGameModifiers)so.mew.modifiers, MewGameModifiers.NineLives);
+			if (isNineLivesMewGame && so.mew.livesLeft <= 0)
 			{
 				hasSaveFile = false;
 			}
@@ -112,20 +112,20 @@ public class SaveUtil
 
 	public static void Backup(string filename)
 	{
-		string text = Path.Combine(SaveUtil.GetPersistentDataPath(), filename);
-		if (File.Exists(text))
+		string path = Path.Combine(SaveUtil.GetPersistentDataPath(), filename);
+		if (File.Exists(path))
 		{
 			string destFileName = Path.Combine(SaveUtil.GetPersistentDataPath(), string.Format("{0}-{1}.bak", DateTime.Now.ToString("ddMMyy-HHmm"), filename));
-			File.Copy(text, destFileName, true);
+			File.Copy(path, destFileName, true);
 		}
 	}
 
 	public static void Delete(string filename)
 	{
-		string text = Path.Combine(SaveUtil.GetPersistentDataPath(), filename);
-		if (File.Exists(text))
+		string path = Path.Combine(SaveUtil.GetPersistentDataPath(), filename);
+		if (File.Exists(path))
 		{
-			File.Delete(text);
+			File.Delete(path);
 		}
 	}
 
@@ -135,10 +135,10 @@ public class SaveUtil
 		{
 			if (File.Exists(path))
 			{
-				string text = string.Format("{0}.tmp", path);
+				string tempPath = string.Format("{0}.tmp", path);
 				string destinationBackupFileName = string.Format("{0}.bak", path);
-				File.WriteAllText(text, data, Encoding.UTF8);
-				File.Replace(text, path, destinationBackupFileName);
+				File.WriteAllText(tempPath, data, Encoding.UTF8);
+				File.Replace(tempPath, path, destinationBackupFileName);
 			}
 			else
 			{
@@ -223,23 +223,23 @@ public class SaveUtil
 			return false;
 		}
 		string salt = baseSaveObject.salt;
-		string b = baseSaveObject.hash;
+		string hash = baseSaveObject.hash;
 		baseSaveObject.salt = null;
 		baseSaveObject.hash = null;
-		return string.Compare(b, SaveUtil.GetHash(JsonUtility.ToJson(baseSaveObject, true), salt)) == 0;
+		return string.Compare(hash, SaveUtil.GetHash(JsonUtility.ToJson(baseSaveObject, true), salt)) == 0;
 	}
 
 	private static string GetHash(string data, string salt)
 	{
-		byte[] array = new byte[Encoding.UTF8.GetByteCount(data) + Encoding.UTF8.GetByteCount(salt)];
-		int num = 0;
-		num = Encoding.UTF8.GetBytes(data, 0, data.Length, array, 0);
-		num = Encoding.UTF8.GetBytes(salt, 0, salt.Length, array, num);
-		byte[] array2 = new SHA256Managed().ComputeHash(array);
+		byte[] bytes = new byte[Encoding.UTF8.GetByteCount(data) + Encoding.UTF8.GetByteCount(salt)];
+		int count = 0;
+		count = Encoding.UTF8.GetBytes(data, 0, data.Length, bytes, 0);
+		count = Encoding.UTF8.GetBytes(salt, 0, salt.Length, bytes, count);
+		byte[] hash = new SHA256Managed().ComputeHash(bytes);
 		StringBuilder stringBuilder = new StringBuilder();
-		for (int i = 0; i < array2.Length; i++)
+		for (int i = 0; i < hash.Length; i++)
 		{
-			stringBuilder.Append(array2[i].ToString("x2"));
+			stringBuilder.Append(hash[i].ToString("x2"));
 		}
 		return stringBuilder.ToString();
 	}
@@ -247,12 +247,12 @@ public class SaveUtil
 	private static string GetSalt()
 	{
 		RNGCryptoServiceProvider rngcryptoServiceProvider = new RNGCryptoServiceProvider();
-		byte[] array = new byte[32];
-		rngcryptoServiceProvider.GetBytes(array);
+		byte[] bytes = new byte[32];
+		rngcryptoServiceProvider.GetBytes(bytes);
 		StringBuilder stringBuilder = new StringBuilder();
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < bytes.Length; i++)
 		{
-			stringBuilder.Append(array[i].ToString("x2"));
+			stringBuilder.Append(bytes[i].ToString("x2"));
 		}
 		return stringBuilder.ToString();
 	}
