@@ -7,8 +7,7 @@ public class JsonUtilHelper {
     }
   
     public static T ConvertFromJson<T>(string jsonStr) {
-    	T obj = JsonUtility.FromJson<T>(jsonStr);
-    	return obj;
+    	return JsonUtility.FromJson<T>(jsonStr);
     }
   
     public static void OverwriteFromJson<T>(string jsonStr, T obj) {

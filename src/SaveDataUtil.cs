@@ -38,8 +38,7 @@ public class SaveDataUtil {
     
     public static T LoadFileAsObject<T>(string fileName){
     	string jsonStr = SaveDataUtil.LoadFileAsString(fileName);
-    	T obj = JsonUtilHelper.ConvertFromJson<T>(jsonStr);
-    	return obj;
+    	return JsonUtilHelper.ConvertFromJson<T>(jsonStr);
     }
     
     public static string LoadFileAsString(string fileName){

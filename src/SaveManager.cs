@@ -394,7 +394,7 @@ public class SaveManager : MonoBehaviour
         // clear out equipment
         for (int i = 0; i < 3; i++)
         {
-            Game.instance.equipmentManager.UnEquip((EquipData.PartType)(byte)i);
+            Game.instance.equipmentManager.UnEquip((EquipData.PartType)i);
         }
         data.player.equipment.obtained.Clear();
 
@@ -411,7 +411,7 @@ public class SaveManager : MonoBehaviour
             var id = so.equipmentEquipped[i];
             if (id != -1)
             {
-                Game.instance.equipmentManager.Equip(id, (EquipData.PartType)(byte)i);
+                Game.instance.equipmentManager.Equip(id, (EquipData.PartType)i);
             }
         }
 

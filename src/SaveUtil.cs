@@ -259,21 +259,17 @@ public class SaveUtil
 
 	public static string GetTimestamp(DateTime dateTime)
 	{
-		CultureInfo invariantCulture = CultureInfo.InvariantCulture;
-		return dateTime.ToString("O", invariantCulture);
+		return dateTime.ToString("O", CultureInfo.InvariantCulture);
 	}
 
 	public static DateTime GetDateTime(string timestamp)
 	{
-		CultureInfo invariantCulture = CultureInfo.InvariantCulture;
-		return DateTime.ParseExact(timestamp, "O", invariantCulture);
+		return DateTime.ParseExact(timestamp, "O", CultureInfo.InvariantCulture);
 	}
 
 	public static string GetPersistentDataPath()
 	{
-		string result = null;
-		result = Application.persistentDataPath;
-		return result;
+		return Application.persistentDataPath;
 	}
 
 	public static void Destroy()

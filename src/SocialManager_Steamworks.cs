@@ -137,7 +137,7 @@ public class SteamworksAchievement : IAchievement, IAchievementDescription {
     protected Callback<UserAchievementIconFetched_t> pCallback;
 
     protected void OnUserAchievementIconFetched(UserAchievementIconFetched_t t) {
-        Texture2D retTexture = new Texture2D((int)64, (int)64, TextureFormat.RGBA32, false);
+        Texture2D retTexture = new Texture2D(64, 64, TextureFormat.RGBA32, false);
         byte[] imageBuffer = new byte[64 * 64 * 4];
         
         SteamUtils.GetImageRGBA(t.m_nIconHandle, imageBuffer, 64 * 64 * 4);
