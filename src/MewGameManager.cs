@@ -124,7 +124,7 @@ public class MewGameManager : MonoBehaviour {
 					Game.instance.gameData.player.progression.level.Value = so.level;
 				}
 				// Reset gear
-				for ( byte i = 0; i < 3; i++ ) {
+				for ( byte i = 0; i < ( int ) EquipData.PartType.Max; i++ ) {
 					Game.instance.equipmentManager.UnEquip( ( EquipData.PartType ) i );
 				}
 				Game.instance.gameData.player.equipment.obtained.Clear();

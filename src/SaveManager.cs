@@ -392,7 +392,7 @@ public class SaveManager : MonoBehaviour
         data.player.inventory.items.Clear();
 
         // clear out equipment
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < (int)EquipData.PartType.Max; i++)
         {
             Game.instance.equipmentManager.UnEquip((EquipData.PartType)i);
         }

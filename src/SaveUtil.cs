@@ -31,7 +31,7 @@ public class SaveUtil
 
 	public static void Save(string filename, SaveObject so)
 	{
-		so.version = 4;
+		so.version = SaveObjectVersion;
 		so.timestamp = SaveUtil.GetTimestamp(DateTime.Now);
 		so.salt = null;
 		so.hash = null;
@@ -278,7 +278,7 @@ public class SaveUtil
 
 	public static void SavePlayer(string filename, PlayerSaveObject so)
 	{
-		so.version = 1;
+		so.version = PlayerSaveObject.Version;
 		string path = Path.Combine(SaveUtil.GetPersistentDataPath(), filename);
 		string data = JsonUtility.ToJson(so, true);
 		SaveUtil.Write(path, data);

@@ -106,7 +106,7 @@ public class SaveObject : SaveObjectV3
 
     public SaveObject()
     {
-        this.version = 4;
+        this.version = SaveUtil.SaveObjectVersion;
     }
 }
 

@@ -22,7 +22,7 @@ namespace PlatformAdapter.PS4 {
 
             Debug.Log("PS4SaveUtil Save");
 
-            so.version = 4;
+            so.version = global::SaveUtil.SaveObjectVersion;
             so.timestamp = GetTimestamp(DateTime.Now);
 
             var path = GetPath(filename);
@@ -58,7 +58,7 @@ namespace PlatformAdapter.PS4 {
         }
 
         public static void SavePlayer(string filename, PlayerSaveObject so) {
-            so.version = 1;
+            so.version = PlayerSaveObject.Version;
 
             var path = GetPath(filename);
             var data = JsonUtility.ToJson(so, true);
