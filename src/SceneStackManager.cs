@@ -165,9 +165,9 @@ public class SceneStackManager : MonoBehaviour
 		this.IsInTransition = true;
 		this.effect.enabled = true;
 		this.effect.maskColor = transitionColor;
-		float num = 0f;
-		this.effect.maskValue = num;
-		this.transition = num;
+		float maskValue = 0f;
+		this.effect.maskValue = maskValue;
+		this.transition = maskValue;
 		float tempValue = 0f;
 		DOTween.To(delegate (float f)
 		{
@@ -210,14 +210,14 @@ public class SceneStackManager : MonoBehaviour
 		{
 			onReady();
 		}
-		num = 1f;
-		this.effect.maskValue = num;
-		this.transition = num;
-		num = 1f;
+		maskValue = 1f;
+		this.effect.maskValue = maskValue;
+		this.transition = maskValue;
+		maskValue = 1f;
 		DOTween.To(delegate (float f)
 		{
 			this.transition = (this.effect.maskValue = f);
-		}, num, 0f, 0.5f).OnComplete(delegate
+		}, maskValue, 0f, 0.5f).OnComplete(delegate
 		{
 			this.effect.enabled = false;
 			this.IsInTransition = false;
@@ -230,9 +230,9 @@ public class SceneStackManager : MonoBehaviour
 		this.IsInTransition = true;
 		this.effect.enabled = true;
 		this.effect.maskColor = transitionColor;
-		float num = 0f;
-		this.effect.maskValue = num;
-		this.transition = num;
+		float maskValue = 0f;
+		this.effect.maskValue = maskValue;
+		this.transition = maskValue;
 		float tempValue = 0f;
 		DOTween.To(delegate (float f)
 		{
@@ -281,14 +281,14 @@ public class SceneStackManager : MonoBehaviour
 		{
 			onReady();
 		}
-		num = 1f;
-		this.effect.maskValue = num;
-		this.transition = num;
-		num = 1f;
+		maskValue = 1f;
+		this.effect.maskValue = maskValue;
+		this.transition = maskValue;
+		maskValue = 1f;
 		DOTween.To(delegate (float f)
 		{
 			this.transition = (this.effect.maskValue = f);
-		}, num, 0f, 0.5f).OnComplete(delegate
+		}, maskValue, 0f, 0.5f).OnComplete(delegate
 		{
 			this.effect.enabled = false;
 			this.IsInTransition = false;
@@ -305,9 +305,9 @@ public class SceneStackManager : MonoBehaviour
 		this.IsInTransition = true;
 		this.effect.enabled = true;
 		this.effect.maskColor = transitionColor;
-		float num = 0f;
-		this.effect.maskValue = num;
-		this.transition = num;
+		float maskValue = 0f;
+		this.effect.maskValue = maskValue;
+		this.transition = maskValue;
 		float tempValue = 0f;
 		DOTween.To(delegate (float f)
 		{
@@ -336,14 +336,14 @@ public class SceneStackManager : MonoBehaviour
 		{
 			onReady();
 		}
-		num = 1f;
-		this.effect.maskValue = num;
-		this.transition = num;
-		num = 1f;
+		maskValue = 1f;
+		this.effect.maskValue = maskValue;
+		this.transition = maskValue;
+		maskValue = 1f;
 		DOTween.To(delegate (float f)
 		{
 			this.transition = (this.effect.maskValue = f);
-		}, num, 0f, 0.5f).OnComplete(delegate
+		}, maskValue, 0f, 0.5f).OnComplete(delegate
 		{
 			this.effect.enabled = false;
 			this.IsInTransition = false;
