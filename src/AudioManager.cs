@@ -267,31 +267,31 @@ public class AudioManager : MonoBehaviour {
       .EventsOfType<SceneEvent>()
       .Where(e => e.type == SceneEvent.EventType.Entered)
       .Subscribe(e => {  
-        string id1 = null;
-        string id2 = null;
+        string musicId = null;
+        string ambienceId = null;
 
         switch (Game.instance.sceneManager.currentScene.type) {
           case SceneType.Cave:
           case SceneType.IceCave:
-            id1 = SoundEffect.CaveMusic;
+            musicId = SoundEffect.CaveMusic;
             break;
           case SceneType.Dungeon:
-            id1 = SoundEffect.DungeonMusic;
+            musicId = SoundEffect.DungeonMusic;
             break;          
           case SceneType.KitCat:
-            id1 = SoundEffect.KitCatMusic;
-            id2 = SoundEffect.KitcatAmbience;
+            musicId = SoundEffect.KitCatMusic;
+            ambienceId = SoundEffect.KitcatAmbience;
             break;
           case SceneType.Temple:
-            id1 = SoundEffect.TempleMusic;
+            musicId = SoundEffect.TempleMusic;
             break;
         }
 
-        if (!string.IsNullOrEmpty(id1)) {
-          PlayMusic(id1);
+        if (!string.IsNullOrEmpty(musicId)) {
+          PlayMusic(musicId);
         }
-        if (!string.IsNullOrEmpty(id2)) {
-          PlayAmbience(id2);
+        if (!string.IsNullOrEmpty(ambienceId)) {
+          PlayAmbience(ambienceId);
         }
       });
 
@@ -308,33 +308,33 @@ public class AudioManager : MonoBehaviour {
       .EventsOfType<QuestEvent>()
       .Where(e => e.type == QuestEvent.EventType.PLAY_SOUND)
       .Subscribe(e => {
-        var block1 = e.block as SoundBlock;
+        var soundBlock = e.block as SoundBlock;
 
-        switch (block1.type) {
+        switch (soundBlock.type) {
           case SoundType.Music: {
-            if (block1.soundId == SoundEffect.Empty) {
+            if (soundBlock.soundId == SoundEffect.Empty) {
               // Stop the current music.
               if (currentMusicHandle != null) {
-                StopMusic(currentMusicHandle, block1.fade);
+                StopMusic(currentMusicHandle, soundBlock.fade);
                 currentMusicHandle = null;
               }
             } else {
               // Stop the current music.
               if (currentMusicHandle != null) {
-                StopMusic(currentMusicHandle, block1.fade);
+                StopMusic(currentMusicHandle, soundBlock.fade);
                 currentMusicHandle = null;
               }
 
-              Observable.Timer(TimeSpan.FromSeconds(block1.fade)).Subscribe(e2 => {  
-                PlayMusic(block1.soundId);
+              Observable.Timer(TimeSpan.FromSeconds(soundBlock.fade)).Subscribe(e2 => {  
+                PlayMusic(soundBlock.soundId);
               });
             }
           } break;
           case SoundType.Effect: {
-            PlayEffect(block1.soundId);
+            PlayEffect(soundBlock.soundId);
           } break;
           case SoundType.Chime: {
-            PlayChime(block1.soundId);
+            PlayChime(soundBlock.soundId);
           } break;
           default:
             Debug.LogError("fell through!");
