@@ -65,14 +65,14 @@ public class Chroma : MonoBehaviour
 
 	void Update()
 	{
-		bool bariedom = true;
+		bool noSkillAnimationPlaying = true;
 
 		for (int i = 0, count = anims.Count; i < count; ++i)
 		{
-			bariedom &= !UnityNativeChromaSDK.IsPlaying(anims[i]);
+			noSkillAnimationPlaying &= !UnityNativeChromaSDK.IsPlaying(anims[i]);
 		}
 
-		if (bariedom)
+		if (noSkillAnimationPlaying)
 		{
 		    if ((ActiveComposite == BaseComposite && !UnityNativeChromaSDK.IsPlaying(BaseKeyboardAnimation))
 		         || ActiveComposite == LowHealthComposite && !UnityNativeChromaSDK.IsPlaying(LowHealthKeyboardAnimation))
