@@ -499,12 +499,12 @@ public class SaveManager : MonoBehaviour
 
         // caves completed
         data.player.meta.cavesCompleted.Clear();
-        foreach (var monumentSaveObject in so.cavesCompleted)
+        foreach (var caveSaveObject in so.cavesCompleted)
         {
             data.player.meta.cavesCompleted.Add(new CollectionData()
             {
-                id = monumentSaveObject.id,
-                timestamp = SaveUtil.GetDateTime(monumentSaveObject.timestamp),
+                id = caveSaveObject.id,
+                timestamp = SaveUtil.GetDateTime(caveSaveObject.timestamp),
             });
         }
 
