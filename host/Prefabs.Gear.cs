@@ -1,4 +1,4 @@
-// The inventory's gear tab, the chest panel, the item reward card and the "Complete" banner (issue 12).
+// The inventory's gear tab, the chest panel, the item reward card and the "Complete" banner.
 using System.Collections.Generic;
 using CatQuest.Data.Static;
 using UnityEngine;

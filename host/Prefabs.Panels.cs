@@ -1,4 +1,4 @@
-// The town panel's layout that the generic filler cannot know (issue 11).
+// The town panel's layout that the generic filler cannot know.
 using System.Reflection;
 using UnityEngine;
 using static Unity;

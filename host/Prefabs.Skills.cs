@@ -1,4 +1,4 @@
-// The skill VFX (issue 10): each cast's animation event makes its SkillEffect or TrapSkill publish the hit.
+// The skill VFX: each cast's animation event makes its SkillEffect or TrapSkill publish the hit.
 using UnityEngine;
 using static Unity;
 

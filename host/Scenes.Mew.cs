@@ -1,4 +1,4 @@
-// The Mew game (issue 13): the modifier list item of the title's MewGamePanel and the MewGameEnd scene.
+// The Mew game: the modifier list item of the title's MewGamePanel and the MewGameEnd scene.
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,4 @@
-// The cave and Kit Cat's smithy (issue 12): subscenes pushed over the world map.
+// The cave and Kit Cat's smithy: subscenes pushed over the world map.
 using UnityEngine;
 using static Unity;
 

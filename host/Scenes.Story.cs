@@ -1,4 +1,4 @@
-// The story's scenes (issue 11): the cutscenes of leaving Founders Isle, the shrine a quest teleports to, the quest's statue.
+// The story's scenes: the cutscenes of leaving Founders Isle, the shrine a quest teleports to, the quest's statue.
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using static Unity;

@@ -1,4 +1,4 @@
-// The Arcane Temple (issue 10): the subscene where the mage teaches the skill of the temple entered, at its altar.
+// The Arcane Temple: the subscene where the mage teaches the skill of the temple entered, at its altar.
 using UnityEngine;
 using static Unity;
 

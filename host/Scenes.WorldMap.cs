@@ -1,4 +1,4 @@
-// The world map's places and ambience (issue 8): triggers other jobs walk to, and the world's looks.
+// The world map's places and ambience: triggers other jobs walk to, and the world's looks.
 // Positions (player starts at 0,0): town_01_trigger (0,3), cave_01_trigger (0,-3), monument_01_trigger (3,-3),
 // temple_trigger (-3,-3) (healing_paw), the temples of lightnyan (-10,2), purrserk (-10,-2), astropaw (10,2) and cattrap (10,-2),
 // kitcat_trigger (3,3), world_chest_gold (6,-2), world_chest_coins (-6,-2), watchtower_01_trigger (6,3);
