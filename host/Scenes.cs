@@ -92,11 +92,11 @@ public static partial class Scenes
         var title = go.AddComponent<Title>();
         bool phone = Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer;
         var menu = Child(go, "Menu", phone ? typeof(Title_Menu_Mobile) : typeof(Title_Menu_Console));
-        var console = menu.GetComponent<TitleMenuBase>();
+        var titleMenu = menu.GetComponent<TitleMenuBase>();
         var normal = Child(menu, "normalRectTransform");
         var mew = Child(menu, "mewRectTransform");
-        Wire(console, "normalRectTransform", normal.transform);
-        Wire(console, "mewRectTransform", mew.transform);
+        Wire(titleMenu, "normalRectTransform", normal.transform);
+        Wire(titleMenu, "mewRectTransform", mew.transform);
         var texts = new List<TextMeshProUGUI> { Label(normal, "New Game", "New Game", StringKey.TITLESCENE_01), Label(normal, "Continue", "Continue", "TITLESCENE_02") };
         var mewTexts = new List<TextMeshProUGUI> { Label(mew, "Mew New Game", "Mew Game", StringKey.MEW_TITLE), Label(mew, "Mew Continue", "Continue Mew Game", "TITLESCENE_03") };
         // Settings is a third entry of the console menu only: the mobile menu's Select handles two.
@@ -105,10 +105,10 @@ public static partial class Scenes
             texts.Add(Label(normal, "Settings", "Settings", "SYS_SETTINGS"));
             mewTexts.Add(Label(mew, "Mew Settings", "Settings", "SYS_SETTINGS"));
         }
-        Wire(console, "texts", texts);
-        Wire(console, "mewGameTexts", mewTexts);
-        Wire(console, "HGroupDividerPrefab", Prefab("Divider", typeof(RectTransform), typeof(Image)));
-        Wire(title, phone ? "m_MobileMenu" : "m_ConsoleMenu", console);
+        Wire(titleMenu, "texts", texts);
+        Wire(titleMenu, "mewGameTexts", mewTexts);
+        Wire(titleMenu, "HGroupDividerPrefab", Prefab("Divider", typeof(RectTransform), typeof(Image)));
+        Wire(title, phone ? "m_MobileMenu" : "m_ConsoleMenu", titleMenu);
 
         var newGame = Panel<NewGamePanel>(go, Prefabs.Window("NewGamePanel", typeof(NewGamePanel)));
         var mewGame = Panel<MewGamePanel>(go, Prefabs.Window("MewGamePanel", typeof(MewGamePanel)));
