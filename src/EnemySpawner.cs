@@ -68,9 +68,9 @@ public class EnemySpawner : MonoBehaviour, IWorldGridCellElement {
     }
 
     public void SpawnAll() {
-        var num = spawnCount - enemies.Count;
+        var missingCount = spawnCount - enemies.Count;
 
-        for (var i = 0; i < num; i++) {
+        for (var i = 0; i < missingCount; i++) {
             SpawnEnemy();
         }
     }
@@ -143,9 +143,9 @@ public class EnemySpawner : MonoBehaviour, IWorldGridCellElement {
         spawnCount = maxEnemies;
 
         if (isCellActive) {
-            var num = spawnCount - enemies.Count;
+            var missingCount = spawnCount - enemies.Count;
 
-            for (var i = 0; i < num; i++) {
+            for (var i = 0; i < missingCount; i++) {
                 SpawnEnemy();
             }
         }
@@ -187,9 +187,9 @@ public class EnemySpawner : MonoBehaviour, IWorldGridCellElement {
             gameObject.SetActive(true);
         }
 
-        var num = spawnCount - enemies.Count;
+        var missingCount = spawnCount - enemies.Count;
 
-        for (var i = 0; i < num; i++) {
+        for (var i = 0; i < missingCount; i++) {
             SpawnEnemy();
         }
     }
@@ -205,9 +205,9 @@ public class EnemySpawner : MonoBehaviour, IWorldGridCellElement {
             gameObject.SetActive(false);
         }
 
-        var enemies2 = enemies.ToArray();
-        for (int i = 0, count = enemies2.Length; i < count; i++) {
-            var enemy = enemies2[i];
+        var enemiesSnapshot = enemies.ToArray();
+        for (int i = 0, count = enemiesSnapshot.Length; i < count; i++) {
+            var enemy = enemiesSnapshot[i];
             if (!enemy.isCellActive) {
                 enemy.Despawn();
             }
