@@ -147,8 +147,8 @@ public class CombatManager_v2 : MonoBehaviour
 
         var attack = sourceData.attack.Value;
 
-        var playerBuff = sourceData.physicalBuff.Value;
-        var attackBonus = Formula.GetDamageBuff(playerBuff);
+        var physicalBuff = sourceData.physicalBuff.Value;
+        var attackBonus = Formula.GetDamageBuff(physicalBuff);
         var resistanceDebuff = targetData.physicalResistance.Value;
         var resist = Formula.GetDamageResist(resistanceDebuff);
         var resultAttack = Mathf.Max(Mathf.FloorToInt(attack * attackBonus * resist), 1);

@@ -190,8 +190,8 @@ public class Enemy : MonoBehaviour, ICombatEntity, ICombatAnimationHandler, IWor
         combatEventStream.Where(e => { return e.type == CombatEvent.EventType.ATTACK_RESOLVED; })
         .Subscribe(e =>
         {
-            var player = e.target as Enemy;
-            if (player && player == this)
+            var enemy = e.target as Enemy;
+            if (enemy && enemy == this)
             {
                 Knockback((data.worldmap.position.Value - e.source.GetPosition()).normalized);
             }

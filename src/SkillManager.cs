@@ -160,16 +160,16 @@ public class SkillManager : MonoBehaviour {
 	}
 
 	public void Equip (Skill skill, int slot) {
-		int opponentSlot = equipped.IndexOf (skill);
-		if (slot == opponentSlot) {
+		int currentSlot = equipped.IndexOf (skill);
+		if (slot == currentSlot) {
 			return;
 		}
 
-		if (opponentSlot == -1) {
+		if (currentSlot == -1) {
 			equipped [slot] = skill;
 		} else {
 			equipped [slot] = skill;
-			equipped [opponentSlot] = null;
+			equipped [currentSlot] = null;
 		}
 
 		Game.gameStream.Publish (new SkillEvent () {
