@@ -11,8 +11,7 @@ public class FloatStat : Stat<float>
             modifiedbaseValue += modifiers[i].GetModifierValue(baseValue);
         }
 
-        var Value = Mathf.Clamp(modifiedbaseValue, _minValue, _maxValue);
-        return Value;
+        return Mathf.Clamp(modifiedbaseValue, _minValue, _maxValue);
     }
 
     public FloatStat(float baseValue, float minValue = float.MinValue, float maxValue = float.MaxValue) : base(baseValue, minValue, maxValue)

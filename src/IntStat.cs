@@ -11,9 +11,7 @@ public class IntStat : Stat<int>
             modifiedbaseValue += modifiers[i].GetModifierValue(baseValue);
         }
 
-        var Value = Mathf.Clamp(modifiedbaseValue, _minValue, _maxValue);
-
-        return Value;
+        return Mathf.Clamp(modifiedbaseValue, _minValue, _maxValue);
     }
 
     public IntStat(int baseValue, int minValue = int.MinValue, int maxValue = int.MaxValue) : base(baseValue, minValue, maxValue)

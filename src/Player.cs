@@ -917,8 +917,7 @@ public class Player : MonoBehaviour, ICombatEntity, ICombatAnimationHandler
 
     private void UpdateFacing(Vector3 dir)
     {
-        var facing = dir;
-        playerData.worldmap.facing.Value = facing.normalized;
+        playerData.worldmap.facing.Value = dir.normalized;
     }
 
     public void SetAnimation()
