@@ -44,18 +44,18 @@ public class CombatHUD : MonoBehaviour {
         stream.EventsOfType<SystemEvent>().Where(e => e.type == SystemEvent.EventType.SCENE_DEACTIVATED).Subscribe(_ => hpBarPool.Reset());
         
         // add hp bar on combat
-        IObservable<Enemy> v0 = stream.EventsOfType<EnemyEvent>().
+        IObservable<Enemy> targetingEnemies = stream.EventsOfType<EnemyEvent>().
             Where(e => e.type == EnemyEvent.EventType.TARGETED_PLAYER).Select(e => e.enemy);
-        IObservable<Enemy> v1 = stream.EventsOfType<CombatEvent>().
+        IObservable<Enemy> hitEnemies = stream.EventsOfType<CombatEvent>().
             Where(e => e.type == CombatEvent.EventType.ATTACK_RESOLVED ||
                        (e.type == CombatEvent.EventType.SKILL_RESOLVED && e.target is Enemy)).Select(e => e.target as Enemy);
-        Observable.Merge(v0, v1).Subscribe(enemy => {
+        Observable.Merge(targetingEnemies, hitEnemies).Subscribe(enemy => {
             if (trackedEnemies.Contains(enemy)) return;
             
             if (enemy != null) {
                 trackedEnemies.Add(enemy);
                 
-                IObservable<EnemyEvent> v0_ = stream.EventsOfType<EnemyEvent>().Where(e2 => e2.enemy == enemy).
+                IObservable<EnemyEvent> trackingEnded = stream.EventsOfType<EnemyEvent>().Where(e2 => e2.enemy == enemy).
                     Where(e2 => e2.type == EnemyEvent.EventType.UNTARGETED_PLAYER ||
                                e2.type == EnemyEvent.EventType.DIED ||
                                e2.type == EnemyEvent.EventType.DESPAWNED ||
@@ -67,10 +67,10 @@ public class CombatHUD : MonoBehaviour {
                 bar.UpdateSize(enemy.staticData.size);
                 bar.UpdateBar(enemy.data.combat.currentHealth.Value, enemy.data.combat.hp.Value, false);
                 bar.ShowIcon(enemy.data.bio.level >= Game.instance.gameData.player.progression.level.Value + Game.instance.staticGameData.values.enemy.highLevelThreshold);
-                enemy.data.combat.currentHealth.TakeUntil(v0_).Subscribe(v => {
+                enemy.data.combat.currentHealth.TakeUntil(trackingEnded).Subscribe(v => {
                     bar.UpdateBar(v, enemy.data.combat.hp.Value, true);
                 });
-                Observable.EveryUpdate().TakeUntil(v0_).Subscribe(_ => {
+                Observable.EveryUpdate().TakeUntil(trackingEnded).Subscribe(_ => {
                     bar.UpdatePosition(enemy.GetPosition());
                 }, () => {
                     trackedEnemies.Remove(enemy);
