@@ -67,14 +67,14 @@ public class GuiSystem : MonoBehaviour
 
         var window = Instantiate(m_InventoryWindowPrefab);
         InventoryWindow iw = window.GetComponent<InventoryWindow>();
-        RectTransform rt3 = iw.transform as RectTransform;
-        rt3.SetParent(m_Canvas.transform, false);
+        RectTransform inventoryTransform = iw.transform as RectTransform;
+        inventoryTransform.SetParent(m_Canvas.transform, false);
 
         iw.Initialize(Game.instance.gameData.player.inventory);
         
         m_PanelSystem = Instantiate(m_PanelSystemPrefab).GetComponent<PanelSystem>();
-        RectTransform rt2 = m_PanelSystem.transform as RectTransform;
-        rt2.SetParent(m_Canvas.transform, false);
+        RectTransform panelTransform = m_PanelSystem.transform as RectTransform;
+        panelTransform.SetParent(m_Canvas.transform, false);
 
         Instantiate(m_SkillUIPrefab, m_Canvas2.transform, false);
 

@@ -121,12 +121,12 @@ namespace CatQuest.UI {
 				// Hide all the active buttons.
 				buttonPool.ForEach(obj => {
 					if(obj.activeInHierarchy) {
-						WorldButton b = obj.GetComponent<WorldButton>();
-						if(b.trigger == trigger) {
+						WorldButton button = obj.GetComponent<WorldButton>();
+						if(button.trigger == trigger) {
 							obj.SetActive(false);
 						}
 						else {
-							b.HideButtonAnimated();
+							button.HideButtonAnimated();
 						}
 					}
 				});
