@@ -606,10 +606,10 @@ public class InventoryWindow : MonoBehaviour {
             Game.gameStream.Publish(new EquipmentAction() { type = (target.isEquipped ? EquipmentAction.ActionType.TryUnequip : EquipmentAction.ActionType.TryEquip), equipment = Game.instance.equipmentManager.GetEquipment(target.data.typeId) });
         }
 
-        var target2 = widget as InventorySkillWidget;
+        var skillTarget = widget as InventorySkillWidget;
 
-        if (target2 != null) {
-            Game.gameStream.Publish(new SkillAction() { type = (target2.isEquipped ? SkillAction.ActionType.TryUnequip : SkillAction.ActionType.TryEquip), skill = Game.instance.skillManager.GetSkill(target2.data.id) });
+        if (skillTarget != null) {
+            Game.gameStream.Publish(new SkillAction() { type = (skillTarget.isEquipped ? SkillAction.ActionType.TryUnequip : SkillAction.ActionType.TryEquip), skill = Game.instance.skillManager.GetSkill(skillTarget.data.id) });
         }
     }
 
