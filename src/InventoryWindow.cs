@@ -160,7 +160,7 @@ public class InventoryWindow : MonoBehaviour {
         cg.interactable = false;
 
         Game.gameStream.EventsOfType<PlayerAction>().Where(a => a.type == PlayerAction.ActionType.SORT_EQUIP).Where(a => m_CurrentTabType == TabType.Equip).Subscribe(a => {
-            sortType = (EquipData.PartType)((byte)((byte)(sortType + 1) % 3));
+            sortType = (EquipData.PartType)((byte)(sortType + 1) % (byte)EquipData.PartType.Max);
 
             tupleComparer.SetSortType(sortType);
             equipmentTabView.SetSortType(sortType);
