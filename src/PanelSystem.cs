@@ -699,7 +699,7 @@ public class PanelSystem : MonoBehaviour
 
     void ShowItemReward(ItemRewardPanel itemRewardPanel, List<Equipment> equips, int index)
     {
-        IObservable<PlayerAction> yes = stream.EventsOfType<PlayerAction>().Where(a => a.type == PlayerAction.ActionType.UI_NEXT);
+        IObservable<PlayerAction> next = stream.EventsOfType<PlayerAction>().Where(a => a.type == PlayerAction.ActionType.UI_NEXT);
 
         if (index == 0)
         {
@@ -709,7 +709,7 @@ public class PanelSystem : MonoBehaviour
 
             PushPanel(itemRewardPanel.gameObject, () =>
             {
-                yes.Take(1).Subscribe(n =>
+                next.Take(1).Subscribe(n =>
                 {
                     ShowItemReward(itemRewardPanel, equips, index + 1);
                 }).AddTo(subs);
@@ -735,7 +735,7 @@ public class PanelSystem : MonoBehaviour
 
                 itemRewardPanel.SetData(equip);
 
-                yes.Take(1).Subscribe(n =>
+                next.Take(1).Subscribe(n =>
                 {
                     ShowItemReward(itemRewardPanel, equips, index + 1);
                 }).AddTo(subs);
