@@ -1070,7 +1070,7 @@ public class PanelSystem : MonoBehaviour
         {
             var block = e.block as MMessageBlock;
 
-            messagePanel.SetData((MessageBlock) block);
+            messagePanel.SetData(block);
 
             PushPanel(messagePanel.gameObject);
 
