@@ -215,7 +215,7 @@ public class TownPanel : MonoBehaviour {
         var scrollPosition = scrollRect.content.anchoredPosition;
 
         // Stores where our item currently is 
-        float selectedItemY = 0f;
+        float selectedItemHeight = 0f;
         float itemY = 0f;
 
         // variables for total height
@@ -230,7 +230,7 @@ public class TownPanel : MonoBehaviour {
             }
 
             if (i == selectionIndex) {
-                selectedItemY = height;
+                selectedItemHeight = height;
             }
 
             maxContentHeight += height;
@@ -244,14 +244,14 @@ public class TownPanel : MonoBehaviour {
         if (itemY <= scrollPosition.y) {
             scrollRect.content.anchoredPosition = new Vector2(scrollPosition.x, itemY);
         // Check if next item is within view, fits within position
-        } else if (itemY+selectedItemY > scrollPosition.y + viewportHeight){
+        } else if (itemY+selectedItemHeight > scrollPosition.y + viewportHeight){
             // We scroll at the top
-            if (itemY+selectedItemY <= viewportHeight) {
+            if (itemY+selectedItemHeight <= viewportHeight) {
                 return;
             }
 
-            if (itemY+selectedItemY > viewportHeight) {
-                scrollRect.content.anchoredPosition = new Vector2(scrollPosition.x, itemY+selectedItemY - viewportHeight);
+            if (itemY+selectedItemHeight > viewportHeight) {
+                scrollRect.content.anchoredPosition = new Vector2(scrollPosition.x, itemY+selectedItemHeight - viewportHeight);
             }
         }
     }
