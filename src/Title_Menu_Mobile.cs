@@ -28,17 +28,17 @@ public class Title_Menu_Mobile : TitleMenuBase
         // add H group dividers
         for (int i = texts.Count - 1; i > 0; i--)
         {
-            int x = texts[i].transform.GetSiblingIndex();
+            int siblingIndex = texts[i].transform.GetSiblingIndex();
             GameObject go = GameObject.Instantiate(HGroupDividerPrefab, normalRectTransform);
             go.GetComponent<Image>().color = Game.instance.staticGameData.values.typography.lightBrownTextColor;
-            go.transform.SetSiblingIndex(x);
+            go.transform.SetSiblingIndex(siblingIndex);
         }
         for (int i = mewGameTexts.Count - 1; i > 0; i--)
         {
-            int x = mewGameTexts[i].transform.GetSiblingIndex();
+            int siblingIndex = mewGameTexts[i].transform.GetSiblingIndex();
             GameObject go = GameObject.Instantiate(HGroupDividerPrefab, mewRectTransform);
             go.GetComponent<Image>().color = Color.white;
-            go.transform.SetSiblingIndex(x);
+            go.transform.SetSiblingIndex(siblingIndex);
         }
 
         SetupPointerEvents(texts);
@@ -68,8 +68,8 @@ public class Title_Menu_Mobile : TitleMenuBase
             .AddTo(subs);
 
         //text key updating stuff
-        string key = LocalizationManager.instance.GetString(StringKey.TITLESCENE_01); //"New Game";
-        texts[0].text = Game.instance.gameData.mew.isUnlocked.Value ? string.Format("{0} +", key) : key;
+        string normalNewGameStr = LocalizationManager.instance.GetString(StringKey.TITLESCENE_01); //"New Game";
+        texts[0].text = Game.instance.gameData.mew.isUnlocked.Value ? string.Format("{0} +", normalNewGameStr) : normalNewGameStr;
         LocalizationManager.instance.OnLanguageChanged += Instance_OnLanguageChanged;
     }
 
@@ -374,8 +374,8 @@ public class Title_Menu_Mobile : TitleMenuBase
 
     void Instance_OnLanguageChanged()
     {
-        string key = LocalizationManager.instance.GetString(StringKey.TITLESCENE_01); //"New Game";
-        texts[0].text = Game.instance.gameData.mew.isUnlocked.Value ? string.Format("{0} +", key) : key;
+        string normalNewGameStr = LocalizationManager.instance.GetString(StringKey.TITLESCENE_01); //"New Game";
+        texts[0].text = Game.instance.gameData.mew.isUnlocked.Value ? string.Format("{0} +", normalNewGameStr) : normalNewGameStr;
     }
 
     void OnDestroy()
