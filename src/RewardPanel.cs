@@ -43,12 +43,12 @@ public class RewardPanel : MonoBehaviour {
     }
 
     public void SetData(int gold, int exp, int gem) {
-        var arr = new int[3] {gold, exp, gem};
+        var amounts = new int[3] {gold, exp, gem};
 
         for (int i=0; i<3; i++) {
             var iconText = iconTexts[i];
-            iconText.gameObject.SetActive(arr[i] > 0);
-            iconText.Set(icons[i], arr[i].ToString());
+            iconText.gameObject.SetActive(amounts[i] > 0);
+            iconText.Set(icons[i], amounts[i].ToString());
         }
     }
 }
