@@ -184,8 +184,8 @@ public class MewGamePanel : UIPanel {
 	#region Public Methods
 	public void Show() {
 		modifiers = MewGameModifiers.None;
-		for ( int i = listItems.Count, j = 0; j < i; j++ ) {
-			ModifierScrollListItem item = listItems[j];
+		for ( int count = listItems.Count, i = 0; i < count; i++ ) {
+			ModifierScrollListItem item = listItems[i];
 			item.SetData( item.modifier );
 			if ( item.IsChecked() ) {
 				item.ToggleCheckbox();
