@@ -189,11 +189,11 @@ public class CameraController : MonoBehaviour
     public Vector3 Move(Vector3 delta)
     {
         delta = ConstrainMoveWithinBounds(delta);
-        Vector3 vec3;
-        vec3.x = -delta.x;
-        vec3.y = -delta.y;
-        vec3.z = 0;
-        m_CameraTransform.position += vec3;
+        Vector3 offset;
+        offset.x = -delta.x;
+        offset.y = -delta.y;
+        offset.z = 0;
+        m_CameraTransform.position += offset;
         return delta;
     }
 

@@ -17,11 +17,11 @@ public class ItemBlock : LogicBlock
         for (int i = 0; i < infos.Length; i++)
         {
             var eq = new Equipment(infos[i].id, 1);
-            var question = Game.instance.equipmentManager.GetEquipment(eq.id);
-            if (question != null)
+            var owned = Game.instance.equipmentManager.GetEquipment(eq.id);
+            if (owned != null)
             {
-                eq.prevLevel = question.level.Value;
-                eq.level.Value = Mathf.Min(question.level.Value + infos[i].level, Game.instance.staticGameData.values.config.equipmentLevelCap);
+                eq.prevLevel = owned.level.Value;
+                eq.level.Value = Mathf.Min(owned.level.Value + infos[i].level, Game.instance.staticGameData.values.config.equipmentLevelCap);
             }
             else
             {

@@ -13,10 +13,10 @@ public class NPCManager : MonoBehaviour
     void Awake()
     {
         for (int i = 0, length = ids.Length; i < length; ++i) {
-            var ret = GameObject.Instantiate(prefabs[i]);
-            ret.SetActive(false);
-            ret.transform.SetParent(Game.instance.guiSystem.panelSystem.transform, false);
-            npcObjects.Add(ids[i], ret);
+            var npc = GameObject.Instantiate(prefabs[i]);
+            npc.SetActive(false);
+            npc.transform.SetParent(Game.instance.guiSystem.panelSystem.transform, false);
+            npcObjects.Add(ids[i], npc);
         }
         ids = null;
     }

@@ -30,10 +30,10 @@ public class WorldMapManager_v2 : MonoBehaviour
 	{
 		grid = Game.instance.gameData.world.grid;
 		stream = Game.gameStream;
-		StaticCaveData m_StaticCaveData = XMLUtils.LoadFromText<StaticCaveData>((Resources.Load<TextAsset>("Database/Caves")).text);
-		for(int i = 0; i < m_StaticCaveData.caves.Length; i++)
+		StaticCaveData staticCaveData = XMLUtils.LoadFromText<StaticCaveData>((Resources.Load<TextAsset>("Database/Caves")).text);
+		for(int i = 0; i < staticCaveData.caves.Length; i++)
 		{
-			var cave = m_StaticCaveData.caves[i];
+			var cave = staticCaveData.caves[i];
 			caveToChestMap.Add(cave.id, cave);
 			for(int j = 0; j < cave.chests.Length; j++)
 			{
@@ -210,13 +210,13 @@ public class WorldMapManager_v2 : MonoBehaviour
 		var exited = stream.EventsOfType<CaveEvent>()
 			.Where(e => e.type == CaveEvent.EventType.EXITED);
 		
-		var cave = stream.EventsOfType<CaveAction>()
+		var enterAction = stream.EventsOfType<CaveAction>()
 			.Where(a => a.type == CaveAction.ActionType.ENTER);
 			
 		var exitAction = stream.EventsOfType<CaveAction>()
 			.Where(a => a.type == CaveAction.ActionType.EXIT);
 		
-		cave.Subscribe(enter =>
+		enterAction.Subscribe(enter =>
 		{
 			EnterSubscene(enter.caveId, () => {
 				stream.Publish(new CaveEvent {type = CaveEvent.EventType.ENTERED, caveId = enter.caveId});
