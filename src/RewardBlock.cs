@@ -17,8 +17,7 @@ public class RewardBlock : LogicBlock
         get
         {
             var goldModifier = MewGameManager.Instance.IsModifierActive(MewGameModifiers.LevelOne) ? Game.instance.staticGameData.values.mewGameConfig.goldMultiplier : 1f;
-            var goldReward = Mathf.RoundToInt(_gold * goldModifier);
-            return goldReward;
+            return Mathf.RoundToInt(_gold * goldModifier);
         }
     }
 

@@ -209,8 +209,7 @@ public class WorldGrid
         int row = Mathf.FloorToInt(Mathf.Clamp(-pos.y, 0f, worldHeight - cellHeight) / cellHeight);
         int column = Mathf.FloorToInt(Mathf.Clamp(pos.x, 0f, worldWidth - cellWidth) / cellWidth);
 
-        var coord = new WorldGridCellCoord{ r = row, c = column };
-        return coord;
+        return new WorldGridCellCoord{ r = row, c = column };
     }
 
     int ToIndex(int row, int column)
@@ -220,8 +219,7 @@ public class WorldGrid
 
     WorldGridCellCoord CoordFromIndex(int index)
     {
-        var coord = new WorldGridCellCoord{ r=index/columns, c=index % columns};
-        return coord;
+        return new WorldGridCellCoord{ r=index/columns, c=index % columns};
     }
 
     WorldGridCellCoord[] offsets = new WorldGridCellCoord[]{
